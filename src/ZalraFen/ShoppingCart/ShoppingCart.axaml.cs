@@ -1,0 +1,556 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Avalonia.Controls;
+using Avalonia.Interactivity;
+using Avalonia.Media;
+using Avalonia.Media.Imaging;
+using MsBox.Avalonia;
+using MsBox.Avalonia.Enums;
+using ZalraFen.Popups;
+using System.Net.Mail;
+using System.IO;
+using Avalonia.Win32;
+using System.Net.Http;
+using System.Text.Json;
+using System.Net.Http.Json;
+using Avalonia.Threading;
+using Avalonia.Diagnostics;
+using System.Drawing;
+using Avalonia.Media.TextFormatting;
+using Avalonia;
+using ZalraFen.ShoppingCart.Models;
+using MsBox.Avalonia.Models;
+using Avalonia.Markup.Xaml;
+
+
+namespace ZalraFen.ShoppingCart;
+
+public partial class ShoppingCart : UserControl {
+
+  double shippingTotal = 0.0;
+  double totalAmount = 0.0;
+  double totalDiscount = 0.0;
+  double totalFees = 0.0;
+  double subtotalAmount = 0.0;
+  bool deliveryExpressBool = false;
+  bool jump = false;
+  bool deliverySign = false;
+  int submittedPromoCode = 0;
+
+  public List<double> populateCartList (string discountProductType = "", int discountType = -1, double minSpend = 0.0, double discountAmount = 0.0) {
+
+    double totalDiscounts = 0.0;
+    int totalProducts = 0;
+    ShoppingCartList.Clear();
+
+    // Clear items listbox
+
+    itemListBox.ItemsSource = null;
+    // ItemsSource is cleared first because Avalonia does not allow Items to be modified while an
+    // ItemsSource is attached.
+    itemListBox.Items.Clear();
+
+    double subTot = 0;
+
+    // Do each canvas
+    foreach (PPCanvas i in Variables.CanvasList) {
+
+      totalProducts++;
+
+      double finalPrice = 0;
+
+      // Get the price
+      if (i.WrapType == 4) { // Frame
+        int framedCanvasType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
+        finalPrice = Functions.framedCanvasPrice(i.Width,i.Height,framedCanvasType,i.Sample);
+      } else { // Stretched
+        finalPrice = Functions.canvasPrice(i.Width,i.Height,i.Sample);
+      }
+
+      // Do they have a discount and if yes is it this type of discount, and is it not a sample
+      if (discountProductType == "canvas" || discountProductType == "all") {
+        // Samples never receive a discount.
+        if (i.Sample == false) {
+          double discountedAmount = 0;
+          if (discountType == 1) { // Dollar amount
+            discountedAmount = discountAmount;
+          } else if (discountType == 2) { // Percentage
+            // A percentage discount is given as a whole number, so 20 means 20% and a $50 item
+            // gets $10 off.
+            discountedAmount = finalPrice*(discountAmount*0.01);
+          }
+          // The discount is kept between 0 and the item's price, so it never makes an item
+          // negative.
+          if (discountedAmount < 0) {
+            discountedAmount = 0;
+          } else if (discountedAmount > finalPrice) {
+            discountedAmount = finalPrice;
+          }
+          totalDiscounts = discountedAmount;
+        }
+      }
+
+      // Add to subtotal
+      subTot += finalPrice;
+
+      // Show prices for inches
+      double displayHeight = i.Height;
+      double displayWidth = i.Width;
+      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Canvas";
+      if (Variables.InInches == true) {
+        // Dimensions are converted to inches to 2 decimals, so 50cm shows as 19.69".
+        displayHeight = Math.Round(displayHeight/2.54,2);
+        displayWidth = Math.Round(displayWidth/2.54,2);
+        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Canvas";
+      }
+
+      // Path
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","canvas",i.Key.ToString()+".bmp");
+
+      // Check if Thumb in Cache Has Key
+      if (Variables.thumbCache.ContainsKey("canvas") && Variables.thumbCache["canvas"].ContainsKey(i.Key)) {
+        i.FinalImage = Variables.thumbCache["canvas"][i.Key];
+      }
+
+      // The placeholder shows when the cached bitmap file is missing on disk, even if an image was
+      // found in the memory cache.
+      ShoppingCartItem shoppingCartItem = new() {FinalImage = i.FinalImage,Amount = string.Format("{0:C}",finalPrice),Description = products,Qty = 1,ShowPlaceholder = (File.Exists(path) == false)};
+      ShoppingCartList.Add(shoppingCartItem);
+    }
+
+    // Do each frame
+    foreach (PPFrame i in Variables.FrameList) {
+
+      totalProducts++;
+      
+      int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
+      // A floating frame is always priced as category 2, whatever its moulding is.
+      if (i.Floating == true) {
+        frameType = 2;
+      }
+      double finalPrice = Functions.framePrice(i.Width, i.Height, i.MatWidth, i.MatColourIndex, frameType, i.GlassType, i.Sample);
+
+      // Do they have a discount
+      if (discountProductType == "frame" || discountProductType == "all") {
+        if (i.Sample == false) {
+          double discountedAmount = 0;
+          if (discountType == 1) { // Dollar amount
+            discountedAmount = discountAmount;
+          } else if (discountType == 2) { // Percentage
+            discountedAmount = finalPrice*(discountAmount*0.01);
+          }
+          if (discountedAmount < 0) {
+            discountedAmount = 0;
+          } else if (discountedAmount > finalPrice) {
+            discountedAmount = finalPrice;
+          }
+          totalDiscounts = discountedAmount;
+        }
+      }
+
+      // Add to subtotal
+      subTot += finalPrice;
+
+      double displayHeight = i.Height;
+      double displayWidth = i.Width;
+      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Frame";
+      if (Variables.InInches == true) {
+        displayHeight = Math.Round(displayHeight/2.54,2);
+        displayWidth = Math.Round(displayWidth/2.54,2);
+        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Frame";
+      }
+
+      // Path
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","frame",i.Key.ToString()+".bmp");
+
+      // Check if Thumb in Cache Has Key
+      if (Variables.thumbCache.ContainsKey("frame") && Variables.thumbCache["frame"].ContainsKey(i.Key)) {
+        i.FinalImage = Variables.thumbCache["frame"][i.Key];
+      }
+
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartList.Add(shoppingCartItem);
+    }
+
+    // Do each multi
+    foreach (PPMulti i in Variables.MultiList) {
+
+      totalProducts++;
+      
+      int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
+      if (i.Floating == true) {
+        frameType = 2;
+      }
+      // Every multi is priced with the same shared mat width rather than a per-item value.
+      double finalPrice = Functions.framePrice(i.Width, i.Height, Variables.multiFrameMatWidthForPrice, i.MatColourIndex, frameType, i.GlassType, i.Sample);
+
+      // Do they have a discount
+      if (discountProductType == "multi" || discountProductType == "all") {
+        if (i.Sample == false) {
+          double discountedAmount = 0;
+          if (discountType == 1) { // Dollar amount
+            discountedAmount = discountAmount;
+          } else if (discountType == 2) { // Percentage
+            discountedAmount = finalPrice*(discountAmount*0.01);
+          }
+          if (discountedAmount < 0) {
+            discountedAmount = 0;
+          } else if (discountedAmount > finalPrice) {
+            discountedAmount = finalPrice;
+          }
+          totalDiscounts = discountedAmount;
+        }
+      }
+
+      // Add to subtotal
+      subTot += finalPrice;
+
+      double displayHeight = i.Height;
+      double displayWidth = i.Width;
+      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Multi";
+      if (Variables.InInches == true) {
+        displayHeight = Math.Round(displayHeight/2.54,2);
+        displayWidth = Math.Round(displayWidth/2.54,2);
+        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Multi";
+      }
+
+      // Path
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","multi",i.Key.ToString()+".bmp");
+
+      // Check if Thumb in Cache Has Key
+      if (Variables.thumbCache.ContainsKey("multi") && Variables.thumbCache["multi"].ContainsKey(i.Key)) {
+        i.FinalImage = Variables.thumbCache["multi"][i.Key];
+      }
+
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartList.Add(shoppingCartItem);
+    }
+
+    // Do each Glassless
+    foreach (PPGlassless i in Variables.GlasslessList) {
+
+      totalProducts++;
+      
+      int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
+
+      double finalPrice = Functions.glasslessPrice(i.Width, i.Height,frameType,i.PrintType, i.Sample);
+
+      // Do they have a discount
+      if (discountProductType == "glassless" || discountProductType == "all") {
+        if (i.Sample == false) {
+          double discountedAmount = 0;
+          if (discountType == 1) { // Dollar amount
+            discountedAmount = discountAmount;
+          } else if (discountType == 2) { // Percentage
+            discountedAmount = finalPrice*(discountAmount*0.01);
+          }
+          if (discountedAmount < 0) {
+            discountedAmount = 0;
+          } else if (discountedAmount > finalPrice) {
+            discountedAmount = finalPrice;
+          }
+          totalDiscounts = discountedAmount;
+        }
+      }
+
+      // Add to subtotal
+      subTot += finalPrice;
+
+      double displayHeight = i.Height;
+      double displayWidth = i.Width;
+      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Glassless";
+      if (Variables.InInches == true) {
+        displayHeight = Math.Round(displayHeight/2.54,2);
+        displayWidth = Math.Round(displayWidth/2.54,2);
+        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Glassless";
+      }
+
+      // Path
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","glassless",i.Key.ToString()+".bmp");
+            
+      // Check if Thumb in Cache Has Key
+      if (Variables.thumbCache.ContainsKey("glassless") && Variables.thumbCache["glassless"].ContainsKey(i.Key)) {
+        i.FinalImage = Variables.thumbCache["glassless"][i.Key];
+      }
+
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartList.Add(shoppingCartItem);
+    }
+
+    // Do each Mount
+    foreach (PPMount i in Variables.MountList) {
+
+      double finalPrice = Functions.mountPrice(i.Width,i.Height,i.images.Count);
+
+      int openingImageCount = 0;
+      foreach (PPMountImage image in i.images) {
+        if (i.MountType == 0) { // Standard
+        } else if (i.MountType == 1) { // Mega
+        } else if (i.MountType == 2) { // Gallery
+          // The gallery multiplier compounds once per image. Two images give the price *1.21, not
+          // *1.2.
+          finalPrice *= 1.1;
+        }
+        string imageLoc = image.Location;
+        // A print charge is added only for images whose file exists. An empty location adds
+        // nothing.
+        if (imageLoc != "") {
+          if (File.Exists(imageLoc)) {
+            finalPrice += Functions.mountPrintPrice(i.OpeningWidth,i.OpeningHeight,i.PrintType);
+          }
+        }
+        openingImageCount++;
+      }
+
+      // Add to subtotal
+      subTot += finalPrice;
+
+      double displayHeight = i.Height;
+      double displayWidth = i.Width;
+      double displayHeightOpening = i.OpeningHeight;
+      double displayWidthOpening = i.OpeningWidth;
+      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"cm ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
+      if (Variables.InInches == true) {
+        displayHeight = Math.Round(displayHeight/2.54,2);
+        displayWidth = Math.Round(displayWidth/2.54,2);
+        displayHeightOpening = Math.Round(displayHeightOpening/2.54,2);
+        displayWidthOpening = Math.Round(displayWidthOpening/2.54,2);
+        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
+      }
+
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Product Place", "Cache", "mount", i.Key.ToString()+".bmp");
+
+      // The mount thumbnail comes only from the cache and is not stored back on the mount.
+      Bitmap? finalImage = null;
+      
+      // Check if Thumb in Cache Has Key
+      if (Variables.thumbCache.ContainsKey("mount") && Variables.thumbCache["mount"].ContainsKey(i.Key)) {
+        finalImage = Variables.thumbCache["mount"][i.Key];
+      }
+
+      // Qty shows the number of openings rather than 1. The price is already for the whole mount.
+      ShoppingCartItem shoppingCartItem = new() { FinalImage = finalImage, Path = path, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = i.images.Count, ShowPlaceholder= (File.Exists(path) == false)};
+      ShoppingCartList.Add(shoppingCartItem);
+    }
+
+    // The minimum spend is checked against the full undiscounted subtotal, which includes samples.
+    // Below it, no discount applies at all.
+    if (subTot < minSpend) { // Check subtotal is > then min spend
+      totalDiscounts = 0.0;
+    }
+
+    itemListBox.ItemsSource = ShoppingCartList;
+
+    // The results are returned in a fixed order: product count, subtotal, discount. The count is
+    // stored as a double.
+    List<double> amounts = [totalProducts,subTot,totalDiscounts];
+    return amounts;
+  }
+
+  public void setupRightView(double discountAmount = 0.0) {
+    shippingTotal = 0.0;
+    totalAmount = 0.0;
+
+    List<double> res = populateCartList();
+    double totalProducts = res[0];
+    subtotalAmount = res[1];
+
+    setupAmounts();
+  }
+
+  private void setupAmounts(double discountAmount = 0.0, bool skipCalc = false) {
+
+    if (skipCalc == false) {
+      // Standard delivery uses the express rate only when queue jump is set. Express delivery
+      // always uses it.
+      if (deliveryStandardBool) {
+        shippingCalculation(jump);
+      } else if (deliveryExpressBool) {
+        shippingCalculation(true);
+      } else { // Pickup
+        // Pickup has no shipping cost.
+        shippingTotal = 0.0;
+        shippingAmountText.Content = "$0.00";
+      }
+    }
+
+    totalDiscount = discountAmount;
+
+    double subtotal = subtotalAmount;
+    if (deliveryQueue.IsChecked.Value) {
+      // The queue-jump surcharge is a share of the subtotal, and the displayed subtotal includes
+      // it. For example, a subtotal of 100 with a jumpPercent of 0.15 shows 115.
+      subtotal = subtotal+(subtotal*jumpPercent);
+    }
+
+    subtotalAmountText.Content = "$"+subtotal.ToString("#.00");
+
+    // The "#.00" format would print zero as ".00", so zero uses "0.00" instead.
+    if (discountAmount == 0) {
+      discountAmountText.Content = "$"+discountAmount.ToString("0.00");
+    } else {
+      discountAmountText.Content = "$"+discountAmount.ToString("#.00");
+    }
+
+    if (shippingTotal == 0) {
+      shippingAmountText.Content = "$"+shippingTotal.ToString("0.00");
+    } else {
+      shippingAmountText.Content = "$"+shippingTotal.ToString("#.00");
+    }
+
+    // The discount is taken off after the surcharge and shipping are added, so it is not scaled by
+    // the surcharge.
+    totalAmount = subtotal+shippingTotal - discountAmount;
+    totalAmountText.Content = "$"+totalAmount.ToString("#.00");
+
+  }
+
+  private void setupCardFees() {
+  }
+
+  private void shippingCalculation(bool express = false) {
+    int totalProducts = 0;
+
+    double bufferWidth = 2;
+    double bufferHeight = 2;
+
+    double totalVolumetric = 0;
+    double totalVolumetricWeight = 0;
+    bool isSmall = true;
+    int totalOfTypes = 0;
+
+    // Do each canvas
+    if (Variables.CanvasList.Count > 0) {
+      totalOfTypes++;
+      foreach (PPCanvas i in Variables.CanvasList) {
+
+        totalProducts++;
+
+        double mouldingWidth = 0;
+        // A MouldingIndex of -1 means no moulding, so only the buffer is added.
+        if (i.MouldingIndex != -1) {
+          mouldingWidth = Variables.MouldingList[i.MouldingIndex].mouldingWidth*2;
+        }
+
+        // The canvas volume includes moulding on both sides plus a 2cm buffer on each side. For
+        // example, a 40x50 canvas with 2cm moulding and depth 4 gives (40+4+2)*(50+4+2)*4 = 10304,
+        // and a weight of 10304/11500 ≈ 0.90.
+        double volumetric = (i.Width+mouldingWidth+bufferWidth) * (i.Height+mouldingWidth+bufferHeight) * i.Depth;
+        totalVolumetric += volumetric;
+        totalVolumetricWeight += volumetric/11500;
+        // "Small" means both padded sides are 100 or less. A single larger item makes the whole
+        // parcel not small.
+        if (i.Width+mouldingWidth+bufferWidth > 100 || i.Height+mouldingWidth+bufferHeight > 100) {
+          isSmall = false;
+        }
+
+      }
+    }
+
+    // Do each frame
+    if (Variables.FrameList.Count > 0) {
+      totalOfTypes++;
+      foreach (PPFrame i in Variables.FrameList) {
+
+        totalProducts++;
+
+        // Each dimension gets the mat and the moulding on both sides plus both buffers. For
+        // example, a 30x40 frame with a 5cm mat and 2cm moulding becomes 48x58, so 48*58*3 = 8352
+        // and the weight is 8352/6900 ≈ 1.21.
+        double height = i.Height+i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double width = i.Width+i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+
+        double volumetric = width * height * 3;
+        totalVolumetric += volumetric;
+        totalVolumetricWeight += volumetric/6900;
+
+        if (width > 100 || height > 100) {
+          isSmall = false;
+        }
+
+      }
+    }
+
+    // Do each multi
+    if (Variables.MultiList.Count > 0) {
+      totalOfTypes++;
+      foreach (PPMulti i in Variables.MultiList) {
+        totalProducts++;
+
+        // Multis add no mat width to the parcel size, only moulding and both buffers.
+        double height = i.Height+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double width = i.Width+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+
+        double volumetric = width * height * 3;
+        totalVolumetric += volumetric;
+        totalVolumetricWeight += volumetric/6900;
+
+        if (width > 100 || height > 100) {
+          isSmall = false;
+        }
+      }
+    }
+
+    // Do each Glassless
+    if (Variables.GlasslessList.Count > 0) {
+      totalOfTypes++;
+      foreach (PPGlassless i in Variables.GlasslessList) {
+
+        totalProducts++;
+
+        // The glassless border is added once per dimension, and only one buffer is added.
+        double height = i.Height+i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
+        double width = i.Width+i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
+
+        double volumetric = width * height * 3;
+        totalVolumetric += volumetric;
+        totalVolumetricWeight += volumetric/16500;
+
+        if (width > 100 || height > 100) {
+          isSmall = false;
+        }
+
+      }
+    }
+
+    // If more than one of canvas, frame, multi or glassless is in the cart, the parcel is never
+    // small. Mounts are counted only after this check, so mounts alongside a single other type do
+    // not trigger this rule.
+    if (totalOfTypes > 1) {
+      isSmall = false;
+    }
+
+    // Do each mount
+    if (Variables.MountList.Count > 0) {
+      totalOfTypes++;
+      // All mounts together count as one product, however many there are.
+      totalProducts++;
+      foreach (PPMount i in Variables.MountList) {
+
+        int numberOfImages = i.images.Count;
+        // Mounts are padded by 4 per side. Each image adds a 0.6-thick layer, so a 30x40 mount
+        // with 2 images gives 34*44*0.6*2 = 1795.2, with a weight of 1795.2/711 ≈ 2.52.
+        double height = i.Height+4;
+        double width = i.Width+4;
+        double volumetric = (width * height * 0.6) * numberOfImages;
+        totalVolumetricWeight += volumetric/711;
+        // The extra 1 goes into the volume only, after the weight has been taken.
+        volumetric += 1;
+        totalVolumetric += volumetric;
+
+        if (totalProducts == 0) {
+          isSmall = true;
+        }
+
+        if (width > 100 || height > 100) {
+          isSmall = false;
+        }
+      }
+    }
+
+    // Get pricing for delivery
+    getPostage(totalVolumetric,totalOfTypes,totalVolumetricWeight,isSmall,express);
+
+  }
+}
