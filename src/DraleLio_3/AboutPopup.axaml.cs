@@ -4,7 +4,7 @@ using System.Diagnostics;
 using Avalonia.Markup.Xaml;
 using System.Reflection;
 
-namespace DraleLio_3;
+namespace ZalraFen;
 
 public partial class AboutPopup : UserControl
 {

@@ -17,9 +17,9 @@ using MsBox.Avalonia.Models;
 using static System.Runtime.InteropServices.RuntimeInformation;
 using Path = System.IO.Path;
 
-namespace DraleLio_3;
+namespace ZalraFen;
 
-public class App : Application
+public partial class App : Application
 {
     public override void Initialize()
     {
@@ -87,7 +87,7 @@ public class App : Application
                     using (var dwdCli = new HttpClient()) //Get HTTP client
                     {
                         var dwdResp = new HttpResponseMessage(); //Get response for the http client
-                        dwdResp = dwdCli.GetAsync(url).Result; //Get a result and see if it can connect.
+                        dwdResp = dwdCli.GetAsync(Functions.ServerUrl(url)).Result; //Get a result and see if it can connect.
                         using (var dwdCont = dwdResp.Content.ReadAsStream())
                         {
                             filePath = Path.Combine(Path.GetTempPath(), Path.GetFileName(dwdResp.Content.Headers.ContentDisposition.FileName));

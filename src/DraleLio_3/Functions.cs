@@ -21,10 +21,9 @@ using Amazon;
 using Amazon.S3;
 using Amazon.S3.Transfer;
 using Avalonia.Controls.Shapes;
-using DraleLio_3.JobQueue;
 using Avalonia.Controls.Primitives;
 
-namespace DraleLio_3
+namespace ZalraFen
 {
     public class Functions
     {
@@ -57,7 +56,20 @@ namespace DraleLio_3
         private static Amazon.S3.IAmazonS3 s3Client;
         private static readonly RegionEndpoint bucketRegion = RegionEndpoint.APSoutheast2;
         private const string bucketName = "dralelioau";
-        private static System.Configuration.Configuration _config = Variables._config;
+        private static System.Configuration.Configuration _config => Variables._config;
+
+        /// <summary>
+        /// The setting that points the program at another server: where the environment variable
+        /// DRALELIO_SERVER holds an address (e.g. http://127.0.0.1:5080), every server address is
+        /// sent there with the same path; where it is unset, the addresses stand as written.
+        /// </summary>
+        public const string ServerSetting = "DRALELIO_SERVER";
+
+        public static string ServerUrl(string url)
+        {
+            var server = Environment.GetEnvironmentVariable(ServerSetting);
+            return string.IsNullOrEmpty(server) ? url : server.TrimEnd('/') + new Uri(url).PathAndQuery;
+        }
 
         //Gets the version number of the application
         public static VersionInfo getVersion(bool isWindows)
@@ -69,7 +81,7 @@ namespace DraleLio_3
             }
             try
             {
-                var newVersion = WebRequest.Create(url);
+                var newVersion = WebRequest.Create(ServerUrl(url));
                 newVersion.ContentType = "application/json";
                 newVersion.Method = "POST";
                 using (var streamWriter = new StreamWriter(newVersion.GetRequestStream()))
@@ -121,7 +133,7 @@ namespace DraleLio_3
         {
             Console.WriteLine("logging in");
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/connect.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/connect.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -479,7 +491,7 @@ namespace DraleLio_3
 
             try
             {
-                var request = WebRequest.Create("https://www.frameorders.example/appConn3/getCommonSizeList.php");
+                var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/getCommonSizeList.php"));
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
@@ -521,7 +533,7 @@ namespace DraleLio_3
         {
             try
             {
-                var request = WebRequest.Create("https://www.frameorders.example/appConn3/getCommonSizeList.php");
+                var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/getCommonSizeList.php"));
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
@@ -581,7 +593,7 @@ namespace DraleLio_3
         {
             try
             {
-                var request = WebRequest.Create("https://www.frameorders.example/appConn3/getMultiList.php");
+                var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/getMultiList.php"));
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 using (var streamWriter = new StreamWriter(request.GetRequestStream()))
@@ -965,7 +977,7 @@ namespace DraleLio_3
                 return 1;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newOrder.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newOrder.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
             string json = "";
@@ -1005,7 +1017,7 @@ namespace DraleLio_3
         }
         public static String chargeCard(decimal amount)
         {
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/chargeCard.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/chargeCard.php"));
             string json = "";
             request.ContentType = "application/json";
             request.Method = "POST";
@@ -1038,7 +1050,7 @@ namespace DraleLio_3
 
             var moulding = Variables.MouldingList[data.MouldingIndex];
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newCanvas.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newCanvas.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
@@ -1172,7 +1184,7 @@ namespace DraleLio_3
                 return true;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newFrame.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newFrame.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -1254,7 +1266,7 @@ namespace DraleLio_3
                 return true;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newGlassless.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newGlassless.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -1331,7 +1343,7 @@ namespace DraleLio_3
                 return 1;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newMultiFrame.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newMultiFrame.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -1422,7 +1434,7 @@ namespace DraleLio_3
                 return true;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newMultiFrameOpening.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newMultiFrameOpening.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -1462,7 +1474,7 @@ namespace DraleLio_3
                 return true;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newMount.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newMount.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -1566,7 +1578,7 @@ namespace DraleLio_3
                 return 1;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newPayment.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newPayment.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
 
@@ -1604,7 +1616,7 @@ namespace DraleLio_3
                 return 1;
             }
 
-            var request = WebRequest.Create("https://www.frameorders.example/appConn3/newDropShippingAddress.php");
+            var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/newDropShippingAddress.php"));
             request.ContentType = "application/json";
             request.Method = "POST";
             string json = "";
@@ -1644,6 +1656,11 @@ namespace DraleLio_3
         public static bool uploadToAmazon(byte[] dataBytes, string objectKey)
         {
             s3Client = new Amazon.S3.AmazonS3Client(new Amazon.Runtime.BasicAWSCredentials("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY"), bucketRegion);
+            // The server setting also points the S3 client at that server, path style.
+            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable(ServerSetting)))
+            {
+                s3Client = new Amazon.S3.AmazonS3Client(new Amazon.Runtime.BasicAWSCredentials("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY"), new AmazonS3Config { ServiceURL = ServerUrl("https://s3.amazonaws.com/"), ForcePathStyle = true });
+            }
 
             return UploadFileAsync(dataBytes, objectKey).Result;
         }
@@ -1683,7 +1700,7 @@ namespace DraleLio_3
         {
             try
             {
-                var request = WebRequest.Create("https://www.frameorders.example/appConn3/updateUploadStatus.php");
+                var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/updateUploadStatus.php"));
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 string json = "";
@@ -1717,7 +1734,7 @@ namespace DraleLio_3
         {
             try
             {
-                var request = WebRequest.Create("https://www.frameorders.example/appConn3/orderUploaded.php");
+                var request = WebRequest.Create(ServerUrl("https://www.frameorders.example/appConn3/orderUploaded.php"));
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 string json = "";

@@ -15,7 +15,7 @@ using Avalonia.Input;
 using Avalonia.Styling;
 using System.Net.Http;
 
-namespace DraleLio_3
+namespace ZalraFen
 {
     public partial class MainWindow : Window
     {
@@ -169,7 +169,7 @@ namespace DraleLio_3
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("https://www.frame-shop.example/appConn3/getMouldings.php");
+                var request = (HttpWebRequest)WebRequest.Create(Functions.ServerUrl("https://www.frame-shop.example/appConn3/getMouldings.php"));
 
                 request.ContentType = "application/json";
                 request.Method = "POST";
@@ -211,7 +211,7 @@ namespace DraleLio_3
                         System.Console.WriteLine("https://cdn.frame-shop.example/mouldings/" + moulding.mouldingTypeId + ".jpg");
                         using (var client = new HttpClient())
                         {
-                            var getImg = client.GetByteArrayAsync("https://cdn.frame-shop.example/mouldings/" + moulding.mouldingTypeId + ".jpg");
+                            var getImg = client.GetByteArrayAsync(Functions.ServerUrl("https://cdn.frame-shop.example/mouldings/" + moulding.mouldingTypeId + ".jpg"));
 
                             moulding.mouldingData = getImg.Result;
                         }
@@ -229,7 +229,7 @@ namespace DraleLio_3
         {
             try
             {
-                var request = (HttpWebRequest)WebRequest.Create("https://www.frame-shop.example/appConn3/loadPrices.php");
+                var request = (HttpWebRequest)WebRequest.Create(Functions.ServerUrl("https://www.frame-shop.example/appConn3/loadPrices.php"));
 
                 request.ContentType = "application/json";
                 request.Method = "POST";

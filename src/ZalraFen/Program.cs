@@ -78,6 +78,81 @@ namespace ZalraFen
         }
     }
 
+    public class PPCanvas
+    {
+        public Bitmap FinalImage { get; set; }
+        public int Key { get; set; }
+        public string Location { get; set; }
+        public decimal Width { get; set; }
+        public decimal Height { get; set; }
+        public int Depth { get; set; }
+        public int WrapType { get; set; }
+        public int MouldingIndex { get; set; }
+        public Boolean Sample { get; set; }
+        public double Zoom { get; set; }
+        public double OffsetX { get; set; }
+        public double OffsetY { get; set; }
+        public ImageMagick.MagickColor TopColour { get; set; }
+        public ImageMagick.MagickColor BottomColour { get; set; }
+        public ImageMagick.MagickColor MainColour { get; set; }
+        public int onlineId { get; set; }
+        public int uploaded { get; set; }
+    }
+
+    public class PPFrame
+    {
+        public Bitmap FinalImage { get; set; }
+        public int Key { get; set; }
+        public string Location { get; set; }
+        public decimal Width { get; set; }
+        public decimal Height { get; set; }
+        public decimal MatWidth { get; set; }
+        public int MouldingIndex { get; set; }
+        public int MatColourIndex { get; set; }
+        public int GlassType { get; set; }
+        public Boolean Floating { get; set; }
+        public Boolean Sample { get; set; }
+        public double Zoom { get; set; }
+        public double OffsetX { get; set; }
+        public double OffsetY { get; set; }
+        public int onlineId { get; set; }
+        public int uploaded { get; set; }
+    }
+
+    public class PPGlassless
+    {
+        public Bitmap FinalImage { get; set; }
+        public int Key { get; set; }
+        public string Location { get; set; }
+        public decimal Width { get; set; }
+        public decimal Height { get; set; }
+        public decimal Borderwidth { get; set; }
+        public int MouldingIndex { get; set; }
+        public int BorderColourIndex { get; set; }
+        public int PrintType { get; set; }
+        public int WireType { get; set; }
+        public Boolean Sample { get; set; }
+        public double Zoom { get; set; }
+        public double OffsetX { get; set; }
+        public double OffsetY { get; set; }
+        public int onlineId { get; set; }
+        public int uploaded { get; set; }
+    }
+
+    public class PPMultiOpening
+    {
+        public int Key { get; set; }
+        public string Location { get; set; }
+        public decimal XPos { get; set; }
+        public decimal YPos { get; set; }
+        public decimal Width { get; set; }
+        public decimal Height { get; set; }
+        public double Zoom { get; set; }
+        public double OffsetX { get; set; }
+        public double OffsetY { get; set; }
+        public int onlineId { get; set; }
+    }
+
     public class PPMulti
     {
         public Bitmap FinalImage { get; set; }

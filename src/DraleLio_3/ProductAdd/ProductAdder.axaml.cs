@@ -10,12 +10,12 @@ using Avalonia.Media;
 using Avalonia.Threading;
 using FluentIcons.Common;
 using MsBox.Avalonia;
-using MsBox.Avalonia.DTO;
+using MsBox.Avalonia.Dto;
 using MsBox.Avalonia.Models;
-using DraleLio_3.ProductAdd.Models;
-using static DraleLio_3.Functions;
+using ZalraFen.ProductAdd.Models;
+using static ZalraFen.Functions;
 
-namespace DraleLio_3.ProductAdd
+namespace ZalraFen.ProductAdd
 {
     public partial class ProductAdder : UserControl
     {

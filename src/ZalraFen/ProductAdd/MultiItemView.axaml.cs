@@ -5,11 +5,11 @@ namespace ZalraFen.ProductAdd
     public partial class MultiItemView : UserControl
     {
         /// <summary>
-        /// The compiled bindings require a MultiItemViewModel as DataContext.
+        /// The compiled bindings require a MultiItems entry as DataContext.
         /// </summary>
         public MultiItemView()
         {
-            // Loads the markup; passing true attaches dev tools in debug builds.
+            // Passing true (loadXaml) loads the markup.
             InitializeComponent(true);
         }
     }

@@ -21,11 +21,25 @@ namespace ZalraFen.ProductAdd
 {
     public partial class ProductAdder : UserControl
     {
+        internal ListBox CanvasListBox, FrameListBox, MultiListBox, GlasslessListBox, MountListBox;
+        internal Grid BottomSlider, BottomSliderMain, BottomSliderMulti, BottomSliderMount;
+        internal ComboBox BottomSliderMultiSize;
+        internal NumericUpDown BottomSliderMainWidth, BottomSliderMainHeight;
+        internal TextBox BottomSliderMountWidth, BottomSliderMountHeight, BottomSliderMountPrintWidth, BottomSliderMountPrintHeight;
+        internal TabItem Canvases, Frames, Multis, Glassless, Boxes, Mounts, Accessories;
+        internal Button CancelButton;
+
         /// <summary>
-        /// Builds the whole view in code; names are registered only after Content is set.
+        /// Loads ProductAdd.axaml (its item templates, the tab strip style with the units drop-down
+        /// and the logo), then builds the rest of the view in code in place of its empty MainTabs;
+        /// names are registered only after Content is set.
         /// </summary>
         private void InitializeComponent()
         {
+            InitializeComponent(true);
+            // The list boxes bind to this control's own lists
+            DataContext = this;
+
             Styles.Add(new Style(selector => selector.OfType<Grid>().Class("SliderUp"))
             {
                 Animations =
@@ -71,33 +85,13 @@ namespace ZalraFen.ProductAdd
                 }
             });
 
-            DataTemplates.Add(new FuncDataTemplate<CanvasHeader>((item, scope) => new TextBox()
-            {
-                Text = "",
-                FontWeight = FontWeight.Medium,
-                Watermark = "Test"
-            }));
-            DataTemplates.Add(new FuncDataTemplate<CanvasItems>((item, scope) => new TextBox()
-            {
-                Text = "",
-                FontWeight = FontWeight.Medium,
-                Watermark = "Test"
-            }));
-            DataTemplates.Add(new FuncDataTemplate<MultiItems>((item, scope) => new TextBox()
-            {
-                Text = "",
-                FontWeight = FontWeight.Medium,
-                Watermark = "Test"
-            }));
-            DataTemplates.Add(new FuncDataTemplate<MountItems>((item, scope) => new TextBox()
-            {
-                Text = "",
-                FontWeight = FontWeight.Medium,
-                Watermark = "Test"
-            }));
+            DataTemplates.Add(new FuncDataTemplate<CanvasHeader>((item, scope) => new CanvasHeaderView()));
+            DataTemplates.Add(new FuncDataTemplate<CanvasItems>((item, scope) => new CanvasItemView()));
+            DataTemplates.Add(new FuncDataTemplate<MultiItems>((item, scope) => new MultiItemView()));
+            DataTemplates.Add(new FuncDataTemplate<MountItems>((item, scope) => new CanvasItemView()));
 
             //The list box for canvas mode
-            var canvasListBox = new ListBox()
+            var canvasListBox = CanvasListBox = new ListBox()
             {
                 Name = "CanvasListBox",
                 Background = Brushes.Transparent,
@@ -139,7 +133,7 @@ namespace ZalraFen.ProductAdd
             canvasListBox.AddHandler(SelectingItemsControl.SelectionChangedEvent, CanvasListBox_OnSelectionChanged);
 
             //The list box for frame mode
-            var frameListBox = new ListBox()
+            var frameListBox = FrameListBox = new ListBox()
             {
                 Name = "FrameListBox",
                 Background = Brushes.Transparent,
@@ -181,7 +175,7 @@ namespace ZalraFen.ProductAdd
             frameListBox.AddHandler(SelectingItemsControl.SelectionChangedEvent, FrameListBox_OnSelectionChanged);
 
             //The list box for multi mode
-            var multiListBox = new ListBox()
+            var multiListBox = MultiListBox = new ListBox()
             {
                 Name = "MultiListBox",
                 Background = Brushes.Transparent,
@@ -223,7 +217,7 @@ namespace ZalraFen.ProductAdd
             multiListBox.AddHandler(SelectingItemsControl.SelectionChangedEvent, MultiListBox_OnSelectionChanged);
 
             //The list box for glassless mode
-            var glasslessListBox = new ListBox()
+            var glasslessListBox = GlasslessListBox = new ListBox()
             {
                 Name = "GlasslessListBox",
                 Background = Brushes.Transparent,
@@ -265,7 +259,7 @@ namespace ZalraFen.ProductAdd
             glasslessListBox.AddHandler(SelectingItemsControl.SelectionChangedEvent, GlasslessListBox_OnSelectionChanged);
 
             //The list box for mount mode
-            var mountListBox = new ListBox()
+            var mountListBox = MountListBox = new ListBox()
             {
                 Name = "MountListBox",
                 Background = Brushes.Transparent,
@@ -308,7 +302,7 @@ namespace ZalraFen.ProductAdd
 
             //The main tabs that contain the lists for each frame and canvas
             //Most Important Thing In The Entire Window
-            var mainTabs = new TabControl()
+            var mainTabs = MainTabs = new TabControl()
             {
                 //Design
                 FontFamily = (FontFamily)Application.Current.Resources["MainFont"],
@@ -317,12 +311,6 @@ namespace ZalraFen.ProductAdd
                 HorizontalAlignment = HorizontalAlignment.Stretch,
                 Padding = new Thickness(0, 0, 0, 0),
                 BorderThickness = new Thickness(0, 0, 0, 0),
-                //Template
-                Template = new FuncControlTemplate<TabControl>((tabControl, scope) => new ContentPresenter()
-                {
-                    [!ContentPresenter.ContentProperty] = new Binding("TabItems"),
-                    [!ContentPresenter.ContentTemplateProperty] = new Binding("TabItemTemplate"),
-                }),
                 //Styling
                 Styles =
                 {
@@ -524,7 +512,7 @@ namespace ZalraFen.ProductAdd
             mainTabs.AddHandler(SelectingItemsControl.SelectionChangedEvent, MainTabs_OnSelectionChanged);
 
             //The bottom sliders that changes based on thw mode
-            var bottomSlider = new Grid()
+            var bottomSlider = BottomSlider = new Grid()
             {
                 Name = "BottomSlider",
                 Height = 40,
@@ -932,7 +920,7 @@ namespace ZalraFen.ProductAdd
             chooseButton.AddHandler(Button.ClickEvent, ChooseButton_OnClick);
 
             //Cancel Button
-            var cancelButton = new Button()
+            var cancelButton = CancelButton = new Button()
             {
                 Name = "CancelButton",
                 IsVisible = false,
@@ -964,6 +952,25 @@ namespace ZalraFen.ProductAdd
             RegisterNames(this, nameScope);
             NameScope.SetNameScope(this, nameScope);
             nameScope.Complete();
+
+            // The named controls built inside the tree, found the way the generated InitializeComponent finds the axaml's
+            BottomSliderMain = nameScope.Find<Grid>("BottomSliderMain");
+            BottomSliderMulti = nameScope.Find<Grid>("BottomSliderMulti");
+            BottomSliderMount = nameScope.Find<Grid>("BottomSliderMount");
+            BottomSliderMultiSize = nameScope.Find<ComboBox>("BottomSliderMultiSize");
+            BottomSliderMainWidth = nameScope.Find<NumericUpDown>("BottomSliderMainWidth");
+            BottomSliderMainHeight = nameScope.Find<NumericUpDown>("BottomSliderMainHeight");
+            BottomSliderMountWidth = nameScope.Find<TextBox>("BottomSliderMountWidth");
+            BottomSliderMountHeight = nameScope.Find<TextBox>("BottomSliderMountHeight");
+            BottomSliderMountPrintWidth = nameScope.Find<TextBox>("BottomSliderMountPrintWidth");
+            BottomSliderMountPrintHeight = nameScope.Find<TextBox>("BottomSliderMountPrintHeight");
+            Canvases = nameScope.Find<TabItem>("Canvases");
+            Frames = nameScope.Find<TabItem>("Frames");
+            Multis = nameScope.Find<TabItem>("Multis");
+            Glassless = nameScope.Find<TabItem>("Glassless");
+            Boxes = nameScope.Find<TabItem>("Boxes");
+            Mounts = nameScope.Find<TabItem>("Mounts");
+            Accessories = nameScope.Find<TabItem>("Accessories");
         }
 
         /// <summary>

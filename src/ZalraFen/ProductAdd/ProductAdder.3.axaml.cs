@@ -8,8 +8,6 @@ using Avalonia.Controls.Templates;
 using Avalonia.Layout;
 using Avalonia.Markup.Xaml;
 using Avalonia.Media;
-using static ZalraFen.App;
-using static ZalraFen.ProductAdd.Util;
 using System;
 using System.ComponentModel;
 
@@ -32,34 +30,6 @@ public partial class ProductAdder : UserControl
     }
 }
 
-
-/// <summary>
-/// This is a class to hold the main canvas out data. This acts like a list header allowing
-/// titles to be displayed over a set of canvas items
-/// </summary>
-internal class CanvasHeader
-{
-    /// <summary>
-    /// Create a list header to place on the main canvas
-    /// </summary>
-    /// <param name="main">The main text to use</param>
-    /// <param name="sub">The subtext to use</param>
-    public CanvasHeader(string main, string sub)
-    {
-        MainText = main;
-        SubText = sub;
-    }
-
-    /// <summary>
-    /// The main text to place on the canvas items
-    /// </summary>
-    public string MainText { get; set; }
-
-    /// <summary>
-    /// The subtext to place on the canvas items
-    /// </summary>
-    public string SubText { get; set; }
-}
 
 /// <summary>
 /// This is a class to hold the item data for the list boxes. It is used to

@@ -6,10 +6,6 @@ using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using ZalraFen.ProductAdd.Models;
-using ZalraFen.ProductCreator;
-using ZalraFen.ProductEdit.Models.PriceModels;
-using ZalraFen.ProductEdit.Models.ReportModels;
-using ZalraFen.ProductEdit.Models.ReportModels.CanvasOrderModels;
 
 namespace ZalraFen.ProductAdd;
 

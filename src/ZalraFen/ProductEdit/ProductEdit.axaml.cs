@@ -1,6 +1,7 @@
 using Avalonia.Controls;
 using System;
 using System.IO;
+using System.Linq;
 using System.Threading.Tasks;
 using Avalonia;
 using Avalonia.Controls.Primitives;
@@ -64,7 +65,7 @@ public partial class ProductEditor : UserControl
         int mI = Variables.MultiList[CurrentIndex].MouldingIndex;
         int mC = Variables.MultiList[CurrentIndex].MatColourIndex;
         int glass = Variables.MultiList[CurrentIndex].GlassType;
-        int float1 = Variables.MultiList[CurrentIndex].Floating;
+        bool float1 = Variables.MultiList[CurrentIndex].Floating;
         bool sample = Variables.MultiList[CurrentIndex].Sample;
         TextOverlay.IsVisible = false;
         var selectedMoulding = Variables.MouldingList[mI];
@@ -299,6 +300,37 @@ public partial class ProductEditor : UserControl
                 Dispatcher.UIThread.Invoke(() => FunctionalityButtons(Variables.MultiList[CurrentIndex].Openings)));
             // The returned text carries no result. Callers only await completion.
             return "nothing";
+        }
+    }
+
+    /// <summary>
+    /// Rebuilds the buttons over the multi openings: each opening without a photo gets a button in
+    /// its centre that opens the file picker for that opening. A button is removed with its
+    /// opening's overlay.
+    /// </summary>
+    private void FunctionalityButtons(PPMultiOpening[] openings)
+    {
+        foreach (Button old in editGrid.Children.OfType<Button>().ToList())
+        {
+            editGrid.Children.Remove(old);
+        }
+
+        foreach (PPMultiOpening opening in openings)
+        {
+            ZoomBorder overlay = overlayList.Find(x => x.Tag.ToString() == opening.Key.ToString());
+            // The overlays may already be gone when this runs after another item was opened.
+            if (overlay == null || File.Exists(opening.Location))
+            {
+                continue;
+            }
+
+            var centre = new Point(Canvas.GetLeft(overlay) + overlay.Width / 2, Canvas.GetTop(overlay) + overlay.Height / 2);
+            var button = new Button { Content = "Choose photo", Width = 120, Height = 32, HorizontalContentAlignment = HorizontalAlignment.Center };
+            button.Click += (s, e) => fileDialog(centre, overlay);
+            overlay.DetachedFromVisualTree += (s, e) => editGrid.Children.Remove(button);
+            Canvas.SetLeft(button, centre.X - button.Width / 2);
+            Canvas.SetTop(button, centre.Y - button.Height / 2);
+            editGrid.Children.Add(button);
         }
     }
 }

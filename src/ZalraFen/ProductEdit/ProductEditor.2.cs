@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Threading.Tasks;
-using Dialog;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -12,19 +11,7 @@ using Avalonia.Media.Imaging;
 using Avalonia.Media.Immutable;
 using Avalonia.Platform;
 using ImageMagick;
-using ProductPlace.Payments.MyPayments;
-using ZalraFen.ProductCreate;
-using Era.PPSync;
-using ZalraFen.Checkout;
-using ZalraFen.ImageCreator;
-using ZalraFen.Products;
-using Era.WorkScheduler;
-using Dialog.OpenSaveDialog;
 using FluentIcons.Common;
-using ZalraFen.Orders;
-using ZalraFen.Quotes;
-using ZalraFen.Sync;
-using AWSCLASS;
 
 namespace ZalraFen.ProductEdit;
 
@@ -178,9 +165,9 @@ public partial class ProductEditor
     }
     
     /// <summary>
-    /// Fills the framed-print panel from FrameList[CurrentIndex]. This includes the muntin
-    /// bar-width list, mount widths, options and preview offsets; reset also overwrites the stored
-    /// offsets and zoom.
+    /// Fills the framed-print panel from FrameList[CurrentIndex] and draws the preview with
+    /// UpdateFrameImage. Glassless items and framed canvases only get the preview; reset reloads
+    /// the picture.
     /// </summary>
     public async Task<string> setupFrame(bool reset = false)
     {
@@ -190,54 +177,18 @@ public partial class ProductEditor
         }
 
         overlayList.Clear();
+
+        // Glassless items and framed canvases use only the preview; the panel below is the frame's.
+        if (currentLeftMenu != "LeftMenuFrames")
+        {
+            await UpdateFrameImage(reset);
+            return "Ok";
+        }
         
 
-        var muntinMouldingWidthTxt = "";
 
-        getMouldingTypes(rightFrameMouldingDrop,true);
+        getMouldingTypes(rightFrameMouldingDrop);
         
-
-        // Muntin width fields are editable only for the "ID Wood" manufacturer. For any other
-        // manufacturer they are disabled, show "N/A", and the spacer takes their place.
-        if (Variables.MouldingList[Variables.FrameList[CurrentIndex].MouldingIndex].mouldingManufacturer != "ID Wood")
-        {
-            rightFrameMuntinWidth.IsEnabled = false;
-            rightFrameInnerMuntinWidth.IsEnabled = false;
-            rightFrameBottomOuterMuntinWidth.IsEnabled = false;
-            rightFrameBottomInnerMuntinWidth.IsEnabled = false;
-            rightFrameMuntinWidth.Text = "N/A";
-            rightFrameInnerMuntinWidth.Text = "N/A";
-            rightFrameBottomOuterMuntinWidth.Text = "N/A";
-            rightFrameBottomInnerMuntinWidth.Text = "N/A";
-            rightFrameInnerMuntinTypeDrop.IsEnabled = false;
-            rightFrameBottomMuntinTypeDrop.IsEnabled = false;
-            rightFrameSpacer.IsVisible = true;
-        }
-        else
-        {
-            rightFrameMuntinWidth.IsEnabled = true;
-            rightFrameInnerMuntinWidth.IsEnabled = true;
-            rightFrameBottomOuterMuntinWidth.IsEnabled = true;
-            rightFrameBottomInnerMuntinWidth.IsEnabled = true;
-            
-            rightFrameInnerMuntinTypeDrop.IsEnabled = true;
-            rightFrameBottomMuntinTypeDrop.IsEnabled = true;
-            rightFrameSpacer.IsVisible = false;
-
-            // Single throws unless exactly one labour entry has a conversion equal to this
-            // moulding type. Every ID Wood moulding type therefore needs one matching entry.
-            muntinMouldingWidthTxt =
-                Variables.Labourlist.Single(x => x.conversion == Variables.MouldingList[
-                    Variables.FrameList[CurrentIndex].MouldingIndex]
-                    .mouldingTypeId).itemname;
-
-
-
-            // Only the numeric part of the item name should remain for the parse below. If the
-            // text still does not parse, TryParse leaves 0 and the list runs from -50 to 50.
-            muntinMouldingWidthTxt = muntinMouldingWidthTxt.Replace("Muntins ", "");
-            muntinMouldingWidthTxt = muntinMouldingWidthTxt.Replace("W/M", "");
-        }
 
         rightFrame.IsVisible = true;
         
@@ -248,149 +199,17 @@ public partial class ProductEditor
         var tempFrameWidth = Variables.FrameList[CurrentIndex].Width.ToString();
         var tempFrameHeight = Variables.FrameList[CurrentIndex].Height.ToString();
 
-        var tBarV = Variables.FrameList[CurrentIndex].barVWidth.ToString();
-        var tBarH = Variables.FrameList[CurrentIndex].barHWidth.ToString();
         var tempMountWidth = Variables.FrameList[CurrentIndex].MatWidth.ToString();
 
-        var mountTopWidth = Variables.FrameList[CurrentIndex].MatTopWidth.ToString();
-        var mountBottomWidth = Variables.FrameList[CurrentIndex].MatBottomWidth.ToString();
-        var mountLeftWidth = Variables.FrameList[CurrentIndex].MatLeftWidth.ToString();
-        var mountRightWidth = Variables.FrameList[CurrentIndex].MatRightWidth.ToString();
-
-        var tempRaisedWidth = Variables.FrameList[CurrentIndex].RaisedWidth.ToString();
 
         if (Variables.InInches)
         {
-            tempFrameWidth = (Variables.FrameList[CurrentIndex].Width / 2.54).ToString("0.##");
-            tempFrameHeight = (Variables.FrameList[CurrentIndex].Height / 2.54).ToString("0.##");
+            tempFrameWidth = (Variables.FrameList[CurrentIndex].Width / 2.54m).ToString("0.##");
+            tempFrameHeight = (Variables.FrameList[CurrentIndex].Height / 2.54m).ToString("0.##");
 
 
-            tempMountWidth = (Variables.FrameList[CurrentIndex].MatWidth / 2.54).ToString("0.##");
+            tempMountWidth = (Variables.FrameList[CurrentIndex].MatWidth / 2.54m).ToString("0.##");
 
-            mountTopWidth = (Variables.FrameList[CurrentIndex].MatTopWidth / 2.54).ToString("0.##");
-            mountBottomWidth = (Variables.FrameList[CurrentIndex].MatBottomWidth / 2.54).ToString("0.##");
-            mountLeftWidth = (Variables.FrameList[CurrentIndex].MatLeftWidth / 2.54).ToString("0.##");
-            mountRightWidth = (Variables.FrameList[CurrentIndex].MatRightWidth / 2.54).ToString("0.##");
-
-            tempRaisedWidth = (Variables.FrameList[CurrentIndex].RaisedWidth / 2.54).ToString("0.##");
-        }
-        
-        // The list is rebuilt on every call, so entries from the previous product's moulding never
-        // remain.
-        BarWidthList.Clear();
-        
-        if (muntinMouldingWidthTxt != "")
-        {
-            // The first entry is a placeholder whose value 999999 also means "no bar width" in the
-            // stored widths below.
-            BarWidthList.Add(new BarWidthSelector
-            {
-                text = "Bar Width",
-                value = "999999"
-            });
-            // The parsed value is the centre of a range of plus or minus 50 in steps of 1. A
-            // centre of 100 gives 50..150, which is 101 entries after the placeholder.
-            double.TryParse(muntinMouldingWidthTxt, out var muntinDoubleValue);
-
-            var muntinInt = Convert.ToInt32(muntinDoubleValue);
-            var start = muntinInt - 50;
-            var end = muntinInt + 50;
-            for (var i = start; i <= end; i++)
-            {
-                // Only every fifth entry gets a visible number; the rest show blank columns. This
-                // keeps the long list readable.
-                var isMetric = i % 5 == 0;
-
-                var metricDisplay = isMetric ? i.ToString("0") : "";
-                
-                
-                var displayTxt = metricDisplay;
-                
-                if (Variables.InInches)
-                {
-                    // Inch text is taken from the millimetre value: 100 / 25.4 = 3.937.
-                    // MmToFraction supplies the fractional-inch columns.
-                    var inchesVal = ((double)i / 25.4).ToString("0.###");
-                    var inchesDisplay = isMetric ? inchesVal : "";
-                    var converted = MmToFraction(i);
-                    var fractionDisplay = isMetric ? converted.inch : "";
-                    
-                    
-                    
-                    displayTxt = $"{metricDisplay} - {inchesDisplay} - {fractionDisplay} - {converted.fraction}";
-                }
-
-
-                BarWidthList.Add(new BarWidthSelector
-                {
-                    text = displayTxt,
-                    value = i.ToString()
-                });
-            }
-        }
-        else
-        {
-            BarWidthList.Add(new BarWidthSelector
-            {
-                text = "Bar Width",
-                value = "999999",
-                minWidth = 0,
-                maxWidth = 0
-            });
-        }
-
-        var selectedBarIndex = 0;
-        var selectedBarLeftIndex = 0;
-        var selectedBarRightIndex = 0;
-        
-
-        if (Variables.MouldingList[Variables.FrameList[CurrentIndex].MouldingIndex].mouldingManufacturer != "ID Wood")
-        {
-            // Stored bar widths are multiplied by 10 to match the list values: 1.2 becomes 12.
-            // Convert.ToInt32 rounds halves to even, so 1.25 becomes 12. If nothing matches, the
-            // index stays -1 and the drop shows no selection.
-            if (Variables.FrameList[CurrentIndex].barVWidth != 999999)
-            {
-                var index = -1;
-                foreach (var item in BarWidthList)
-                {
-                    var temp = Convert.ToInt32(Variables.FrameList[CurrentIndex].barVWidth * 10);
-                    
-                    if (temp == decimal.Parse(item.value))
-                    {
-                        index = BarWidthList.IndexOf(item);
-                        break;
-                    }
-                }
-
-                // A SelectedIndex of -1 leaves the bar drop empty rather than on the placeholder.
-                rightFrameBarV.SelectedIndex = index;
-            }
-            else
-            {
-                rightFrameBarV.SelectedIndex = 0;
-            }
-            
-            if (Variables.FrameList[CurrentIndex].barHWidth != 999999)
-            {
-                var index = -1;
-
-                foreach (var item in BarWidthList)
-                {
-                    var temp = Convert.ToInt32(Variables.FrameList[CurrentIndex].barHWidth * 10);
-                    if (temp == decimal.Parse(item.value))
-                    {
-                        index = BarWidthList.IndexOf(item);
-                        break;
-                    }
-                }
-
-                rightFrameBarH.SelectedIndex = index;
-            }
-            else
-            {
-                rightFrameBarH.SelectedIndex = 0;
-            }
         }
 
         int selectedFrameIndex = 0;
@@ -400,28 +219,6 @@ public partial class ProductEditor
         bool hasSample = false;
 
 
-        double offsetX = 50;
-        double offsetY = 50;
-        double zoom = 0.5;
-
-        // On reset, the stored product gets OffsetX/OffsetY 1 and Zoom 50, while the panel below
-        // receives 50, 50 and 100. Without reset, the panel shows the stored values unchanged.
-        if (reset)
-        {
-            Variables.FrameList[CurrentIndex].OffsetX = 1;
-            Variables.FrameList[CurrentIndex].OffsetY = 1;
-            Variables.FrameList[CurrentIndex].Zoom = 50;
-
-            offsetX = 50;
-            offsetY = 50;
-            zoom = 100;
-        }
-        else
-        {
-            offsetX = Variables.FrameList[CurrentIndex].OffsetX;
-            offsetY = Variables.FrameList[CurrentIndex].OffsetY;
-            zoom = Variables.FrameList[CurrentIndex].Zoom;
-        }
 
         selectedFrameIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
         selectedMatColourIndex = Variables.FrameList[CurrentIndex].MatColourIndex;
@@ -447,18 +244,10 @@ public partial class ProductEditor
         rightFrameWidth.Text = tempFrameWidth;
         rightFrameHeight.Text = tempFrameHeight;
         
-        rightFrameBarVWidth.Text = tBarV;
-        rightFrameBarHWidth.Text = tBarH;
         
         
         rightFrameMatWidth.Text = tempMountWidth;
 
-        rightTopMatWidth.Text = mountTopWidth;
-        rightBotMatWidth.Text = mountBottomWidth;
-        rightLeftMatWidth.Text = mountLeftWidth;
-        rightRightMatWidth.Text = mountRightWidth;
-        
-        rightFrameRaisedWidth.Text = tempRaisedWidth;
 
         // Handlers are detached while these values are set from the stored product. Otherwise the
         // programmatic change would run the edit handlers, as if the user had made the choice.
@@ -471,19 +260,7 @@ public partial class ProductEditor
         rightFrameMouldingDrop.SelectionChanged += RightFrameMouldingDrop_OnSelectionChanged;
         rightFrameMatColourDrop.SelectionChanged += RightFrameMatColourDrop_OnSelectionChanged;
 
-        rightFrameBarColourDrop.SelectionChanged -= rightFrameBarColourDrop_OnSelectionChanged;
-        rightFrameBarColourDrop.SelectedIndex = Variables.FrameList[CurrentIndex].BarColourIndex;
-        rightFrameBarColourDrop.SelectionChanged += rightFrameBarColourDrop_OnSelectionChanged;
-
-        rightFrameInnerMuntinTypeDrop.SelectionChanged -= rightFrameInnerMuntinTypeDrop_OnSelectionChanged;
-        rightFrameInnerMuntinTypeDrop.SelectedIndex = Variables.FrameList[CurrentIndex].MuntinInnerType;
-        rightFrameInnerMuntinTypeDrop.SelectionChanged += rightFrameInnerMuntinTypeDrop_OnSelectionChanged;
         
-        rightFrameBottomMuntinTypeDrop.SelectionChanged -= rightFrameBottomMuntinTypeDrop_OnSelectionChanged;
-        rightFrameBottomMuntinTypeDrop.SelectedIndex = Variables.FrameList[CurrentIndex].MuntinBottomType;
-        rightFrameBottomMuntinTypeDrop.SelectionChanged += rightFrameBottomMuntinTypeDrop_OnSelectionChanged;
-        
-        rightFrameMeasurementDrop.SelectionChanged -= RightFrameMeasurementDrop_OnSelectionChanged;
         
         if (Variables.InInches)
         {
@@ -494,14 +271,11 @@ public partial class ProductEditor
             rightFrameMeasurementDrop.SelectedIndex = 0;
         }
         
-        rightFrameMeasurementDrop.SelectionChanged += RightFrameMeasurementDrop_OnSelectionChanged;
         
         rightFrameGlassStandard.IsCheckedChanged -= rightFrameStandardGlassRadioChecked;
         rightFrameGlassPremium.IsCheckedChanged -= rightFramePremiumGlassRadioChecked;
         rightFrameFloating.IsCheckedChanged -= RightFrameFloatingRadioChecked;
         rightFrameSample.IsCheckedChanged -= RightFrameSampleRadioChecked;
-        rightFrameFrontOfBoard.IsCheckedChanged -= rightFrameFrontOfBoardRadioChecked;
-        rightFrameMirror.IsCheckedChanged -= rightFrameMirorRadioChecked;
         
         
         
@@ -533,54 +307,15 @@ public partial class ProductEditor
         rightFrameGlassPremium.IsCheckedChanged += rightFramePremiumGlassRadioChecked;
         rightFrameFloating.IsCheckedChanged += RightFrameFloatingRadioChecked;
         rightFrameSample.IsCheckedChanged += RightFrameSampleRadioChecked;
-        rightFrameFrontOfBoard.IsCheckedChanged += rightFrameFrontOfBoardRadioChecked;
-        rightFrameMirror.IsCheckedChanged += rightFrameMirorRadioChecked;
 
-        rightFrameMatType.SelectionChanged -= rightFrameMatTypeChanged;
         
-        // Mount type is stored as the zero-based drop index and is set without raising
-        // rightFrameMatTypeChanged.
-        rightFrameMatType.SelectedIndex = Variables.FrameList[CurrentIndex].MatType;
-        
-        rightFrameMatType.SelectionChanged += rightFrameMatTypeChanged;       
-        OffsetsPanel.offSetX = offsetX;
-        OffsetsPanel.offSetY = offsetY;
-        OffsetsPanel.zoom = zoom;
-        // The zoom border is reset only after the offsets panel holds the new offset and zoom
-        // values.
-        ClickNav.ResetZoomBorder();
-
-
-
-        // The fittings item and its button are shown when a hanger or a stand exists, which is a
-        // flag value of 1. Each kind of fitting is then copied separately.
-        if (FrameList[CurrentIndex].hangExist == 1 || FrameList[CurrentIndex].standExist == 1)
-        {
-            singleAssItem.IsVisible = true;
-            rightProductAssButton.IsVisible = true;
-        }
-        else
-        {
-            singleAssItem.IsVisible = false;
-            rightProductAssButton.IsVisible = false;
-        }
-
-        if (FrameList[CurrentIndex].hangExist  == 1)
-        {
-            singleAssItem.CopyFittings("hanging", "Hanging/Standing", "Hangers");
-        }
-
-        if (FrameList[CurrentIndex].standExist == 1)
-        {
-            singleAssItem.CopyFittings("stand", "Hanging/Standing", "Stands");
-        }
-        
+        await UpdateFrameImage(reset);
         return "Ok";
     }
 
     /// <summary>
-    /// Fills the framed-print panel with sizes, moulding, mount colour and options only. It leaves
-    /// out bar widths, mount sides and fittings, which setupFrame handles.
+    /// Fills the framed-print panel with sizes, moulding, mount colour and options only. It draws
+    /// no preview, which setupFrame does.
     /// </summary>
     private void setupFrameRight()
     {
@@ -811,8 +546,8 @@ public partial class ProductEditor
     }
 
     /// <summary>
-    /// Builds one ZoomBorder per opening and then fills the multi-opening panel. On reset with
-    /// multi type 0 or 1, it also selects that type in the type drop and awaits checkMulti.
+    /// Builds one ZoomBorder per opening, fills the multi-opening panel, then draws the preview
+    /// with MultiFramePreview.
     /// </summary>
     public async Task<string> setupMulti(bool reset = false)
     {
@@ -865,11 +600,6 @@ public partial class ProductEditor
         var sample = Variables.MultiList[CurrentIndex].Sample;
 
 
-        var rawMuntinVSpace = Variables.MultiList[CurrentIndex].MuntinVerticalSpacing;
-        var rawMuntinHSpace = Variables.MultiList[CurrentIndex].MuntinHorizontalSpacing;
-        var offsetX = Variables.MultiList[CurrentIndex].OffsetX;
-        var offsetY = Variables.MultiList[CurrentIndex].OffsetY;
-        var zoom = Variables.MultiList[CurrentIndex].Zoom;
 
         rightMulti.IsVisible = true;
         getMouldingTypes(rightMultiMouldingDrop);
@@ -947,88 +677,8 @@ public partial class ProductEditor
         rightMultiFloating.IsCheckedChanged += RightMultiFloatingRadioChecked;
         rightMultiSample.IsCheckedChanged += RightMultiSampleRadioChecked;
         
-        // Both type handlers are detached around setting the mount type. The type drop stays
-        // detached until the reset branch has selected its item, so that selection does not raise
-        // rightMultiTypeChanged.
-        rightMultiTypeDrop.SelectionChanged -= rightMultiTypeChanged;
-        rightMultiMatType.SelectionChanged -= rightMultiMatTypeChanged;
-
-        rightMultiMatType.SelectedIndex = Variables.MultiList[CurrentIndex].MatType;
         
-        rightMultiMatType.SelectionChanged += rightMultiMatTypeChanged;
-        rightMultiTypeDrop.SelectionChanged += rightMultiTypeChanged;
-
-        // The single-image preview is cleared because multi-opening products draw into the
-        // per-opening borders instead.
-        FrameImage.Source = null;
-        
-        if (reset)
-        {
-            switch (Variables.MultiList[CurrentIndex].MultiType)
-            {
-                // Only types 0 and 1 are matched against the drop items and rechecked. Other types
-                // just redraw the type image.
-                case 0 or 1:
-                    foreach (object o in rightMultiTypeDrop.Items)
-                    {
-                        if (o is MultiTypes type)
-                        {
-                            if (type.type == Variables.MultiList[CurrentIndex].MultiType)
-                            {
-                                rightMultiTypeDrop.SelectedItem = type;
-                                MultiTypeImage(Variables.MultiList[CurrentIndex].MultiType);
-                                
-                                await checkMulti(type);
-                                break;
-                            }
-                        }
-                    }
-                    
-                    break;
-                default:
-                    MultiTypeImage(Variables.MultiList[CurrentIndex].MultiType);
-                    break;
-            }
-        }
-        else
-        {
-            MultiTypeImage(Variables.MultiList[CurrentIndex].MultiType);
-        }
-
-        OffsetsPanel.offSetX = offsetX;
-        OffsetsPanel.offSetY = offsetY;
-        OffsetsPanel.zoom = zoom;
-        // Muntin spacings are passed on without unit conversion.
-        OffsetsPanel.muntinHorizontalSpacing = rawMuntinHSpace;
-        OffsetsPanel.muntinVerticalSpacing = rawMuntinVSpace;
-        
-        
-        
-        ClickNav.ResetZoomBorder();
-
-
-        if (Variables.MultiList[CurrentIndex].hangExist == 1 || Variables.MultiList[CurrentIndex].standExist == 1)
-        {
-            multiAssItem.IsVisible = true;
-            rightProductAssButton.IsVisible = true;
-            
-        }
-        else
-        {
-            multiAssItem.IsVisible = false;
-            rightProductAssButton.IsVisible = false;
-        }
-
-        if (Variables.MultiList[CurrentIndex].hangExist == 1)
-        {
-            multiAssItem.CopyFittings("hanging" ,"Hanging/Standing", "Hangers");
-        }
-
-        if (Variables.MultiList[CurrentIndex].standExist == 1)
-        {
-            multiAssItem.CopyFittings("stand" ,"Hanging/Standing", "Stands");
-        }
-        
+        await MultiFramePreview(reset);
         return "OK";
     }
     /// <summary>

@@ -9,7 +9,6 @@ using ImageMagick;
 using Avalonia.Input;
 using Avalonia.Layout;
 using Avalonia.Media.Imaging;
-using HarfBuzzSharp;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
 using System.Net.Http;
@@ -410,7 +409,7 @@ namespace ZalraFen.ProductEdit
 
                         // An alpha channel is needed so the corner triangles can become
                         // transparent.
-                        tempImage2.Alpha(ImageMagick.AlphaOption.Set);
+                        tempImage2.Alpha(ImageMagick.AlphaAction.Set);
                         // Cut to the full outer width (two mouldings + two mats + image) and one
                         // moulding deep.
                         tempImage2.Crop((uint)(frameMouldingWidthPixels * 2 + frameMatWidthPixels * 2 + frameWidthPixels), (uint)(frameMouldingWidthPixels));

@@ -21,7 +21,6 @@ using Avalonia.VisualTree;
 using FluentIcons.Avalonia;
 using ImageMagick;
 using ZalraFen.ProductAdd;
-using ZalraFen.BasketOrders;
 
 namespace ZalraFen.ProductEdit;
 
@@ -304,13 +303,13 @@ public partial class ProductEditor : UserControl
         private void LeftMenuSelect(DockPanel dp)
         {
             // Hover and selected highlight colours are looked up per theme variant.
-            TryFindResource("Level3Brush", ActualThemeVariant, out object brush);
+            this.TryFindResource("Level3Brush", ActualThemeVariant, out object brush);
             dp.Background = Avalonia.Media.SolidColorBrush.Parse(brush.ToString());
 
             // The menu entry's first child must be its Label, and its last child is the marker
             // shown for the active entry.
             Label textBlock = dp.Children.First() as Label;
-            TryFindResource("ForegroundBrush", ActualThemeVariant, out object brush2);
+            this.TryFindResource("ForegroundBrush", ActualThemeVariant, out object brush2);
             textBlock.Foreground = Avalonia.Media.SolidColorBrush.Parse(brush2.ToString());
             
             dp.Children.Last().IsVisible = true;
@@ -318,12 +317,12 @@ public partial class ProductEditor : UserControl
         
         private void LeftMenuDeselect(DockPanel dp)
         {
-            if (TryFindResource("Level2Brush", ActualThemeVariant, out object brush)) {
+            if (this.TryFindResource("Level2Brush", ActualThemeVariant, out object brush)) {
                 dp.Background = Avalonia.Media.SolidColorBrush.Parse(brush.ToString());
             }
 
             Label textBlock = dp.Children.First() as Label;
-            if (TryFindResource("Level5Brush", ActualThemeVariant, out object brush2)) {
+            if (this.TryFindResource("Level5Brush", ActualThemeVariant, out object brush2)) {
                 textBlock.Foreground = Avalonia.Media.SolidColorBrush.Parse(brush2.ToString());
             }
 

@@ -5,7 +5,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
-using ZalraFen.Services;
 using MsBox.Avalonia.Enums;
 using ZalraFen.ProductAdd;
 using ZalraFen.ShoppingCart;

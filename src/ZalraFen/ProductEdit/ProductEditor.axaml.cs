@@ -4,7 +4,6 @@ using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Media;
 using Avalonia.Media.Imaging;
-using ZalraFen.General;
 
 namespace ZalraFen.ProductEdit;
 

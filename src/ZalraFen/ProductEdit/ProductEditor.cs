@@ -11,12 +11,10 @@ using Avalonia.Markup.Xaml;
 using Avalonia.Media;
 using Avalonia.Platform.Storage;
 using Avalonia.Threading;
-using Edit_Stickers;
 using ImageMagick;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
 using ZalraFen.ProductEdit;
-using Product_Place.ProductPosting;
 
 namespace ZalraFen.ProductEdit;
 
@@ -49,6 +47,11 @@ public partial class ProductEditor : UserControl
     public ProductEditor()
     {
         InitializeComponent();
+        // The tab headers, the mount list's item template and the two items panels are built in code.
+        ProductTabs.ItemTemplate = RemovableItemTemplate;
+        ProductTabs.ItemsPanel = SingleRowItemsPanel;
+        MountListBox.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<MountItem>((item, scope) => (Control)XamlClosure_5.Build_4(null!));
+        MountListBox.ItemsPanel = CentredWrapItemsPanel;
         Variables.ProductEdit = this;
         // The first product list that has items picks the starting menu. If every list is empty,
         // the field initializer value "LeftMenuCanvases" stays.

@@ -1,6 +1,5 @@
 using System;
 using System.Threading.Tasks;
-using ZalraFen.ProductGallery;
 using Avalonia.Controls;
 using Avalonia.Interactivity;
 using Avalonia.Markup.Xaml;
@@ -129,7 +128,7 @@ namespace ZalraFen.ProductEdit
             var size = 20.0;
             var icon = new FluentIcons.Avalonia.SymbolIcon
             {
-                Symbol = FluentIcons.Common.Symbol.EyeDropper,
+                Symbol = FluentIcons.Common.Symbol.Eyedropper,
                 FontSize = size,
                 Foreground = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Colors.White, 1)
             };

@@ -141,7 +141,7 @@ public partial class AddressPopup : UserControl
     private async void getSuburbs(string postcode)
     {
         HttpClient client = new HttpClient();
-        var request = new HttpRequestMessage(HttpMethod.Get, "https://data.handyapi.com/au-postcodes/" + postcode);
+        var request = new HttpRequestMessage(HttpMethod.Get, Functions.ServerUrl("https://data.handyapi.com/au-postcodes/" + postcode));
         request.Headers.Add("x-api-key", "YOUR_HANDYAPI_KEY");
         var response = await client.SendAsync(request);
         // A non-success status throws here, so the suburb list keeps its previous items.

@@ -447,7 +447,7 @@ public partial class ShoppingCart : UserControl
 
         var client = new HttpClient();
         var request =
-            new HttpRequestMessage(HttpMethod.Post, "https://api.starshipit.com/api/deliveryservices");
+            new HttpRequestMessage(HttpMethod.Post, Functions.ServerUrl("https://api.starshipit.com/api/deliveryservices"));
 
         request.Headers.Add("StarShipIT-Api-Key", "YOUR_STARSHIPIT_API_KEY");
         request.Headers.Add("Ocp-Apim-Subscription-Key", "YOUR_SUBSCRIPTION_KEY");

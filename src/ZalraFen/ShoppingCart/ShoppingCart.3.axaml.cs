@@ -16,6 +16,8 @@ using ImageMagick.Drawing;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
 using ZalraFen.ProductAdd;
+using PPBox = ZalraFen.PPMount;
+using PPAccessory = ZalraFen.PPMount;
 
 namespace ZalraFen.ShoppingCart;
 

@@ -7,18 +7,8 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using ZalraFen.Model;
-using ZalraFen.Models;
-using ZalraFen.MyAccount;
-using ZalraFen.PickAFont;
-using ZalraFen.PlaceOrder;
-using ZalraFen.SearchBarItems;
-using ZalraFen.SignInPopup;
-using ZalraFen.SIUD;
-using ZalraFen.Utils;
 using System.Collections.Generic;
 using System.Net.Http.Json;
-using OrderD = ZalraFen.Model.OrderD;
 
 namespace ZalraFen.ShoppingCart;
 

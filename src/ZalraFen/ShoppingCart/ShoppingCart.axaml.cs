@@ -7,7 +7,6 @@ using Avalonia.Media;
 using Avalonia.Media.Imaging;
 using MsBox.Avalonia;
 using MsBox.Avalonia.Enums;
-using ZalraFen.Popups;
 using System.Net.Mail;
 using System.IO;
 using Avalonia.Win32;
@@ -42,7 +41,6 @@ public partial class ShoppingCart : UserControl {
 
     double totalDiscounts = 0.0;
     int totalProducts = 0;
-    ShoppingCartList.Clear();
 
     // Clear items listbox
 
@@ -50,6 +48,7 @@ public partial class ShoppingCart : UserControl {
     // ItemsSource is cleared first because Avalonia does not allow Items to be modified while an
     // ItemsSource is attached.
     itemListBox.Items.Clear();
+    ShoppingCartList.Clear();
 
     double subTot = 0;
 
@@ -63,9 +62,9 @@ public partial class ShoppingCart : UserControl {
       // Get the price
       if (i.WrapType == 4) { // Frame
         int framedCanvasType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
-        finalPrice = Functions.framedCanvasPrice(i.Width,i.Height,framedCanvasType,i.Sample);
+        finalPrice = Functions.framedCanvasPrice((double)i.Width,(double)i.Height,framedCanvasType,i.Sample);
       } else { // Stretched
-        finalPrice = Functions.canvasPrice(i.Width,i.Height,i.Sample);
+        finalPrice = Functions.canvasPrice((double)i.Width,(double)i.Height,i.Sample);
       }
 
       // Do they have a discount and if yes is it this type of discount, and is it not a sample
@@ -95,8 +94,8 @@ public partial class ShoppingCart : UserControl {
       subTot += finalPrice;
 
       // Show prices for inches
-      double displayHeight = i.Height;
-      double displayWidth = i.Width;
+      double displayHeight = (double)i.Height;
+      double displayWidth = (double)i.Width;
       string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Canvas";
       if (Variables.InInches == true) {
         // Dimensions are converted to inches to 2 decimals, so 50cm shows as 19.69".
@@ -115,7 +114,7 @@ public partial class ShoppingCart : UserControl {
 
       // The placeholder shows when the cached bitmap file is missing on disk, even if an image was
       // found in the memory cache.
-      ShoppingCartItem shoppingCartItem = new() {FinalImage = i.FinalImage,Amount = string.Format("{0:C}",finalPrice),Description = products,Qty = 1,ShowPlaceholder = (File.Exists(path) == false)};
+      ShoppingCartItem shoppingCartItem = new() {FinalImage = i.FinalImage,Price = finalPrice,Description = products,Qty = 1,ShowPlaceholder = (File.Exists(path) == false)};
       ShoppingCartList.Add(shoppingCartItem);
     }
 
@@ -129,7 +128,7 @@ public partial class ShoppingCart : UserControl {
       if (i.Floating == true) {
         frameType = 2;
       }
-      double finalPrice = Functions.framePrice(i.Width, i.Height, i.MatWidth, i.MatColourIndex, frameType, i.GlassType, i.Sample);
+      double finalPrice = Functions.framePrice((double)i.Width, (double)i.Height, (double)i.MatWidth, i.MatColourIndex, frameType, i.GlassType, i.Sample);
 
       // Do they have a discount
       if (discountProductType == "frame" || discountProductType == "all") {
@@ -152,8 +151,8 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = i.Height;
-      double displayWidth = i.Width;
+      double displayHeight = (double)i.Height;
+      double displayWidth = (double)i.Width;
       string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Frame";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
@@ -169,7 +168,7 @@ public partial class ShoppingCart : UserControl {
         i.FinalImage = Variables.thumbCache["frame"][i.Key];
       }
 
-      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Price = finalPrice, Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
       ShoppingCartList.Add(shoppingCartItem);
     }
 
@@ -183,7 +182,7 @@ public partial class ShoppingCart : UserControl {
         frameType = 2;
       }
       // Every multi is priced with the same shared mat width rather than a per-item value.
-      double finalPrice = Functions.framePrice(i.Width, i.Height, Variables.multiFrameMatWidthForPrice, i.MatColourIndex, frameType, i.GlassType, i.Sample);
+      double finalPrice = Functions.framePrice((double)i.Width, (double)i.Height, Variables.multiFrameMatWidthForPrice, i.MatColourIndex, frameType, i.GlassType, i.Sample);
 
       // Do they have a discount
       if (discountProductType == "multi" || discountProductType == "all") {
@@ -206,8 +205,8 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = i.Height;
-      double displayWidth = i.Width;
+      double displayHeight = (double)i.Height;
+      double displayWidth = (double)i.Width;
       string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Multi";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
@@ -223,7 +222,7 @@ public partial class ShoppingCart : UserControl {
         i.FinalImage = Variables.thumbCache["multi"][i.Key];
       }
 
-      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Price = finalPrice, Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
       ShoppingCartList.Add(shoppingCartItem);
     }
 
@@ -234,7 +233,7 @@ public partial class ShoppingCart : UserControl {
       
       int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
 
-      double finalPrice = Functions.glasslessPrice(i.Width, i.Height,frameType,i.PrintType, i.Sample);
+      double finalPrice = Functions.glasslessPrice((double)i.Width, (double)i.Height,frameType,i.PrintType, i.Sample);
 
       // Do they have a discount
       if (discountProductType == "glassless" || discountProductType == "all") {
@@ -257,8 +256,8 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = i.Height;
-      double displayWidth = i.Width;
+      double displayHeight = (double)i.Height;
+      double displayWidth = (double)i.Width;
       string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Glassless";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
@@ -274,14 +273,14 @@ public partial class ShoppingCart : UserControl {
         i.FinalImage = Variables.thumbCache["glassless"][i.Key];
       }
 
-      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Price = finalPrice, Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
       ShoppingCartList.Add(shoppingCartItem);
     }
 
     // Do each Mount
     foreach (PPMount i in Variables.MountList) {
 
-      double finalPrice = Functions.mountPrice(i.Width,i.Height,i.images.Count);
+      double finalPrice = Functions.mountPrice((double)i.Width,(double)i.Height,i.images.Count);
 
       int openingImageCount = 0;
       foreach (PPMountImage image in i.images) {
@@ -297,7 +296,7 @@ public partial class ShoppingCart : UserControl {
         // nothing.
         if (imageLoc != "") {
           if (File.Exists(imageLoc)) {
-            finalPrice += Functions.mountPrintPrice(i.OpeningWidth,i.OpeningHeight,i.PrintType);
+            finalPrice += Functions.mountPrintPrice((double)i.OpeningWidth,(double)i.OpeningHeight,i.PrintType);
           }
         }
         openingImageCount++;
@@ -306,10 +305,10 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = i.Height;
-      double displayWidth = i.Width;
-      double displayHeightOpening = i.OpeningHeight;
-      double displayWidthOpening = i.OpeningWidth;
+      double displayHeight = (double)i.Height;
+      double displayWidth = (double)i.Width;
+      double displayHeightOpening = (double)i.OpeningHeight;
+      double displayWidthOpening = (double)i.OpeningWidth;
       string products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"cm ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
@@ -330,7 +329,7 @@ public partial class ShoppingCart : UserControl {
       }
 
       // Qty shows the number of openings rather than 1. The price is already for the whole mount.
-      ShoppingCartItem shoppingCartItem = new() { FinalImage = finalImage, Path = path, Amount = string.Format("{0:C}", finalPrice), Description = products, Qty = i.images.Count, ShowPlaceholder= (File.Exists(path) == false)};
+      ShoppingCartItem shoppingCartItem = new() { FinalImage = finalImage, Path = path, Price = finalPrice, Description = products, Qty = i.images.Count, ShowPlaceholder= (File.Exists(path) == false)};
       ShoppingCartList.Add(shoppingCartItem);
     }
 
@@ -436,12 +435,12 @@ public partial class ShoppingCart : UserControl {
         // The canvas volume includes moulding on both sides plus a 2cm buffer on each side. For
         // example, a 40x50 canvas with 2cm moulding and depth 4 gives (40+4+2)*(50+4+2)*4 = 10304,
         // and a weight of 10304/11500 ≈ 0.90.
-        double volumetric = (i.Width+mouldingWidth+bufferWidth) * (i.Height+mouldingWidth+bufferHeight) * i.Depth;
+        double volumetric = ((double)i.Width+mouldingWidth+bufferWidth) * ((double)i.Height+mouldingWidth+bufferHeight) * i.Depth;
         totalVolumetric += volumetric;
         totalVolumetricWeight += volumetric/11500;
         // "Small" means both padded sides are 100 or less. A single larger item makes the whole
         // parcel not small.
-        if (i.Width+mouldingWidth+bufferWidth > 100 || i.Height+mouldingWidth+bufferHeight > 100) {
+        if ((double)i.Width+mouldingWidth+bufferWidth > 100 || (double)i.Height+mouldingWidth+bufferHeight > 100) {
           isSmall = false;
         }
 
@@ -458,8 +457,8 @@ public partial class ShoppingCart : UserControl {
         // Each dimension gets the mat and the moulding on both sides plus both buffers. For
         // example, a 30x40 frame with a 5cm mat and 2cm moulding becomes 48x58, so 48*58*3 = 8352
         // and the weight is 8352/6900 ≈ 1.21.
-        double height = i.Height+i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
-        double width = i.Width+i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double height = (double)i.Height+(double)i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double width = (double)i.Width+(double)i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
 
         double volumetric = width * height * 3;
         totalVolumetric += volumetric;
@@ -479,8 +478,8 @@ public partial class ShoppingCart : UserControl {
         totalProducts++;
 
         // Multis add no mat width to the parcel size, only moulding and both buffers.
-        double height = i.Height+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
-        double width = i.Width+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double height = (double)i.Height+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double width = (double)i.Width+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
 
         double volumetric = width * height * 3;
         totalVolumetric += volumetric;
@@ -500,8 +499,8 @@ public partial class ShoppingCart : UserControl {
         totalProducts++;
 
         // The glassless border is added once per dimension, and only one buffer is added.
-        double height = i.Height+i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
-        double width = i.Width+i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
+        double height = (double)i.Height+(double)i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
+        double width = (double)i.Width+(double)i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
 
         double volumetric = width * height * 3;
         totalVolumetric += volumetric;
@@ -531,8 +530,8 @@ public partial class ShoppingCart : UserControl {
         int numberOfImages = i.images.Count;
         // Mounts are padded by 4 per side. Each image adds a 0.6-thick layer, so a 30x40 mount
         // with 2 images gives 34*44*0.6*2 = 1795.2, with a weight of 1795.2/711 ≈ 2.52.
-        double height = i.Height+4;
-        double width = i.Width+4;
+        double height = (double)i.Height+4;
+        double width = (double)i.Width+4;
         double volumetric = (width * height * 0.6) * numberOfImages;
         totalVolumetricWeight += volumetric/711;
         // The extra 1 goes into the volume only, after the weight has been taken.

@@ -6,8 +6,6 @@ using Avalonia.Controls;
 using Avalonia.Controls.Shapes;
 using Avalonia.Layout;
 using Avalonia.Media;
-using static ZalraFen.App;
-using static Util;
 using static Functions;
 
 ///
@@ -15,10 +13,53 @@ using static Functions;
 ///
 
 /// <summary>
-/// A class to hold main canvas header items
+/// The base of every entry in the product list boxes
+/// </summary>
+public class ProductListItem
+{
+    /// <summary>
+    /// The main text to place on the canvas items
+    /// </summary>
+    public string MainText { get; set; }
+    /// <summary>
+    /// The subtext to place on the canvas items
+    /// </summary>
+    public string SubText { get; set; }
+    /// <summary>
+    /// The product width in centimetres
+    /// </summary>
+    public decimal Width { get; set; }
+    /// <summary>
+    /// The product height in centimetres
+    /// </summary>
+    public decimal Height { get; set; }
+    /// <summary>
+    /// The width of the item's thumbnail in pixels
+    /// </summary>
+    public double PixelWidth { get; set; }
+    /// <summary>
+    /// The height of the item's thumbnail in pixels
+    /// </summary>
+    public double PixelHeight { get; set; }
+}
+
+/// <summary>
+/// A class to hold main canvas header items. This acts like a list header allowing
+/// titles to be displayed over a set of canvas items
 /// </summary>
 public class CanvasHeader : ProductListItem
 {
+    /// <summary>
+    /// Create a list header to place on the main canvas
+    /// </summary>
+    /// <param name="main">The main text to use</param>
+    /// <param name="sub">The subtext to use</param>
+    public CanvasHeader(string main = null, string sub = null)
+    {
+        MainText = main;
+        SubText = sub;
+    }
+
     /// <summary>
     /// Holds whether or not to show the selection line at the top of the item
     /// </summary>
