@@ -110,7 +110,11 @@ public class StartTests
 
 internal static class TextOf
 {
+    public static T[] GetLogicalDescendantsOf<T>(this Control control) =>
+        Avalonia.LogicalTree.LogicalExtensions.GetLogicalDescendants(control).OfType<T>().ToArray();
+
     public static string[] GetLogicalDescendantsText(this Control control) =>
-        Avalonia.LogicalTree.LogicalExtensions.GetLogicalDescendants(control)
+        Avalonia.LogicalTree.LogicalExtensions.GetLogicalDescendants(control).Cast<object>()
+            .Concat(Avalonia.VisualTree.VisualExtensions.GetVisualDescendants(TopLevel.GetTopLevel(control) ?? control))
             .Select(c => c is TextBlock t ? t.Text : c is TextBox b ? b.Text : null).Where(t => t != null).ToArray();
 }

@@ -11,7 +11,7 @@ namespace ZalraFen.ProductAdd;
 
 public partial class ProductAdder : UserControl
 {
-    private static Configuration     _config      = Variables._config;
+    private static Configuration     _config      => Variables._config;
 
     void AddProduct()
     {
