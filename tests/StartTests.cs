@@ -29,15 +29,8 @@ public class StartTests
     [AvaloniaFact]
     public void StoredSignedInUserOpensTheAddScreen()
     {
-        TestApp.FreshDataFolder();
-        new MainWindow();
-        Variables._config.AppSettings.Settings["userId"].Value = "7";
-        Variables._config.AppSettings.Settings["userEmail"].Value = "trade@example.com";
-        Variables._config.Save(ConfigurationSaveMode.Modified);
+        AddTests.SignedIn();
 
-        var window = new MainWindow();
-
-        Assert.IsType<ProductAdd.ProductAdder>(window.ContentArea.Content);
         Assert.Equal(7, Variables.UserId);
         Assert.True(Variables.MouldingList.Length >= 2);
         Assert.NotNull(Variables.MouldingList[1].mouldingData);

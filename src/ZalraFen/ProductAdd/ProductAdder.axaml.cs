@@ -220,7 +220,7 @@ public partial class ProductAdder : UserControl
             {
                 // The mount string starts with width before height, the reverse of the other
                 // product strings, and ends with "|".
-                var newMountString = width + ";" + height + ";" + printWidth + ";" + printHeight + ";1;0;1;1;-1|";
+                var newMountString = width + ";" + height + ";" + printWidth + ";" + printHeight + ";1;1;1;1;-1|";
                 var newMountList = ((AppSettingsSection)_config.GetSection("mountList")).Settings;
                 var newKey = 0;
                 if (Variables.MountList.Count > 0)
@@ -374,6 +374,18 @@ public partial class ProductAdder : UserControl
                 SaveChanges();
             
         
+    }
+
+    /// <summary>
+    /// The editor's add buttons choose the tab while this screen is off the window, when the tab
+    /// items are not told; they are marked here, before they are laid out again and their old mark
+    /// would choose the previous tab.
+    /// </summary>
+    protected override void OnAttachedToVisualTree(Avalonia.VisualTreeAttachmentEventArgs e)
+    {
+        foreach (TabItem tab in MainTabs.Items)
+            tab.IsSelected = tab == MainTabs.SelectedItem;
+        base.OnAttachedToVisualTree(e);
     }
 
     private void CancelButton_OnClick(object sender, RoutedEventArgs e)

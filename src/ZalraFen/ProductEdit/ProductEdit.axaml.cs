@@ -306,7 +306,7 @@ public partial class ProductEditor : UserControl
     /// <summary>
     /// Rebuilds the buttons over the multi openings: each opening without a photo gets a button in
     /// its centre that opens the file picker for that opening. A button is removed with its
-    /// opening's overlay.
+    /// opening's overlay, and the next rebuild removes the rest.
     /// </summary>
     private void FunctionalityButtons(PPMultiOpening[] openings)
     {
@@ -327,7 +327,13 @@ public partial class ProductEditor : UserControl
             var centre = new Point(Canvas.GetLeft(overlay) + overlay.Width / 2, Canvas.GetTop(overlay) + overlay.Height / 2);
             var button = new Button { Content = "Choose photo", Width = 120, Height = 32, HorizontalContentAlignment = HorizontalAlignment.Center };
             button.Click += (s, e) => fileDialog(centre, overlay);
-            overlay.DetachedFromVisualTree += (s, e) => editGrid.Children.Remove(button);
+            // Only an overlay taken out of editGrid takes its button along; when the whole editor
+            // leaves the window, editGrid keeps both.
+            overlay.DetachedFromVisualTree += (s, e) =>
+            {
+                if (overlay.Parent == null)
+                    editGrid.Children.Remove(button);
+            };
             Canvas.SetLeft(button, centre.X - button.Width / 2);
             Canvas.SetTop(button, centre.Y - button.Height / 2);
             editGrid.Children.Add(button);

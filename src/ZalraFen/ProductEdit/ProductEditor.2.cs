@@ -99,12 +99,7 @@ public partial class ProductEditor
                 break;
         }
 
-        // Only a true flag changes the control. A false sample flag leaves whatever state the
-        // control already had.
-        if (sample)
-        {
-            rightCanvasSample.IsChecked = sample;
-        }
+        rightCanvasSample.IsChecked = sample;
         
         rightCanvasWrapGallery.IsCheckedChanged += rightCanvasWrapRadioChecked;
         rightCanvasWrapMirror.IsCheckedChanged += rightCanvasWrapRadioChecked;
@@ -292,16 +287,9 @@ public partial class ProductEditor
         
 
 
-        if (isFloating)
-        {
-            rightFrameFloating.IsChecked = isFloating;
-            
-        }
+        rightFrameFloating.IsChecked = isFloating;
 
-        if (hasSample)
-        {
-            rightFrameSample.IsChecked = true;
-        }
+        rightFrameSample.IsChecked = hasSample;
         
         rightFrameGlassStandard.IsCheckedChanged += rightFrameStandardGlassRadioChecked;
         rightFrameGlassPremium.IsCheckedChanged += rightFramePremiumGlassRadioChecked;
@@ -408,15 +396,9 @@ public partial class ProductEditor
         }
 
 
-        if (floating)
-        {
-            rightFrameFloating.IsChecked = floating;
-        }
+        rightFrameFloating.IsChecked = floating;
 
-        if (sample)
-        {
-            rightFrameSample.IsChecked = true;
-        }
+        rightFrameSample.IsChecked = sample;
 
         rightFrameGlassStandard.IsCheckedChanged += rightFrameStandardGlassRadioChecked;
         rightFrameGlassPremium.IsCheckedChanged += rightFramePremiumGlassRadioChecked;
@@ -521,10 +503,7 @@ public partial class ProductEditor
         }
 
 
-        if (sample)
-        {
-            rightGlasslessSample.IsChecked = true;
-        }
+        rightGlasslessSample.IsChecked = sample;
 
         switch (wireType)
         {
@@ -576,8 +555,9 @@ public partial class ProductEditor
             var image = new Image();
             
             image.Stretch = Stretch.Uniform;
-            image.HorizontalAlignment = HorizontalAlignment.Center;
-            image.VerticalAlignment = VerticalAlignment.Center;
+            // Pinned to the top-left, as the pan and the print crop count the offsets from there.
+            image.HorizontalAlignment = HorizontalAlignment.Left;
+            image.VerticalAlignment = VerticalAlignment.Top;
             
             zoomBorder.Child = image;
             
@@ -662,15 +642,9 @@ public partial class ProductEditor
         }
 
 
-        if (floating)
-        {
-            rightMultiFloating.IsChecked = floating;
-        }
+        rightMultiFloating.IsChecked = floating;
 
-        if (sample)
-        {
-            rightMultiSample.IsChecked = true;
-        }
+        rightMultiSample.IsChecked = sample;
 
         rightMultiGlassStandard.IsCheckedChanged += rightMultiStandardGlassRadioChecked;
         rightMultiGlassPremium.IsCheckedChanged += rightMultiPremiumGlassRadioChecked;
@@ -682,8 +656,8 @@ public partial class ProductEditor
         return "OK";
     }
     /// <summary>
-    /// Same opening borders as setupMulti, but the images are pinned to the top-left instead of
-    /// centred. Only sizes, moulding, mount colour and options are filled.
+    /// Same opening borders as setupMulti, with the images pinned to the top-left. Only sizes,
+    /// moulding, mount colour and options are filled.
     /// </summary>
     private void setupMultiRight()
     {
@@ -785,15 +759,9 @@ public partial class ProductEditor
         }
 
 
-        if (floating)
-        {
-            rightMultiFloating.IsChecked = floating;
-        }
+        rightMultiFloating.IsChecked = floating;
 
-        if (sample)
-        {
-            rightMultiSample.IsChecked = true;
-        }
+        rightMultiSample.IsChecked = sample;
 
         rightMultiGlassStandard.IsCheckedChanged += rightMultiStandardGlassRadioChecked;
         rightMultiGlassPremium.IsCheckedChanged += rightMultiPremiumGlassRadioChecked;

@@ -482,7 +482,7 @@ namespace ZalraFen.ProductEdit
             {
                 if (Variables.InInches)
                 {
-                    rightCanvasWidth.Text = (Variables.CanvasList[CurrentIndex].Width / 2.54M).ToString();
+                    rightCanvasWidth.Text = (Variables.CanvasList[CurrentIndex].Width / 2.54M).ToString("0.##");
                 }
                 else
                 {
@@ -569,7 +569,7 @@ namespace ZalraFen.ProductEdit
             {
                 if (Variables.InInches)
                 {
-                    rightCanvasHeight.Text = (Variables.CanvasList[CurrentIndex].Height / 2.54M).ToString();
+                    rightCanvasHeight.Text = (Variables.CanvasList[CurrentIndex].Height / 2.54M).ToString("0.##");
                 }
                 else
                 {

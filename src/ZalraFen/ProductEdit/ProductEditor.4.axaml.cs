@@ -86,7 +86,7 @@ public partial class ProductEditor : UserControl
         if (!Regex.IsMatch(rightFrameWidth.Text, @"^[0-9]+\.?[0-9]*$"))
         {
             if (Variables.InInches)
-                rightFrameWidth.Text = (Variables.FrameList[CurrentIndex].Width / 2.54m).ToString();
+                rightFrameWidth.Text = (Variables.FrameList[CurrentIndex].Width / 2.54m).ToString("0.##");
             else
                 rightFrameWidth.Text = (Variables.FrameList[CurrentIndex].Width).ToString();
         }
@@ -176,7 +176,7 @@ public partial class ProductEditor : UserControl
         if (!Regex.IsMatch(rightFrameHeight.Text, @"^[0-9]+\.?[0-9]*$"))
         {
             if (Variables.InInches)
-                rightFrameHeight.Text = (Variables.FrameList[CurrentIndex].Height / 2.54m).ToString();
+                rightFrameHeight.Text = (Variables.FrameList[CurrentIndex].Height / 2.54m).ToString("0.##");
             else
                 rightFrameHeight.Text = (Variables.FrameList[CurrentIndex].Height).ToString();
         }
@@ -346,7 +346,7 @@ public partial class ProductEditor : UserControl
         if (!Regex.IsMatch(rightFrameMatWidth.Text, @"^[0-9]+\.?[0-9]*$"))
         {
             if (Variables.InInches)
-                rightFrameMatWidth.Text = (Variables.FrameList[CurrentIndex].MatWidth / 2.54m).ToString();
+                rightFrameMatWidth.Text = (Variables.FrameList[CurrentIndex].MatWidth / 2.54m).ToString("0.##");
             else
                 rightFrameMatWidth.Text = (Variables.FrameList[CurrentIndex].MatWidth).ToString();
         }
@@ -395,6 +395,7 @@ public partial class ProductEditor : UserControl
         // GlassType 1 is stored for the standard button.
         Variables.FrameList[CurrentIndex].GlassType = 1;
         SaveChanges();
+        setupFrame();
     }
 
     private void rightFramePremiumGlassRadioChecked(object? sender, RoutedEventArgs e)
@@ -406,6 +407,7 @@ public partial class ProductEditor : UserControl
         // GlassType 2 is stored for the premium button.
         Variables.FrameList[CurrentIndex].GlassType = 2;
         SaveChanges();
+        setupFrame();
     }
 
     private void RightFrameFloatingRadioChecked(object? sender, RoutedEventArgs e)
@@ -454,7 +456,7 @@ public partial class ProductEditor : UserControl
         if (!Regex.IsMatch(rightGlasslessWidth.Text, @"^[0-9]+\.?[0-9]*$"))
         {
             if (Variables.InInches)
-                rightGlasslessWidth.Text = (Variables.GlasslessList[CurrentIndex].Width / 2.54m).ToString();
+                rightGlasslessWidth.Text = (Variables.GlasslessList[CurrentIndex].Width / 2.54m).ToString("0.##");
             else
                 rightGlasslessWidth.Text = (Variables.GlasslessList[CurrentIndex].Width).ToString();
         }
@@ -527,7 +529,7 @@ public partial class ProductEditor : UserControl
         if (!Regex.IsMatch(rightGlasslessHeight.Text, @"^[0-9]+\.?[0-9]*$"))
         {
             if (Variables.InInches)
-                rightGlasslessHeight.Text = (Variables.GlasslessList[CurrentIndex].Height / 2.54m).ToString();
+                rightGlasslessHeight.Text = (Variables.GlasslessList[CurrentIndex].Height / 2.54m).ToString("0.##");
             else
                 rightGlasslessHeight.Text = (Variables.GlasslessList[CurrentIndex].Height).ToString();
         }

@@ -33,7 +33,7 @@ public partial class ProductEditor : UserControl
             if (Variables.InInches)
             {
                 rightGlasslessBorderWidth.Text =
-                    (Variables.GlasslessList[CurrentIndex].Borderwidth / 2.54M).ToString();
+                    (Variables.GlasslessList[CurrentIndex].Borderwidth / 2.54M).ToString("0.##");
             }
             else
             {
@@ -276,6 +276,7 @@ public partial class ProductEditor : UserControl
 
         Variables.MultiList[CurrentIndex].GlassType = 1;
         SaveChanges();
+        setupMulti(false);
     }
 
     private void rightMultiPremiumGlassRadioChecked(object sender, RoutedEventArgs e)
@@ -287,6 +288,7 @@ public partial class ProductEditor : UserControl
 
         Variables.MultiList[CurrentIndex].GlassType = 2;
         SaveChanges();
+        setupMulti(false);
     }
 
     private void RightMultiFloatingRadioChecked(object sender, RoutedEventArgs e)

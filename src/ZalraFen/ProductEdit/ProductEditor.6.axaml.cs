@@ -242,11 +242,11 @@ public partial class ProductEditor : UserControl
             List<frameStyleSelectorItem> ultMb = new List<frameStyleSelectorItem>();
             if (!floatingFramedCanvas)
             {
-                // Headings carry Value -1 and are disabled, so they show in the list but cannot be
-                // chosen.
-                stdMb.Add(new frameStyleSelectorItem(){Name = "--- Standard Frames ---", Value = -1, IsEnabled = false});
+                // Headings carry Value and Index -1 and are disabled, so they show in the list but
+                // cannot be chosen.
+                stdMb.Add(new frameStyleSelectorItem(){Name = "--- Standard Frames ---", Value = -1, Index = -1, IsEnabled = false});
             
-                ultMb.Add(new frameStyleSelectorItem(){Name = "--- Premium Frames ---", Value = -1, IsEnabled = false});
+                ultMb.Add(new frameStyleSelectorItem(){Name = "--- Premium Frames ---", Value = -1, Index = -1, IsEnabled = false});
             }
             int placeholder = 0;
             foreach (Moulding item in Variables.MouldingList)

@@ -337,7 +337,7 @@ public partial class ProductEditor : UserControl
             {
                 if (g.Location == "" || File.Exists(g.Location) == false)
                 {
-                    Functions.showAlertWarning("A frame is missing an image", this);
+                    Functions.showAlertWarning("A glassless is missing an image", this);
                     return;
                 }
             }

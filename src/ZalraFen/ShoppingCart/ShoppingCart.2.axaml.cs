@@ -33,6 +33,12 @@ public partial class ShoppingCart : UserControl
         cardNumberText.Content = "Pay with card ending in " + Variables.Last4;
         queueJumpAmount.Content = (jumpPercent * 100).ToString() + "%";
 
+        // The screen starts on its defaults (standard delivery, no signature, no queue jump, card),
+        // so the saved choices that sendData reads start on them too; setupAddress saves them.
+        _config.AppSettings.Settings["deliveryType"].Value = "";
+        _config.AppSettings.Settings["signOnDelivery"].Value = "";
+        _config.AppSettings.Settings["queueJump"].Value = "";
+        _config.AppSettings.Settings["paymentCC"].Value = "1";
         setupRightView(0);
         setupAddress();
 
@@ -169,6 +175,10 @@ public partial class ShoppingCart : UserControl
     private void EditAddress_OnTapped(object? sender, TappedEventArgs e)
     {
         var location = Assembly.GetExecutingAssembly().Location;
+        // The popup is shown and laid out first: before its first showing the postcode box is not
+        // set up yet and loses a text given to it.
+        addressPopupBorder.IsVisible = true;
+        TopLevel.GetTopLevel(this)?.UpdateLayout();
         if (_config.AppSettings.Settings["dropShippingAddressLine1"].Value != "")
         {
             addressPopup.addressName.Text = _config.AppSettings.Settings["dropShippingName"].Value;
@@ -537,6 +547,9 @@ public partial class ShoppingCart : UserControl
             // the Express Post service.
             if (!AusPost & express) ppOne = ppOne + 10.0;
 
+            // A quote that arrives after the delivery choice changed (e.g. to pickup) is not the
+            // price of the current choice, so it is dropped.
+            if (!(deliveryStandardBool ? express == jump : deliveryExpressBool && express)) return;
             shippingTotal = ppOne;
             // The total is recalculated with the flag set to true. Every other caller passes
             // false, so this route is reserved for when a fresh postage quote has arrived.

@@ -233,7 +233,8 @@ public partial class ShoppingCart : UserControl {
       
       int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
 
-      double finalPrice = Functions.glasslessPrice((double)i.Width, (double)i.Height,frameType,i.PrintType, i.Sample);
+      // Priced with its border on each side, as the editor and the order's record price it.
+      double finalPrice = Functions.glasslessPrice((double)(i.Width + i.Borderwidth*2), (double)(i.Height + i.Borderwidth*2),frameType,i.PrintType, i.Sample);
 
       // Do they have a discount
       if (discountProductType == "glassless" || discountProductType == "all") {
