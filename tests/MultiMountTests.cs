@@ -20,7 +20,8 @@ public class MultiMountTests
         var editor = Editing.Choose(window, a =>
         {
             a.MainTabs.SelectedItem = a.Multis;
-            a.MultiListBox.SelectedItem = a.MultiList.OfType<MultiItems>().Single(m => m.MainText == "Two Portrait");
+            window.UpdateLayout();
+            Editing.Click(window, a.MultiListBox.ContainerFromItem(a.MultiList.OfType<MultiItems>().Single(m => m.MainText == "Two Portrait")));
             a.BottomSliderMultiSize.SelectedIndex = 1;
         });
         await Editing.Settle();
@@ -175,15 +176,24 @@ public class MultiMountTests
     }
 
     [AvaloniaFact]
-    public async Task ContinueRefusesAMultiWithAnEmptyOpening()
+    public async Task ContinueRefusesAMultiWithAnEmptyOpeningThenShowsItsPreviewInTheCart()
     {
         var (window, editor, openings) = await Multi();
         Editing.Drop(window, openings[0], Editing.Jpeg(), new Point(10, 10));
         await Editing.Settle();
+        var next = editor.GetLogicalDescendantsOf<Button>().Single(b => b.Content as string == "Continue");
 
-        Editing.Click(window, editor.GetLogicalDescendantsOf<Button>().Single(b => b.Content as string == "Continue"));
+        Editing.Click(window, next);
 
         Assert.Contains("A multi is missing an image", Editing.Warning(editor));
         Assert.Same(editor, window.ContentArea.Content);
+        Editing.Click(window, window.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "OK"));
+        Editing.Drop(window, Openings(editor)[1], Editing.Jpeg(), new Point(10, 10));
+        await Editing.Settle();
+        Editing.Click(window, next);
+        var cart = Assert.IsType<ShoppingCart.ShoppingCart>(window.ContentArea.Content);
+        window.UpdateLayout();
+        var row = cart.itemListBox.GetVisualDescendants().OfType<ShoppingCart.ShoppingCartItemView>().Single();
+        Assert.NotNull(row.GetVisualDescendants().OfType<Image>().Single().Source);
     }
 }

@@ -368,6 +368,8 @@ namespace ZalraFen.ProductAdd
                 });
             }
             #endregion
+            // The list boxes bind to this control's own lists once they are filled
+            DataContext = this;
         }
         
         private void AllListBox_DoubleTapped(object sender, TappedEventArgs e)

@@ -37,8 +37,6 @@ namespace ZalraFen.ProductAdd
         private void InitializeComponent()
         {
             InitializeComponent(true);
-            // The list boxes bind to this control's own lists
-            DataContext = this;
 
             Styles.Add(new Style(selector => selector.OfType<Grid>().Class("SliderUp"))
             {
