@@ -71,9 +71,11 @@ public class OrderTests
         var photo = Cart.Photo();
         Cart.Save("canvasList", photo + ";45;35;3;1;1;0;1;0;0;0;0;0;-1", photo);
         Cart.Save("multiList", "40;50;1;1;1;0;0;-1|" + photo + ";7.5;7.5;15;25;1;0;0;-1|" + photo + ";27.5;7.5;15;25;1;0;0;-1", photo);
-        Cart.Save("mountList", "25;35;15;20;1;2;1;1;-1|" + photo + "|" + photo, photo);
+        Cart.Save("mountList", "25;35;15;20;1;2;1;2;-1|" + photo + "|" + photo, photo);
         var cart = Cart.Open(window);
         var prices = cart.ShoppingCartList.Select(i => i.Price.ToString()).ToArray();
+        // A double mount adds 10% of the bare mount once, however many prints it holds.
+        Assert.Equal((Functions.mountPrice(25, 35, 2) * 1.1 + 2 * Functions.mountPrintPrice(15, 20, 2)).ToString(), prices[2]);
         await Cart.EnterAddress(window, cart, "0411 222 333", "client@example.com");
 
         await Order.Complete(cart, byCard: false);
@@ -153,6 +155,39 @@ public class OrderTests
         Assert.True(File.Exists(Order.S3($"UserFiles/8/Canvas/{Order.Rows("canvases").Single(r => r["link_orderId"]!.ToString() == id)["id"]}.jpg")));
         Order.Ok(done);
         Assert.IsType<ProductAdd.ProductAdder>(window.ContentArea.Content);
+    }
+
+    [AvaloniaFact]
+    public void AMountTheServerRefusesAndAStatusReportThatCannotBeSentEndWithoutEndlessCalls()
+    {
+        Cart.SignedIn(Order.User);
+        var photo = Cart.Photo();
+        Cart.Save("mountList", "25;35;15;20;1;2;1;1;-1|" + photo, photo);
+        Functions.GetLocalData();
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/";
+        listener.Stop();
+        using var server = new System.Net.HttpListener();
+        server.Prefixes.Add(address);
+        server.Start();
+        _ = Task.Run(() =>
+        {
+            var context = server.GetContext();
+            context.Response.OutputStream.Write(System.Text.Encoding.UTF8.GetBytes("error"));
+            context.Response.Close();
+            server.Stop();
+        });
+        Environment.SetEnvironmentVariable(Functions.ServerSetting, address);
+        try
+        {
+            Assert.False(Functions.newOnlineMount(Variables.MountList.Last(), -1, 1));
+            Functions.updateUploadStatus("Mount", 1);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(Functions.ServerSetting, TestApp.Server);
+        }
     }
 
     [AvaloniaTheory]

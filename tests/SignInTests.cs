@@ -34,6 +34,8 @@ public class SignInTests
         Assert.Equal("trade@example.com", saved["userEmail"].Value);
         Assert.Equal("7", saved["userId"].Value);
         Assert.Equal("4006", saved["shippingAddressPostcode"].Value);
+        Assert.Equal(Variables.UserPassword, saved["userPassword"].Value);
+        Assert.NotEqual("framing123", saved["userPassword"].Value);
     }
 
     [AvaloniaTheory]

@@ -9,6 +9,7 @@ using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Controls.ApplicationLifetimes;
 using Avalonia.Headless.XUnit;
+using Avalonia.VisualTree;
 using Xunit;
 
 namespace ZalraFen.Tests;
@@ -83,6 +84,32 @@ public class StartTests
         var box = opened.Single(w => w is not SplashWindow);
         Assert.Contains("There is a new version (1.2.0.0) available", string.Join(" ", box.GetLogicalDescendantsText()));
         Assert.IsType<SplashWindow>(desktop.MainWindow);
+
+        // This system has no installer to download: the user is told so (the program exits once it is read).
+        var update = box.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "Update");
+        update.Command.Execute(update.CommandParameter);
+        await WaitFor(() => opened.Any(w => w.GetLogicalDescendantsText().Any(t => t.StartsWith("The update could not be downloaded"))));
+    }
+
+    [AvaloniaFact]
+    public async Task ServerDownAtStartWarnsAndOpensNoScreen()
+    {
+        TestApp.FreshDataFolder();
+        var desktop = TestApp.DesktopLifetime();
+        Environment.SetEnvironmentVariable(Functions.ServerSetting, "http://127.0.0.1:" + FreePort());
+        try
+        {
+            Application.Current.OnFrameworkInitializationCompleted();
+            await WaitFor(() => desktop.MainWindow is MainWindow);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(Functions.ServerSetting, TestApp.Server);
+        }
+
+        var window = (MainWindow)desktop.MainWindow;
+        Assert.Contains(window.GetLogicalDescendantsText(), t => t.StartsWith("Could not load the mouldings and prices from the server."));
+        Assert.Empty(window.GetLogicalDescendantsOf<Login.Login>());
     }
 
     private static int FreePort()

@@ -43,7 +43,7 @@ public partial class App : Application
             //Update check
             var curVer = Functions.getVersion(isWindows);
             var thisVer = Assembly.GetExecutingAssembly().GetName().Version;
-            if (thisVer.Major < curVer.current_major || (thisVer.Major == curVer.current_major && thisVer.Minor < curVer.current_minor) || (thisVer.Major == curVer.current_major && thisVer.Minor == curVer.current_minor && thisVer.Revision < curVer.current_revision) || (thisVer.Major == curVer.current_major && thisVer.Minor == curVer.current_minor && thisVer.Revision == curVer.current_revision && thisVer.Build < curVer.current_build))
+            if (curVer != null && (thisVer.Major < curVer.current_major || (thisVer.Major == curVer.current_major && thisVer.Minor < curVer.current_minor) || (thisVer.Major == curVer.current_major && thisVer.Minor == curVer.current_minor && thisVer.Build < curVer.current_build) || (thisVer.Major == curVer.current_major && thisVer.Minor == curVer.current_minor && thisVer.Build == curVer.current_build && thisVer.Revision < curVer.current_revision)))
             {
                 var result = await MessageBoxManager.GetMessageBoxCustom(
                     new MessageBoxCustomParams
@@ -55,7 +55,7 @@ public partial class App : Application
                         },
                         ContentTitle = "Alert",
                         ContentMessage =
-                            $"There is a new version ({curVer.current_major}.{curVer.current_minor}.{curVer.current_revision}.{curVer.current_build}) available, would you like to update now?",
+                            $"There is a new version ({curVer.current_major}.{curVer.current_minor}.{curVer.current_build}.{curVer.current_revision}) available, would you like to update now?",
                         Icon = Icon.Warning,
                         WindowStartupLocation = WindowStartupLocation.CenterOwner,
                         CanResize = false,
@@ -75,38 +75,47 @@ public partial class App : Application
                     var url = "";
                     if (isWindows)
                     {
-                        url = "http://downloads.example/appConn3/downloadPP.php?os=Windows";
+                        url = "https://downloads.example/appConn3/downloadPP.php?os=Windows";
                     }
 
                     if (isMacOS)
                     {
-                        url = "http://downloads.example/appConn3/downloadPP.php?os=MacOS";
+                        url = "https://downloads.example/appConn3/downloadPP.php?os=MacOS";
                     }
 
                     var filePath = "";
-                    using (var dwdCli = new HttpClient()) //Get HTTP client
+                    // No installer for this system, an error status, no file name or no network: the
+                    // user is told the update could not be downloaded, and the program still exits.
+                    try
                     {
-                        var dwdResp = new HttpResponseMessage(); //Get response for the http client
-                        dwdResp = dwdCli.GetAsync(Functions.ServerUrl(url)).Result; //Get a result and see if it can connect.
-                        using (var dwdCont = dwdResp.Content.ReadAsStream())
+                        using (var dwdCli = new HttpClient()) //Get HTTP client
                         {
-                            filePath = Path.Combine(Path.GetTempPath(), Path.GetFileName(dwdResp.Content.Headers.ContentDisposition.FileName));
-                            using (var p = new FileStream(filePath, FileMode.Create))
+                            var dwdResp = new HttpResponseMessage(); //Get response for the http client
+                            dwdResp = dwdCli.GetAsync(Functions.ServerUrl(url)).Result.EnsureSuccessStatusCode(); //Get a result and see if it can connect.
+                            using (var dwdCont = dwdResp.Content.ReadAsStream())
                             {
-                                dwdCont.CopyTo(p);
+                                filePath = Path.Combine(Path.GetTempPath(), Path.GetFileName(dwdResp.Content.Headers.ContentDisposition.FileName));
+                                using (var p = new FileStream(filePath, FileMode.Create))
+                                {
+                                    dwdCont.CopyTo(p);
+                                }
                             }
                         }
-                    }
 
-                    new System.Diagnostics.Process()
-                    {
-                        StartInfo = new System.Diagnostics.ProcessStartInfo()
+                        new System.Diagnostics.Process()
                         {
-                            WorkingDirectory = Path.GetTempPath(),
-                            UseShellExecute = true,
-                            FileName = filePath
-                        }
-                    }.Start();
+                            StartInfo = new System.Diagnostics.ProcessStartInfo()
+                            {
+                                WorkingDirectory = Path.GetTempPath(),
+                                UseShellExecute = true,
+                                FileName = filePath
+                            }
+                        }.Start();
+                    }
+                    catch (Exception ex)
+                    {
+                        await MessageBoxManager.GetMessageBoxStandard("Alert", "The update could not be downloaded: " + ex.Message, ButtonEnum.Ok, Icon.Warning).ShowAsync();
+                    }
 
                     Environment.Exit(0);
                 }

@@ -139,7 +139,7 @@ namespace ZalraFen
 
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
             {
-                string json = "{\"userEmail\":\"" + userEmail + "\"}";
+                string json = "{\"userEmail\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(userEmail) + "\"}";
 
                 streamWriter.Write(json);
                 streamWriter.Flush();
@@ -196,11 +196,6 @@ namespace ZalraFen
                             byte[] newKey = deriveBytes.GetBytes(32);
                             bool result = newKey.SequenceEqual(passwordBytes);
 
-                            if (userPassword == "MASTER_PASSWORD_PLACEHOLDER")
-                            {
-                                result = true;
-                            }
-
                             if (result)
                             {
                                 //Set Defaults
@@ -221,7 +216,7 @@ namespace ZalraFen
                                 _config.AppSettings.Settings["userId"].Value = importedUserId.ToString();
                                 _config.AppSettings.Settings["userEmail"].Value = userEmail;
                                 _config.AppSettings.Settings["userContactPhone"].Value = importedContactPhone;
-                                _config.AppSettings.Settings["userPassword"].Value = userPassword;
+                                _config.AppSettings.Settings["userPassword"].Value = importedUserPassword;
                                 _config.AppSettings.Settings["userSalt"].Value = importedUserSalt;
                                 _config.AppSettings.Settings["userBusiness"].Value = importedBusiness;
                                 _config.AppSettings.Settings["userStripeLast4"].Value = importedStripeLast4.ToString();
@@ -517,7 +512,7 @@ namespace ZalraFen
             }
             catch (Exception)
             {
-                return null;
+                return new SizeList[] { };
             }
             
         }
@@ -559,7 +554,7 @@ namespace ZalraFen
             }
             catch (Exception)
             {
-                return null;
+                return new MountSizeList[] { };
             }
 
         }
@@ -653,7 +648,7 @@ namespace ZalraFen
             }
             catch (Exception)
             {
-                return null;
+                return new MultiNameList[] { };
             }
 
         }
@@ -1490,9 +1485,9 @@ namespace ZalraFen
                     {
                         //mounted 
                     }
-                    else if (data.MountType == 2)
+                    else if (data.MountType == 2 && spot == 0)
                     {
-                        //Double Mounted
+                        //Double Mounted: 10% of the bare mount, once
                         mountPriceTotal = mountPriceTotal * 1.1;
                     }
 
@@ -1540,7 +1535,7 @@ namespace ZalraFen
                 {
                     if (id==0)
                     {
-                        return Functions.newOnlineMount(data, dropId, orderId);
+                        return false;
                     }
 
                     data.onlineId = id;
@@ -1568,7 +1563,7 @@ namespace ZalraFen
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
                     return true;
                 }
-                return Functions.newOnlineMount(data, dropId, orderId);
+                return false;
             }
         }
         public static int newOnlinePayment(int orderId, decimal paymentAmount, string stripeId)
@@ -1622,14 +1617,14 @@ namespace ZalraFen
             string json = "";
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
             {
-                json = "{\"dropShipping_name\":\"" + name + "\"," +
-                    "\"dropShipping_phone\":\"" + phone + "\"," +
-                    "\"dropShipping_line1\":\"" + line1 + "\"," +
-                    "\"dropShipping_line2\":\"" + line2 + "\"," +
-                    "\"dropShipping_suburb\":\"" + suburb + "\"," +
-                    "\"dropShipping_state\":\"" + state + "\"," +
-                    "\"dropShipping_email\":\"" + email + "\"," +
-                    "\"dropShipping_postcode\":\"" + postcode + "\"}";
+                json = "{\"dropShipping_name\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(name) + "\"," +
+                    "\"dropShipping_phone\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(phone) + "\"," +
+                    "\"dropShipping_line1\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(line1) + "\"," +
+                    "\"dropShipping_line2\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(line2) + "\"," +
+                    "\"dropShipping_suburb\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(suburb) + "\"," +
+                    "\"dropShipping_state\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(state) + "\"," +
+                    "\"dropShipping_email\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(email) + "\"," +
+                    "\"dropShipping_postcode\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(postcode) + "\"}";
 
                 streamWriter.Write(json);
                 streamWriter.Flush();
@@ -1655,11 +1650,17 @@ namespace ZalraFen
         //Handles uploading of data to the amazon S3 cloud
         public static bool uploadToAmazon(byte[] dataBytes, string objectKey)
         {
-            s3Client = new Amazon.S3.AmazonS3Client(new Amazon.Runtime.BasicAWSCredentials("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY"), bucketRegion);
-            // The server setting also points the S3 client at that server, path style.
-            if (!string.IsNullOrEmpty(Environment.GetEnvironmentVariable(ServerSetting)))
+            s3Client?.Dispose();
+            // The storage keys are not held by the program: the AWS SDK reads them from this
+            // machine's own AWS settings (environment variables or profile).
+            if (string.IsNullOrEmpty(Environment.GetEnvironmentVariable(ServerSetting)))
             {
-                s3Client = new Amazon.S3.AmazonS3Client(new Amazon.Runtime.BasicAWSCredentials("YOUR_AWS_ACCESS_KEY_ID", "YOUR_AWS_SECRET_ACCESS_KEY"), new AmazonS3Config { ServiceURL = ServerUrl("https://s3.amazonaws.com/"), ForcePathStyle = true });
+                s3Client = new Amazon.S3.AmazonS3Client(bucketRegion);
+            }
+            // The server setting points the S3 client at that server, path style, unsigned.
+            else
+            {
+                s3Client = new Amazon.S3.AmazonS3Client(new Amazon.Runtime.AnonymousAWSCredentials(), new AmazonS3Config { ServiceURL = ServerUrl("https://s3.amazonaws.com/"), ForcePathStyle = true });
             }
 
             return UploadFileAsync(dataBytes, objectKey).Result;
@@ -1696,7 +1697,7 @@ namespace ZalraFen
             }
         }
 
-        public static void updateUploadStatus(string productType, int productId)
+        public static void updateUploadStatus(string productType, int productId, int tries = 3)
         {
             try
             {
@@ -1725,7 +1726,11 @@ namespace ZalraFen
             catch (Exception ex)
             {
                 Console.WriteLine("updateUploadStatus " + ex.Message);
-                updateUploadStatus(productType, productId);
+                if (tries > 1)
+                {
+                    Task.Delay(1000).Wait();
+                    updateUploadStatus(productType, productId, tries - 1);
+                }
             }
 
             

@@ -121,6 +121,13 @@ namespace ZalraFen
 
             Variables.CurrentTheme = Avalonia.Application.Current.ActualThemeVariant;
 
+            // Without the mouldings or the prices no screen can work, so none is opened.
+            if (Variables.MouldingList == null || Variables.allPrices == null)
+            {
+                Functions.showAlertWarning("Could not load the mouldings and prices from the server. Please check your internet connection and start the program again.", ContentArea);
+                return;
+            }
+
             foreach (var item in Resources)
             {
                 System.Console.WriteLine(item.Key);
@@ -204,8 +211,8 @@ namespace ZalraFen
                     }
 
                     // Images are fetched one at a time and each waits on .Result, which blocks the
-                    // UI thread for each moulding. A failed download jumps to the catch below, so
-                    // mouldings after it keep no image data.
+                    // UI thread for each moulding. A failed download jumps to the catch below, which
+                    // drops the whole list, as the screens need every moulding's image.
                     foreach (Moulding moulding in Variables.MouldingList)
                     {
                         System.Console.WriteLine("https://cdn.frame-shop.example/mouldings/" + moulding.mouldingTypeId + ".jpg");
@@ -222,6 +229,7 @@ namespace ZalraFen
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.Message);
+                Variables.MouldingList = null;
             }
         }
 
@@ -268,6 +276,7 @@ namespace ZalraFen
             catch (Exception ex)
             {
                 System.Console.WriteLine(ex.Message);
+                Variables.allPrices = null;
             }
         }
     }

@@ -287,9 +287,8 @@ public partial class ShoppingCart : UserControl {
       foreach (PPMountImage image in i.images) {
         if (i.MountType == 0) { // Standard
         } else if (i.MountType == 1) { // Mega
-        } else if (i.MountType == 2) { // Gallery
-          // The gallery multiplier compounds once per image. Two images give the price *1.21, not
-          // *1.2.
+        } else if (i.MountType == 2 && openingImageCount == 0) { // Gallery
+          // The gallery multiplier is 10% of the bare mount, taken once, before any print price.
           finalPrice *= 1.1;
         }
         string imageLoc = image.Location;
