@@ -127,4 +127,32 @@ public class AddTests
         Assert.Single(mount.images);
         Assert.StartsWith("30.48;40.64;20.32;25.40;", Saved("mountList", "1"));
     }
+
+    [AvaloniaTheory]
+    [InlineData("canvas")]
+    [InlineData("mount")]
+    public void ACustomSizeThatIsEmptyOrNotANumberAddsNothing(string type)
+    {
+        var (window, adder) = SignedIn();
+        if (type == "canvas")
+        {
+            adder.CanvasListBox.SelectedIndex = 1;
+            adder.BottomSliderMainWidth.Value = 12;
+        }
+        else
+        {
+            adder.MainTabs.SelectedItem = adder.Mounts;
+            adder.MountListBox.SelectedIndex = 1;
+            adder.BottomSliderMountWidth.Text = "12";
+            adder.BottomSliderMountHeight.Text = "16";
+            adder.BottomSliderMountPrintWidth.Text = "8";
+            adder.BottomSliderMountPrintHeight.Text = "ten";
+        }
+
+        Choose(adder);
+
+        Assert.Empty(Variables.CanvasList);
+        Assert.Empty(Variables.MountList);
+        Assert.Same(adder, window.ContentArea.Content);
+    }
 }

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Configuration;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Reflection;
@@ -580,5 +581,99 @@ public class EditorTests
         Editing.Click(window, Remove(0));
         Assert.Empty(Variables.CanvasList);
         Assert.IsType<ProductAdder>(window.ContentArea.Content);
+    }
+
+    [AvaloniaFact]
+    public async Task AMirrorWrappedCanvasWhosePhotoIsGoneStillGetsItsPreview()
+    {
+        var (window, _) = AddTests.SignedIn();
+        var (editor, _, _, _, _, _) = WithPhoto(window, "canvas");
+        await Editing.Settle();
+        Editing.Click(window, editor.rightCanvasWrapMirror);
+        await Editing.Settle();
+        await Editing.Settle();
+        File.Delete(Variables.CanvasList[0].Location);
+        var key = Variables.CanvasList[0].Key;
+        var before = Variables.thumbCache["canvas"][key];
+
+        window = Editing.Restart();
+        editor = Assert.IsType<ProductEditor>(window.ContentArea.Content);
+        await Editing.Settle();
+
+        Assert.Equal(2, Variables.CanvasList[0].WrapType);
+        Assert.True(editor.TextOverlay.IsVisible);
+        Assert.NotSame(before, Variables.thumbCache["canvas"][key]);
+    }
+
+    [AvaloniaFact]
+    public async Task APhotoDroppedAfterEveryItemIsRemovedIsIgnored()
+    {
+        var (window, _) = AddTests.SignedIn();
+        var editor = Canvas(window);
+        await Editing.Settle();
+        Editing.Click(window, editor.ProductTabs.GetVisualDescendants().OfType<Button>().Single(b => (string)b.Content == "x"));
+        var adder = Assert.IsType<ProductAdder>(window.ContentArea.Content);
+        adder.CancelButton.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
+        editor = Assert.IsType<ProductEditor>(window.ContentArea.Content);
+        window.UpdateLayout();
+
+        Editing.Drop(window, editor.editGrid, Editing.Jpeg());
+        await Editing.Settle();
+
+        Assert.Empty(Variables.CanvasList);
+        Assert.Same(editor, window.ContentArea.Content);
+    }
+
+    [AvaloniaFact]
+    public async Task TurningTheEyedropperOffLeavesThePickersSavingTheirColours()
+    {
+        var (window, _) = AddTests.SignedIn();
+        var (editor, _, _, _, _, _) = WithPhoto(window, "canvas");
+        await Editing.Settle();
+        var top = editor.rightCanvasTopColourBorder.GetLogicalDescendantsOf<Button>()[0];
+        var bottom = editor.rightCanvasBottomColourBorder.GetLogicalDescendantsOf<Button>()[0];
+
+        Editing.Click(window, top);
+        Editing.Click(window, top);
+        await Editing.Settle();
+        Assert.False(editor.eyeDropperOn);
+        editor.rightCanvasTopColourPicker.Color = Colors.Blue;
+        Assert.Equal(MagickColors.Blue, new MagickColor(Editing.Saved("canvasList", "1")[10]));
+
+        Editing.Click(window, top);
+        Editing.Click(window, bottom);
+        await Editing.Settle();
+        Assert.False(editor.eyeDropperOn);
+        editor.rightCanvasTopColourPicker.Color = Colors.Red;
+        editor.rightCanvasBottomColourPicker.Color = Colors.Green;
+        Assert.Equal(MagickColors.Red, new MagickColor(Editing.Saved("canvasList", "1")[10]));
+        Assert.Equal(MagickColors.Green, new MagickColor(Editing.Saved("canvasList", "1")[11]));
+    }
+
+    [AvaloniaFact]
+    public async Task UnderACommaCultureTheSizeBoxTakesTheCommaAndPutsBackADottedSize()
+    {
+        var culture = CultureInfo.CurrentCulture;
+        var comma = (CultureInfo)CultureInfo.InvariantCulture.Clone();
+        comma.NumberFormat.NumberDecimalSeparator = ",";
+        comma.NumberFormat.NumberGroupSeparator = ".";
+        CultureInfo.CurrentCulture = comma;
+        try
+        {
+            var (window, _) = AddTests.SignedIn();
+            var (editor, width, _, _, _, _) = WithPhoto(window, "frame");
+            await Editing.Settle();
+            Assert.Equal("11,81", width.Text);
+
+            Editing.Type(width, "12.5");
+            Assert.Equal(("11,81", 30m), (width.Text, Variables.FrameList[0].Width));
+
+            Editing.Type(width, "12,5");
+            Assert.Equal(31.75m, Variables.FrameList[0].Width);
+        }
+        finally
+        {
+            CultureInfo.CurrentCulture = culture;
+        }
     }
 }

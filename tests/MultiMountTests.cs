@@ -196,4 +196,30 @@ public class MultiMountTests
         var row = cart.itemListBox.GetVisualDescendants().OfType<ShoppingCart.ShoppingCartItemView>().Single();
         Assert.NotNull(row.GetVisualDescendants().OfType<Image>().Single().Source);
     }
+
+    [AvaloniaFact]
+    public async Task NoToClearingTheMountImagesKeepsThePrintTypeAndThePrice()
+    {
+        TestApp.DesktopLifetime();
+        var opened = new System.Collections.Generic.List<Window>();
+        using var watch = Window.WindowOpenedEvent.AddClassHandler<Window>((w, _) => opened.Add(w));
+        var (window, editor) = await Mount();
+        var photo = Editing.Jpeg();
+        PickerStandIn.Queue(photo);
+        Editing.Click(window, editor.rightMount.GetLogicalDescendantsOf<Button>().Single(b => b.Content as string == "Choose images"));
+        await Editing.Settle();
+        Assert.Equal(2, Variables.MountList[0].PrintType);
+
+        Editing.Pick(editor.rightMountPrintTypeDrop, 0);
+        var box = opened.Single(w => w is not MainWindow);
+        Dispatcher.UIThread.RunJobs();
+        Editing.Click(box, box.GetVisualDescendants().OfType<Button>().Single(b => b.Content as string == "No"));
+        await Editing.Settle();
+
+        Assert.Equal(2, Variables.MountList[0].PrintType);
+        Assert.Equal(1, editor.rightMountPrintTypeDrop.SelectedIndex);
+        Assert.Equal(photo, Variables.MountList[0].images[0].Location);
+        Assert.Equal("2", Editing.Saved("mountList", "1")[5]);
+        Assert.Equal(Editing.Price(MountPrice(1, 1, 2)), editor.rightPrice.Content);
+    }
 }

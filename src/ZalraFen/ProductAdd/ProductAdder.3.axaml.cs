@@ -100,7 +100,7 @@ public class Items : INotifyPropertyChanged
     {
 
         get { return _mainText; }
-        set { _mainText = value; }
+        set { _mainText = value; OnPropertyChanged(nameof(MainText)); }
     }
 
     /// <summary>

@@ -26,11 +26,11 @@ public partial class ProductAdder : UserControl
             var height = canvas.Height;
             var width = canvas.Width;
             // A "Custom" entry takes its size from the slider text boxes instead of the preset;
-            // Convert.ToDecimal throws if that text is not a number.
+            // text that is not a number adds nothing.
             if (canvas.MainText == "Custom")
             {
-                height = Convert.ToDecimal(BottomSliderMainHeight.Text);
-                width  = Convert.ToDecimal(BottomSliderMainWidth.Text);
+                if (!decimal.TryParse(BottomSliderMainHeight.Text, out height) || !decimal.TryParse(BottomSliderMainWidth.Text, out width))
+                    return;
                 // Sizes are always stored in centimetres, so inch input is multiplied by 2.54 and
                 // rounded to two places, e.g. 20 in becomes 50.80.
                 if (Variables.InInches)
@@ -72,8 +72,8 @@ public partial class ProductAdder : UserControl
             var width  = frame.Width;
             if (frame.MainText == "Custom")
             {
-                height = Convert.ToDecimal(BottomSliderMainHeight.Text);
-                width  = Convert.ToDecimal(BottomSliderMainWidth.Text);
+                if (!decimal.TryParse(BottomSliderMainHeight.Text, out height) || !decimal.TryParse(BottomSliderMainWidth.Text, out width))
+                    return;
                 if (Variables.InInches)
                 {
                     height = Math.Round(height * 2.54m, 2);
@@ -151,8 +151,8 @@ public partial class ProductAdder : UserControl
             var width = glassless.Width;
             if (glassless.MainText == "Custom")
             {
-                height = Convert.ToDecimal(BottomSliderMainHeight.Text);
-                width = Convert.ToDecimal(BottomSliderMainWidth.Text);
+                if (!decimal.TryParse(BottomSliderMainHeight.Text, out height) || !decimal.TryParse(BottomSliderMainWidth.Text, out width))
+                    return;
                 if (Variables.InInches)
                 {
                     height = Math.Round(height * 2.54m, 2);
@@ -191,10 +191,9 @@ public partial class ProductAdder : UserControl
             var printWidth = mount.OpeningWidth;
             if (mount.MainText == "Custom")
             {
-                height = Convert.ToDecimal(BottomSliderMountHeight.Text);
-                width = Convert.ToDecimal(BottomSliderMountWidth.Text);
-                printHeight = Convert.ToDecimal(BottomSliderMountPrintHeight.Text);
-                printWidth = Convert.ToDecimal(BottomSliderMountPrintWidth.Text);
+                if (!decimal.TryParse(BottomSliderMountHeight.Text, out height) || !decimal.TryParse(BottomSliderMountWidth.Text, out width)
+                    || !decimal.TryParse(BottomSliderMountPrintHeight.Text, out printHeight) || !decimal.TryParse(BottomSliderMountPrintWidth.Text, out printWidth))
+                    return;
                 if (Variables.InInches)
                 {
                     height = Math.Round(height * 2.54m, 2);

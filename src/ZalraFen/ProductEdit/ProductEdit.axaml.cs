@@ -294,7 +294,8 @@ public partial class ProductEditor : UserControl
             
             rtB = new RenderTargetBitmap(new PixelSize((int)editGrid.Bounds.Width, (int)editGrid.Bounds.Height));
             rtB.Render(editGrid);
-            Task task = Task.Run(() => CacheImage(rtB, "multi", Variables.MultiList[CurrentIndex].Key));
+            var key = Variables.MultiList[CurrentIndex].Key;
+            Task task = Task.Run(() => CacheImage(rtB, "multi", key));
             // The buttons are rebuilt on the UI thread after the preview is finished, without
             // awaiting, so this method returns before that work is done.
             _ = Task.Run(() =>

@@ -416,7 +416,7 @@ namespace ZalraFen.ProductEdit
                 }
                 MainImage.Source = newBitmap;
             }
-            else if (outputImageWrapType == 2 || outputImageWrapType == 3)
+            else if ((outputImageWrapType == 2 || outputImageWrapType == 3) && OverlayImage.Source != null)
             {
                 double ratioPrintHeight = 0;
                 if (dpiRatio * editGrid.Bounds.Height > editGrid.Bounds.Width)
@@ -536,12 +536,12 @@ namespace ZalraFen.ProductEdit
             RenderTargetBitmap rtb = new(new PixelSize((int)editGrid.Bounds.Width, (int)editGrid.Bounds.Height));
             rtb.Render(editGrid);
             // The cache write runs off the UI thread, and the task is not awaited, so setupCanvas
-            // returns before the thumbnail is stored. The lambda reads CurrentIndex when it runs,
-            // so if the index changes first, the snapshot is stored under the key of the new
-            // canvas.
+            // returns before the thumbnail is stored. The key is read here, with the snapshot, so
+            // a later change of CurrentIndex cannot store it under another canvas.
+            var key = Variables.CanvasList[CurrentIndex].Key;
             Task.Run(() =>
             {
-                CacheImage(rtb, "canvas", Variables.CanvasList[CurrentIndex].Key);
+                CacheImage(rtb, "canvas", key);
             });
             return "nothing";
         }

@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using System.Collections.Generic;
 using System.Threading.Tasks;
 using Avalonia;
@@ -95,11 +96,13 @@ namespace ZalraFen.ProductEdit
                         fileData = RotateBitmap(fileData, 90);   
                     }
 
-                    // Caching runs off the UI thread so the list can fill without waiting. The
-                    // lambda reads CurrentIndex when it runs, not when it is queued.
+                    // Caching runs off the UI thread so the list can fill without waiting. The key
+                    // is read when the task is queued, so a later switch cannot file the image under
+                    // another mount.
+                    var key = Variables.MountList[CurrentIndex].Key;
                     Task.Run(() => 
                     {
-                        CacheImage(fileData, "mount", Variables.MountList[CurrentIndex].Key); 
+                        CacheImage(fileData, "mount", key); 
                     });
 
                     double printPrice = Functions.mountPrintPrice((double)Variables.MountList[CurrentIndex].OpeningWidth,
@@ -475,10 +478,11 @@ namespace ZalraFen.ProductEdit
 
         private void RightCanvasWidth_OnLostFocus(object? sender, RoutedEventArgs e)
         {
-            // Accepts digits with at most one dot, such as "30" or "30.5". Empty text, a sign or a
-            // leading dot fails, and the box is reset to the stored size, shown in inches when
-            // that unit is on.
-            if (!Regex.IsMatch(rightCanvasWidth.Text, @"^[0-9]+\.?[0-9]*$"))
+            // Accepts digits with at most one decimal mark of the current culture, the one the
+            // sizes are shown and parsed with, such as "30" or "30.5" ("30,5" where the mark is a
+            // comma). Empty text, a sign or a leading mark fails, and the box is reset to the
+            // stored size, shown in inches when that unit is on.
+            if (!Regex.IsMatch(rightCanvasWidth.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
             {
                 if (Variables.InInches)
                 {
@@ -565,7 +569,7 @@ namespace ZalraFen.ProductEdit
 
         private void RightCanvasHeight_OnLostFocus(object? sender, RoutedEventArgs e)
         {
-            if (!Regex.IsMatch(rightCanvasHeight.Text, @"^[0-9]+\.?[0-9]*$"))
+            if (!Regex.IsMatch(rightCanvasHeight.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
             {
                 if (Variables.InInches)
                 {

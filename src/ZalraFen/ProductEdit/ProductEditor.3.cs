@@ -402,17 +402,20 @@ namespace ZalraFen.ProductEdit
             if (currentLeftMenu == "LeftMenuFrames")
             {
                 // The cache write runs in the background and is not awaited, so its failures are
-                // not observed here. The list and index are read when the task runs, not when it
-                // is queued.
-                Task task = Task.Run(() => CacheImage(rtb2, "frame", Variables.FrameList[CurrentIndex].Key));
+                // not observed here. The key is read here, with the snapshot, when the task is
+                // queued.
+                var key = Variables.FrameList[CurrentIndex].Key;
+                Task task = Task.Run(() => CacheImage(rtb2, "frame", key));
             }
             else if (currentLeftMenu == "LeftMenuGlassless")
             {
-                Task task = Task.Run(() => CacheImage(rtb2, "glassless", Variables.GlasslessList[CurrentIndex].Key));
+                var key = Variables.GlasslessList[CurrentIndex].Key;
+                Task task = Task.Run(() => CacheImage(rtb2, "glassless", key));
             }
             else if (currentLeftMenu == "LeftMenuCanvases")
             {
-                Task task = Task.Run(() => CacheImage(rtb2, "canvas", Variables.CanvasList[CurrentIndex].Key));
+                var key = Variables.CanvasList[CurrentIndex].Key;
+                Task task = Task.Run(() => CacheImage(rtb2, "canvas", key));
             }
 
             // The returned string carries no result. Callers only await completion.

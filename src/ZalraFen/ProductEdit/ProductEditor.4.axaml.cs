@@ -1,5 +1,6 @@
 using System;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using Avalonia;
 using Avalonia.Controls;
 using Avalonia.Input;
@@ -81,9 +82,10 @@ public partial class ProductEditor : UserControl
     /// </summary>
     private void RightFrameWidth_OnLostFocus(object? sender, RoutedEventArgs e)
     {
-        // The pattern accepts digits with at most one dot and nothing after the dot but digits,
-        // such as "12", "12." or "12.5". Signs, commas and a leading dot are rejected.
-        if (!Regex.IsMatch(rightFrameWidth.Text, @"^[0-9]+\.?[0-9]*$"))
+        // The pattern accepts digits with at most one decimal mark of the current culture (the
+        // one the sizes are shown and parsed with) and nothing after it but digits, such as "12",
+        // "12." or "12.5". Signs, group separators and a leading mark are rejected.
+        if (!Regex.IsMatch(rightFrameWidth.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
         {
             if (Variables.InInches)
                 rightFrameWidth.Text = (Variables.FrameList[CurrentIndex].Width / 2.54m).ToString("0.##");
@@ -173,7 +175,7 @@ public partial class ProductEditor : UserControl
     /// </summary>
     private void RightFrameHeight_OnLostFocus(object? sender, RoutedEventArgs e)
     {
-        if (!Regex.IsMatch(rightFrameHeight.Text, @"^[0-9]+\.?[0-9]*$"))
+        if (!Regex.IsMatch(rightFrameHeight.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
         {
             if (Variables.InInches)
                 rightFrameHeight.Text = (Variables.FrameList[CurrentIndex].Height / 2.54m).ToString("0.##");
@@ -343,7 +345,7 @@ public partial class ProductEditor : UserControl
     private void RightFrameMatWidth_OnLostFocus(object? sender, RoutedEventArgs e)
     {
         // Invalid text is replaced by the stored mat width in the shown unit.
-        if (!Regex.IsMatch(rightFrameMatWidth.Text, @"^[0-9]+\.?[0-9]*$"))
+        if (!Regex.IsMatch(rightFrameMatWidth.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
         {
             if (Variables.InInches)
                 rightFrameMatWidth.Text = (Variables.FrameList[CurrentIndex].MatWidth / 2.54m).ToString("0.##");
@@ -453,7 +455,7 @@ public partial class ProductEditor : UserControl
     /// </summary>
     private void RightGlasslessWidth_OnLostFocus(object? sender, RoutedEventArgs e)
     {
-        if (!Regex.IsMatch(rightGlasslessWidth.Text, @"^[0-9]+\.?[0-9]*$"))
+        if (!Regex.IsMatch(rightGlasslessWidth.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
         {
             if (Variables.InInches)
                 rightGlasslessWidth.Text = (Variables.GlasslessList[CurrentIndex].Width / 2.54m).ToString("0.##");
@@ -526,7 +528,7 @@ public partial class ProductEditor : UserControl
     /// </summary>
     private void RightGlasslessHeight_OnLostFocus(object? sender, RoutedEventArgs e)
     {
-        if (!Regex.IsMatch(rightGlasslessHeight.Text, @"^[0-9]+\.?[0-9]*$"))
+        if (!Regex.IsMatch(rightGlasslessHeight.Text, @"^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
         {
             if (Variables.InInches)
                 rightGlasslessHeight.Text = (Variables.GlasslessList[CurrentIndex].Height / 2.54m).ToString("0.##");

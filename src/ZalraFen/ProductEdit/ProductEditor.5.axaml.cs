@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Text.RegularExpressions;
+using System.Globalization;
 using Avalonia;
 using System.Runtime.Serialization.Json;
 using Avalonia.Controls;
@@ -28,7 +29,7 @@ public partial class ProductEditor : UserControl
         // Input that is not a plain unsigned decimal puts back the stored border width in the unit
         // on screen. For example, a stored 5.08 cm shows as 2 inches. Nothing is saved in that
         // case.
-        if (!Regex.IsMatch(rightGlasslessBorderWidth.Text, "^[0-9]+\\.?[0-9]*$"))
+        if (!Regex.IsMatch(rightGlasslessBorderWidth.Text, "^[0-9]+(" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + ")?[0-9]*$"))
         {
             if (Variables.InInches)
             {
@@ -430,11 +431,18 @@ public partial class ProductEditor : UserControl
 
                         Console.WriteLine("remove images");
                         break;
+                    default:
+                        // Any other answer keeps the images, so the drop goes back to the stored
+                        // print type and nothing is saved.
+                        rightMountPrintTypeDrop.SelectionChanged -= RightMountPrintTypeDrop_OnSelectionChanged;
+                        rightMountPrintTypeDrop.SelectedIndex = Variables.MountList[CurrentIndex].PrintType - 1;
+                        rightMountPrintTypeDrop.SelectionChanged += RightMountPrintTypeDrop_OnSelectionChanged;
+                        return;
                 }
             }
         }
 
-        // The chosen print type is stored whatever the dialog answer was.
+        // The chosen print type is stored once the images are cleared, or when no mount has one.
         Variables.MountList[CurrentIndex].PrintType = printType;
         SaveChanges();
         setupMount(false);
@@ -595,27 +603,27 @@ public partial class ProductEditor : UserControl
 
     /// <summary>
     /// Cleans up the size boxes and clamps them to the limits of the current left menu. A trailing
-    /// dot is dropped and anything other than digits and dots is stripped. The result is written
-    /// back into the boxes in the unit on screen. Values are compared in centimetres, so inch input
-    /// is converted first and converted back at the end.
+    /// decimal mark of the current culture is dropped and anything other than digits and that mark
+    /// is stripped. The result is written back into the boxes in the unit on screen. Values are
+    /// compared in centimetres, so inch input is converted first and converted back at the end.
     /// </summary>
     private void checkWidth(TextBox printWidth, TextBox printHeight, TextBox matWidth = null)
     {
         double tmpPrintWidth = 0.0d;
         double tmpPrintHeight = 0.0d;
 
-        if (printWidth.Text.EndsWith("."))
+        if (printWidth.Text.EndsWith(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
         {
             printWidth.Text = printWidth.Text.Substring(0, printWidth.Text.Length - 1);
         }
 
-        if (printHeight.Text.EndsWith("."))
+        if (printHeight.Text.EndsWith(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
         {
             printHeight.Text = printHeight.Text.Substring(0, printHeight.Text.Length - 1);
         }
 
-        printWidth.Text = Regex.Replace(printWidth.Text, @"[^0-9.]", "");
-        printHeight.Text = Regex.Replace(printHeight.Text, @"[^0-9.]", "");
+        printWidth.Text = Regex.Replace(printWidth.Text, "[^0-9" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + "]", "");
+        printHeight.Text = Regex.Replace(printHeight.Text, "[^0-9" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + "]", "");
 
         double.TryParse(printWidth.Text, out tmpPrintWidth);
         double.TryParse(printHeight.Text, out tmpPrintHeight);
@@ -623,12 +631,12 @@ public partial class ProductEditor : UserControl
         double matWidthA = 0.0d;
         if (matWidth != null)
         {
-            if (matWidth.Text.EndsWith("."))
+            if (matWidth.Text.EndsWith(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
             {
                 matWidth.Text = matWidth.Text.Substring(0, matWidth.Text.Length - 1);
             }
 
-            matWidth.Text = Regex.Replace(matWidth.Text, @"[^0-9.]", "");
+            matWidth.Text = Regex.Replace(matWidth.Text, "[^0-9" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + "]", "");
             double.TryParse(matWidth.Text, out matWidthA);
         }
 

@@ -150,10 +150,13 @@ public partial class ProductEditor : UserControl
     private System.Configuration.Configuration _config = Variables._config;
 
     /// <summary>
-    /// Indexing assumes CurrentIndex is valid for the list that matches currentLeftMenu.
+    /// Indexing assumes CurrentIndex is valid for the list that matches currentLeftMenu. With no
+    /// item tab on screen (every item of the type removed) there is no item to take the photo.
     /// </summary>
     private void loadFile(string? filePath, Point mousePos, ZoomBorder? selected = null)
     {
+        if (ProductTabs.Items.Count == 0)
+            return;
         switch (currentLeftMenu)
         {
             case "LeftMenuCanvases":

@@ -149,20 +149,25 @@ namespace ZalraFen.ProductEdit
 
         private void rightCanvasTopColourEyeDropperButton_OnClick(object? sender, RoutedEventArgs e)
         {
-            // Switching from another edge's eyedropper clears that edge's flag, so only one of
-            // top, bottom or main drives the hover preview.
+            // A click while another edge's eyedropper is active turns that one off the way leaving
+            // the overlay does, which gives its picker back its change handler and the cursor.
             if (eyeDropperOn && topClicked == false)
             {
+                OnOverlayPointerExited(this, null);
                 bottomClicked = false;
                 mainClicked = false;
+                return;
             }
 
             changeCursor();
-            // A second click on an active eyedropper turns it off instead of starting a new pick.
+            // A second click on an active eyedropper turns it off the same way instead of starting
+            // a new pick.
             if (eyeDropperOn)
             {
+                OnOverlayPointerExited(this, null);
                 topClicked = false;
                 eyeDropperOn = false;
+                return;
             }
             else
             {
@@ -173,7 +178,8 @@ namespace ZalraFen.ProductEdit
 
             // While the eyedropper is active, the picker's change handler is detached so that
             // hover previews in OnOverlayPointerMoved do not save a colour or restart the rebuild
-            // timer. It is reattached when the pick completes or the pointer leaves the overlay.
+            // timer. It is reattached when the pick completes, the pointer leaves the overlay or
+            // the eyedropper is turned off.
             rightCanvasTopColourPicker.ColorChanged -= rightCanvasTopColourPicker_OnColorChanged;
 
             // The edge needs a non-null colour while sampling, so black is the starting value when
@@ -191,15 +197,19 @@ namespace ZalraFen.ProductEdit
         {
             if (eyeDropperOn && bottomClicked == false)
             {
+                OnOverlayPointerExited(this, null);
                 topClicked = false;
                 mainClicked = false;
+                return;
             }
 
             changeCursor();
             if (eyeDropperOn)
             {
+                OnOverlayPointerExited(this, null);
                 bottomClicked = false;
                 eyeDropperOn = false;
+                return;
             }
             else
             {
@@ -223,15 +233,19 @@ namespace ZalraFen.ProductEdit
         {
             if (eyeDropperOn && mainClicked == false)
             {
+                OnOverlayPointerExited(this, null);
                 topClicked = false;
                 bottomClicked = false;
+                return;
             }
 
             changeCursor();
             if (eyeDropperOn)
             {
+                OnOverlayPointerExited(this, null);
                 mainClicked = false;
                 eyeDropperOn = false;
+                return;
             }
             else
             {
@@ -335,7 +349,7 @@ namespace ZalraFen.ProductEdit
             var hexCode = "#000000";
             // Samples a 5x5 block whose top-left corner sits at the pointer, so the colour is
             // taken from just below and to the right of the cursor tip rather than centred on it.
-            var crop = CropRenderBitmap(target, new Avalonia.PixelRect(new Avalonia.PixelPoint(Convert.ToInt32(mousePos.X), Convert.ToInt32(mousePos.Y)), new Avalonia.PixelSize(5, 5)));
+            using var crop = CropRenderBitmap(target, new Avalonia.PixelRect(new Avalonia.PixelPoint(Convert.ToInt32(mousePos.X), Convert.ToInt32(mousePos.Y)), new Avalonia.PixelSize(5, 5)));
             using (var memoryStream = new System.IO.MemoryStream())
             {
                 crop.Save(memoryStream, Avalonia.Media.Imaging.JpegBitmapEncoderOptions.Default);
@@ -343,7 +357,7 @@ namespace ZalraFen.ProductEdit
                 // Decoding the 5x5 crop to a width of one pixel with high-quality interpolation
                 // blends the block into a single colour, which smooths out single-pixel noise
                 // under the cursor.
-                var bitmap = Avalonia.Media.Imaging.Bitmap.DecodeToWidth(memoryStream, 1, Avalonia.Media.Imaging.BitmapInterpolationMode.HighQuality);
+                using var bitmap = Avalonia.Media.Imaging.Bitmap.DecodeToWidth(memoryStream, 1, Avalonia.Media.Imaging.BitmapInterpolationMode.HighQuality);
                 hexCode = GetPixelFromRenderTarget(bitmap, 0, 0);
             }
 
@@ -366,7 +380,8 @@ namespace ZalraFen.ProductEdit
 
         /// <summary>
         /// Leaving the overlay cancels the pick: the picker reverts to the stored colour, nothing
-        /// is saved, and the change handler is reattached for the edge that was active.
+        /// is saved, the change handler is reattached for the edge that was active, and the
+        /// overlay's press handler is taken off as after a pick.
         /// </summary>
         private void OnOverlayPointerExited(object? sender, Avalonia.Input.PointerEventArgs e)
         {
@@ -411,13 +426,14 @@ namespace ZalraFen.ProductEdit
                 bottomColourRect.IsVisible = false;
                 leftColourRect.IsVisible = false;
                 rightColourRect.IsVisible = false;
+                OverlayImageBorder.PointerPressed -= OverlayImageBorder_PointerPressed;
             }
         }
 
         public unsafe string GetPixelFromRenderTarget(Avalonia.Media.Imaging.Bitmap renderTarget, int x, int y)
         {
             var bm = renderTarget.PixelSize;
-            var frameBuffer = new Avalonia.Media.Imaging.WriteableBitmap(bm,
+            using var frameBuffer = new Avalonia.Media.Imaging.WriteableBitmap(bm,
                 new Avalonia.Vector(96, 96), Avalonia.Platform.PixelFormat.Bgra8888, Avalonia.Platform.AlphaFormat.Premul);
 
             using var fb = frameBuffer.Lock();
