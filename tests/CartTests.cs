@@ -92,6 +92,25 @@ internal static class Cart
         Assert.True(condition());
     }
 
+    /// <summary>Runs a step with the server setting pointed at a loopback port where nothing listens, as with no network.</summary>
+    public static async Task ServerDown(Action step)
+    {
+        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+        listener.Start();
+        var down = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        Environment.SetEnvironmentVariable(Functions.ServerSetting, down);
+        try
+        {
+            step();
+            await Task.Delay(1000);
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable(Functions.ServerSetting, TestApp.Server);
+        }
+    }
+
     public static void Click(Button button) => button.RaiseEvent(new RoutedEventArgs(Button.ClickEvent));
 
     public static void Tap(Control control) => control.RaiseEvent(new TappedEventArgs(InputElement.TappedEvent, null));
@@ -246,5 +265,70 @@ public class CartTests
         Assert.True(cart.deliveryStandard.IsChecked == true && cart.deliveryQueue.IsChecked == false && cart.paymentCreditCard.IsChecked == true);
         var saved = ConfigurationManager.OpenExeConfiguration(Variables.configFile).AppSettings.Settings;
         Assert.Equal(("", "", "1"), (saved["deliveryType"].Value, saved["queueJump"].Value, saved["paymentCC"].Value));
+    }
+
+    [AvaloniaFact]
+    public async Task PostcodeLookUpWithNoNetworkLeavesTheSuburbsAsTheyWere()
+    {
+        var cart = Cart.OfCanvasAndGlassless(Cart.SignedIn());
+        Cart.Tap(cart.EditAddressText);
+        var popup = cart.addressPopup;
+        popup.addressPostcode.Text = "4000";
+        await Cart.Until(() => popup.addressSuburb.ItemCount == 2);
+
+        await Cart.ServerDown(() => popup.addressPostcode.Text = "3000");
+
+        Assert.Equal(new[] { "Brisbane City", "Spring Hill" }, popup.addressSuburb.Items.Cast<ShoppingCart.AddressPopup.Location>().Select(l => l.Name));
+        Assert.True(cart.addressPopupBorder.IsVisible);
+    }
+
+    [AvaloniaFact]
+    public void PercentageDiscountAddsUpOverEveryItem()
+    {
+        var cart = Cart.OfCanvasAndGlassless(Cart.SignedIn());
+
+        // 10% of the $94 canvas and of the $44 glassless frame.
+        Assert.Equal(13.8, cart.populateCartList("all", 2, 0, 10)[2], 2);
+    }
+
+    [AvaloniaFact]
+    public async Task PostageQuoteWithNoNetworkWarnsAndKeepsTheCart()
+    {
+        var window = Cart.SignedIn();
+        var cart = Cart.OfCanvasAndGlassless(window);
+        await Cart.Until(() => Cart.Shown(cart.shippingAmountText) != "$0.00");
+
+        await Cart.ServerDown(() => cart.deliveryExpress.IsChecked = true);
+
+        Assert.Same(cart, window.ContentArea.Content);
+        Assert.Equal("$42.00", Cart.Shown(cart.shippingAmountText));
+        Assert.Contains("The postage could not be quoted. Please check your internet connection and try again.", cart.GetLogicalDescendantsText());
+    }
+
+    [AvaloniaFact]
+    public async Task DiscountGivenToTheRightViewIsShownAndTakenOffTheTotal()
+    {
+        var cart = Cart.OfCanvasAndGlassless(Cart.SignedIn());
+        await Cart.Until(() => Cart.Shown(cart.shippingAmountText) != "$0.00");
+
+        cart.setupRightView(10);
+        await Task.Delay(1000); // the fresh quote arrives
+
+        Assert.Equal(("$138.00", "$42.00", "$10.00", "$170.00"),
+            (Cart.Shown(cart.subtotalAmountText), Cart.Shown(cart.shippingAmountText), Cart.Shown(cart.discountAmountText), Cart.Shown(cart.totalAmountText)));
+    }
+
+    [AvaloniaFact]
+    public async Task TwoKindsOfProductAreQuotedForTheirWholeVolume()
+    {
+        var window = Cart.SignedIn();
+        var photo = Cart.Photo();
+        Cart.Save("canvasList", photo + ";150;100;3;1;1;0;1;0;0;0;0;0;-1", photo);
+        Cart.Save("glasslessList", photo + ";150;100;2;0;5;1;1;0;1;0;0;-1", photo);
+        var cart = Cart.Open(window);
+        await Cart.Until(() => Cart.Shown(cart.shippingAmountText) != "$0.00");
+
+        // Two boxes by Toll: 25 + 0.8 x 7.42 kg + 30 x 0.1008 m³ (106x156x3 + 108x158x3 cm³) = 33.96, plus 12.
+        Assert.Equal("$45.96", Cart.Shown(cart.shippingAmountText));
     }
 }

@@ -48,7 +48,7 @@ internal static class Order
 
     public static void Ok(Window box)
     {
-        var ok = box.GetVisualDescendants().OfType<Button>().Single();
+        var ok = box.GetVisualDescendants().OfType<Button>().Single(b => b.IsVisible);
         ok.Command.Execute(ok.CommandParameter);
         Dispatcher.UIThread.RunJobs();
     }
@@ -221,5 +221,23 @@ public class OrderTests
         Assert.Equal(canvasId.ToString(), Order.Rows("canvases").Single(r => r["link_orderId"]!.ToString() == orderId)["id"]!.ToString());
         Assert.True(File.Exists(Order.S3($"UserFiles/8/Canvas/{canvasId}.jpg")));
         Assert.Contains(Order.Rows("ordersUploaded"), r => r["orderId"]!.ToString() == orderId);
+    }
+
+    [AvaloniaFact]
+    public async Task ASendThatFailsOnAMissingPhotoOffersTheRetryPrompt()
+    {
+        var cart = Order.OfCanvas(Cart.SignedIn(Order.User));
+        var photo = Variables.CanvasList[0].Location;
+        var kept = File.ReadAllBytes(photo);
+        File.Delete(photo);
+
+        await Order.Complete(cart, byCard: false);
+        var prompt = await Order.Box("There has been an error sending one of the products, try again?");
+
+        File.WriteAllBytes(photo, kept);
+        Order.Ok(prompt);
+        await Order.Box("Uploading has completed!");
+        var id = Order.Rows("orders").Last()["id"]!.ToString();
+        Assert.True(File.Exists(Order.S3($"UserFiles/8/Canvas/{Order.Rows("canvases").Single(r => r["link_orderId"]!.ToString() == id)["id"]}.jpg")));
     }
 }

@@ -143,9 +143,18 @@ public partial class AddressPopup : UserControl
         HttpClient client = new HttpClient();
         var request = new HttpRequestMessage(HttpMethod.Get, Functions.ServerUrl("https://data.handyapi.com/au-postcodes/" + postcode));
         request.Headers.Add("x-api-key", "YOUR_HANDYAPI_KEY");
-        var response = await client.SendAsync(request);
-        // A non-success status throws here, so the suburb list keeps its previous items.
-        response.EnsureSuccessStatusCode();
+        HttpResponseMessage response;
+        try
+        {
+            response = await client.SendAsync(request);
+            // A non-success status or no network ends the look-up here, so the suburb list keeps
+            // its previous items.
+            response.EnsureSuccessStatusCode();
+        }
+        catch (Exception)
+        {
+            return;
+        }
         var encoding = System.Text.Encoding.Unicode;
         var responseString =  await response.Content.ReadAsStringAsync();
         var stream = new MemoryStream(encoding.GetBytes(responseString));

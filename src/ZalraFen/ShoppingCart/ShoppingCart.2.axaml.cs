@@ -406,12 +406,12 @@ public partial class ShoppingCart : UserControl
     
     private async void getPostage(double totalVolume, int boxCount, double weight, bool AusPost, bool express)
     {
-        // Treats totalVolume as one cube and takes its edge (cube root), then splits that edge,
-        // not the volume, across the boxes. Example: 1,000,000 with 2 boxes gives 100 / 100 = 1,
-        // then 1 / 2 = 0.5 per side for each package.
+        // Treats totalVolume as one cube and takes its edge (cube root), then divides that edge by
+        // the cube root of the box count, so the boxes share the volume evenly. Example: 1,000,000
+        // with 2 boxes gives 100 / 100 = 1, then 1 / 1.26 = 0.794 per side for each package.
         double len = Math.Pow(totalVolume, 0.3333333333);
         len = len / 100;
-        len = len / boxCount;
+        len = len / Math.Pow(boxCount, 0.3333333333);
         // The weight is split evenly, so every package in the request is identical. A boxCount of
         // zero divides by zero here and above, which yields Infinity or NaN instead of throwing.
         weight = weight / boxCount;
@@ -420,12 +420,11 @@ public partial class ShoppingCart : UserControl
         for (int i = 0; i < boxCount; i++)
         {
             if (i > 0) packages += ",";
-            // Builds the package objects as raw JSON text. double.ToString() follows the current
-            // culture, so a culture that uses a decimal comma would produce invalid numbers in the
-            // body.
+            // Builds the package objects as raw JSON text, the numbers in the invariant culture so
+            // that a culture with a decimal comma still gives valid JSON numbers.
             packages +=
-                "{\r\n            \"weight\": " + weight.ToString() + ",\r\n            \"height\": " + len.ToString() +
-                ",\r\n            \"width\": " + len.ToString() + ",\r\n            \"length\": " + len.ToString() + ",\r\n            \"package_name\": \"Package\"\r\n        }\r\n";
+                "{\r\n            \"weight\": " + weight.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\r\n            \"height\": " + len.ToString(System.Globalization.CultureInfo.InvariantCulture) +
+                ",\r\n            \"width\": " + len.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\r\n            \"length\": " + len.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\r\n            \"package_name\": \"Package\"\r\n        }\r\n";
         }
 
         var location = Assembly.GetExecutingAssembly().Location;
@@ -434,24 +433,24 @@ public partial class ShoppingCart : UserControl
         // address is the destination. Otherwise the account's own shipping address is quoted.
         if (_config.AppSettings.Settings["dropShippingAddressLine1"].Value != "")
         {
-            // The config values are concatenated straight into JSON with no escaping, so a quote
-            // or backslash in any address field breaks the request body.
+            // The config values are escaped as they go into the JSON, so a quote or backslash in
+            // an address field stays inside its string.
             destination =
-                "\"street\":\"" + _config.AppSettings.Settings["dropShippingAddressLine1"].Value + " " +
-                _config.AppSettings.Settings["dropShippingAddressLine2"].Value +
-                "\",\"suburb\":\"" + _config.AppSettings.Settings["dropShippingAddressSuburb"].Value +
-                "\",\"city\":\"\",\"state\":\"" + _config.AppSettings.Settings["dropShippingAddressState"].Value +
-                "\",\"post_code\":\"" + _config.AppSettings.Settings["dropShippingAddressPostcode"].Value +
+                "\"street\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["dropShippingAddressLine1"].Value) + " " +
+                System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["dropShippingAddressLine2"].Value) +
+                "\",\"suburb\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["dropShippingAddressSuburb"].Value) +
+                "\",\"city\":\"\",\"state\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["dropShippingAddressState"].Value) +
+                "\",\"post_code\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["dropShippingAddressPostcode"].Value) +
                 "\",\"country_code\":\"AU\"";
         }
         else
         {
             destination =
-                "\"street\":\"" + _config.AppSettings.Settings["shippingAddressLine1"].Value + " " +
-                _config.AppSettings.Settings["shippingAddressLine2"].Value +
-                "\",\"suburb\":\"" + _config.AppSettings.Settings["shippingAddressSuburb"].Value +
-                "\",\"city\":\"\",\"state\":\"" + _config.AppSettings.Settings["shippingAddressState"].Value +
-                "\",\"post_code\":\"" + _config.AppSettings.Settings["shippingAddressPostcode"].Value +
+                "\"street\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["shippingAddressLine1"].Value) + " " +
+                System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["shippingAddressLine2"].Value) +
+                "\",\"suburb\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["shippingAddressSuburb"].Value) +
+                "\",\"city\":\"\",\"state\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["shippingAddressState"].Value) +
+                "\",\"post_code\":\"" + System.Web.HttpUtility.JavaScriptStringEncode(_config.AppSettings.Settings["shippingAddressPostcode"].Value) +
                 "\",\"country_code\":\"AU\"";
         }
 
@@ -479,10 +478,19 @@ public partial class ShoppingCart : UserControl
         request.Content = content;
         request.Content.Headers.ContentType =
             new MediaTypeHeaderValue("application/json");
-        var response = await client.SendAsync(request);
-        // A non-success status throws here. Because this is async void, the exception is not
-        // returned to any caller, and shippingTotal keeps its previous value.
-        response.EnsureSuccessStatusCode();
+        HttpResponseMessage response;
+        try
+        {
+            response = await client.SendAsync(request);
+            // A non-success status or no network ends the quote here: shippingTotal keeps its
+            // previous value, and the user is told the postage could not be quoted.
+            response.EnsureSuccessStatusCode();
+        }
+        catch (Exception)
+        {
+            Functions.showAlertWarning("The postage could not be quoted. Please check your internet connection and try again.", this);
+            return;
+        }
         Console.WriteLine(await response.Content.ReadAsStringAsync());
 
         var unicode = System.Text.Encoding.Unicode;
@@ -553,7 +561,7 @@ public partial class ShoppingCart : UserControl
             shippingTotal = ppOne;
             // The total is recalculated with the flag set to true. Every other caller passes
             // false, so this route is reserved for when a fresh postage quote has arrived.
-            setupAmounts(0, true);
+            setupAmounts(totalDiscount, true);
             stream1.Close();
         }
     }

@@ -262,7 +262,7 @@ public partial class ShoppingCart : UserControl
 
                             using (var img = new MagickImage(c.Location))
                             {
-                                var img1 = new MagickImage(img);
+                                using var img1 = new MagickImage(img);
                                 img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
                                 byte[] cropMain;
                                 if (c.WrapType == 1) //If it's a full wrap
@@ -410,7 +410,7 @@ public partial class ShoppingCart : UserControl
                             artworkHeight = Math.Round(artworkHeight);
                             using (var img = new MagickImage(c.Location))
                             {
-                                var img1 = new MagickImage(img);
+                                using var img1 = new MagickImage(img);
                                 img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
 
                                 var geometry = new MagickGeometry(Convert.ToUInt32(artworkWidth),
@@ -519,7 +519,7 @@ public partial class ShoppingCart : UserControl
                             borderWidth = Math.Round(borderWidth);
                             using (var img = new MagickImage(c.Location))
                             {
-                                var img1 = new MagickImage(img);
+                                using var img1 = new MagickImage(img);
                                 img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
 
                                 // The resize covers the artwork plus a border on each side. The
@@ -682,7 +682,7 @@ public partial class ShoppingCart : UserControl
                             // Openings[0] throws on an empty list.
                             using (var img = new MagickImage(c.Openings[0].Location))
                             {
-                                var img1 = new MagickImage(img);
+                                using var img1 = new MagickImage(img);
                                 img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
                                 Drawables backgroundDrawable = new Drawables();
                                 backgroundDrawable.FillColor(MagickColors.White);
@@ -708,7 +708,7 @@ public partial class ShoppingCart : UserControl
                                     var currentArtworkY = Convert.ToDouble(so.YPos - magicY2) / 2.54 * dpi;
                                     currentArtworkX = Math.Round(currentArtworkX);
                                     currentArtworkY = Math.Round(currentArtworkY);
-                                    MagickImage currentArtworkImg = new MagickImage(so.Location);
+                                    using MagickImage currentArtworkImg = new MagickImage(so.Location);
                                     cropImageForMultiMagick(img1, currentArtworkImg,
                                         new Point(currentArtworkX, currentArtworkY),
                                         currentArtworkWidth, currentArtworkHeight, so.Zoom,
@@ -838,7 +838,7 @@ public partial class ShoppingCart : UserControl
                                             artworkHeight = artworkHeightTemp;
                                         }
 
-                                        var img1 = new MagickImage(img);
+                                        using var img1 = new MagickImage(img);
                                         img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
 
                                         var geometry = new MagickGeometry(
@@ -919,7 +919,7 @@ public partial class ShoppingCart : UserControl
                                     },
                                     ContentTitle = "Alert",
                                     ContentMessage = "There has been an error sending one of the products, try again?",
-                                    Icon = MsBox.Avalonia.Enums.Icon.Success,
+                                    Icon = MsBox.Avalonia.Enums.Icon.Warning,
                                     WindowStartupLocation = WindowStartupLocation.CenterOwner,
                                     CanResize = false,
                                     MaxWidth = 500,
@@ -1026,10 +1026,9 @@ public partial class ShoppingCart : UserControl
             }
             catch (Exception e)
             {
-                // Any exception ends the send with only a log line. Progress is not hidden and no
-                // retry is offered. Partly finished work stays on record through the saved order
-                // id and upload flags.
-                Dispatcher.UIThread.Post(() =>
+                // Any exception is logged and offers the same retry as a product that failed to send.
+                // Partly finished work stays on record through the saved order id and upload flags.
+                Dispatcher.UIThread.Post(async () =>
                 {
                     if (!Directory.Exists(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Product Place")))
                     {
@@ -1038,6 +1037,10 @@ public partial class ShoppingCart : UserControl
                     File.AppendAllText(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Product Place", "crash.txt"),
                         "\n" + DateTime.Now.ToString() + " - sendData Message: " + e.Message + " - Stacktrace: " + e.StackTrace +
                         " - Inner: " + e.InnerException);
+                    if (await MessageBoxManager.GetMessageBoxStandard("Alert", "There has been an error sending one of the products, try again?", MsBox.Avalonia.Enums.ButtonEnum.Ok, MsBox.Avalonia.Enums.Icon.Warning).ShowAsync() == MsBox.Avalonia.Enums.ButtonResult.Ok)
+                    {
+                        sendData(redo: true);
+                    }
                 });
             }
         }).Start();

@@ -61,7 +61,7 @@ public partial class ShoppingCart : UserControl
             finalSY = (sHeight - sy);
         }
 
-        MagickImage subTest = new(image);
+        using MagickImage subTest = new(image);
         // A zoom of 0 makes the sizes infinite, and Convert then throws. Convert.ToInt32 rounds
         // halves to even, not down.
         subTest.Crop(new MagickGeometry(Convert.ToInt32(finalSX), Convert.ToInt32(finalSY), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
@@ -116,7 +116,7 @@ public partial class ShoppingCart : UserControl
         // pixel.
         Rect cropRect = new Rect(Math.Floor(finalSX), Math.Floor(finalSY), Math.Ceiling(sx), Math.Ceiling(sy));
 
-        MagickImage subTest = new(sourceImage);
+        using MagickImage subTest = new(sourceImage);
         subTest.Crop(new MagickGeometry(Convert.ToInt32(Math.Floor(finalSX)), Convert.ToInt32(Math.Floor(finalSY)), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
         MagickGeometry subTestGeo = new(Convert.ToUInt32(Math.Floor(wholeWidth)), Convert.ToUInt32(Math.Floor(wholeHeight)));
         // The crop is stretched to exactly the target size, so rounding never leaves a gap at the
@@ -199,7 +199,7 @@ public partial class ShoppingCart : UserControl
         double difX = (normalX - finalImage.Width) / 2;
         double difY = (normalY - finalImage.Height) / 2;
         Rect cropRect = new Rect(Math.Floor(difX), Math.Floor(difY), Math.Ceiling(normalX), Math.Ceiling(normalY));
-        MagickImage subTest = new(sourceImage);
+        using MagickImage subTest = new(sourceImage);
         MagickGeometry subTestGeo = new(Convert.ToUInt32(normalX), Convert.ToUInt32(normalY));
         subTest.Resize(subTestGeo);
         // The crop uses the full scaled size from the offset. Magick clips it at the image edge,
@@ -249,7 +249,7 @@ public partial class ShoppingCart : UserControl
         }
         selectedCropBounds = new Rect(Math.Floor(finalSX), Math.Floor(finalSY), Math.Ceiling(sx), Math.Ceiling(sy));
 
-        MagickImage subTest = new(sourceImage);
+        using MagickImage subTest = new(sourceImage);
         subTest.Crop(new MagickGeometry(Convert.ToInt32(selectedCropBounds.X), Convert.ToInt32(selectedCropBounds.Y), Convert.ToUInt32(selectedCropBounds.Width), Convert.ToUInt32(selectedCropBounds.Height)));
         // Without IgnoreAspectRatio, the result may fall a pixel short of the opening on one side.
         MagickGeometry subTestGeo = new(Convert.ToUInt32(openingWidth), Convert.ToUInt32(openingHeight));

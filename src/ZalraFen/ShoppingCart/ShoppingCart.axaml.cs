@@ -86,7 +86,7 @@ public partial class ShoppingCart : UserControl {
           } else if (discountedAmount > finalPrice) {
             discountedAmount = finalPrice;
           }
-          totalDiscounts = discountedAmount;
+          totalDiscounts += discountedAmount;
         }
       }
 
@@ -144,7 +144,7 @@ public partial class ShoppingCart : UserControl {
           } else if (discountedAmount > finalPrice) {
             discountedAmount = finalPrice;
           }
-          totalDiscounts = discountedAmount;
+          totalDiscounts += discountedAmount;
         }
       }
 
@@ -198,7 +198,7 @@ public partial class ShoppingCart : UserControl {
           } else if (discountedAmount > finalPrice) {
             discountedAmount = finalPrice;
           }
-          totalDiscounts = discountedAmount;
+          totalDiscounts += discountedAmount;
         }
       }
 
@@ -250,7 +250,7 @@ public partial class ShoppingCart : UserControl {
           } else if (discountedAmount > finalPrice) {
             discountedAmount = finalPrice;
           }
-          totalDiscounts = discountedAmount;
+          totalDiscounts += discountedAmount;
         }
       }
 
@@ -355,7 +355,7 @@ public partial class ShoppingCart : UserControl {
     double totalProducts = res[0];
     subtotalAmount = res[1];
 
-    setupAmounts();
+    setupAmounts(discountAmount);
   }
 
   private void setupAmounts(double discountAmount = 0.0, bool skipCalc = false) {
@@ -383,7 +383,7 @@ public partial class ShoppingCart : UserControl {
       subtotal = subtotal+(subtotal*jumpPercent);
     }
 
-    subtotalAmountText.Content = "$"+subtotal.ToString("#.00");
+    subtotalAmountText.Content = "$"+subtotal.ToString("0.00");
 
     // The "#.00" format would print zero as ".00", so zero uses "0.00" instead.
     if (discountAmount == 0) {
@@ -401,7 +401,7 @@ public partial class ShoppingCart : UserControl {
     // The discount is taken off after the surcharge and shipping are added, so it is not scaled by
     // the surcharge.
     totalAmount = subtotal+shippingTotal - discountAmount;
-    totalAmountText.Content = "$"+totalAmount.ToString("#.00");
+    totalAmountText.Content = "$"+totalAmount.ToString("0.00");
 
   }
 
