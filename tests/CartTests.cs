@@ -95,11 +95,7 @@ internal static class Cart
     /// <summary>Runs a step with the server setting pointed at a loopback port where nothing listens, as with no network.</summary>
     public static async Task ServerDown(Action step)
     {
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var down = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port;
-        listener.Stop();
-        Environment.SetEnvironmentVariable(Functions.ServerSetting, down);
+        Environment.SetEnvironmentVariable(Functions.ServerSetting, "http://127.0.0.1:" + StartTests.FreePort());
         try
         {
             step();

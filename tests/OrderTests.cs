@@ -164,10 +164,7 @@ public class OrderTests
         var photo = Cart.Photo();
         Cart.Save("mountList", "25;35;15;20;1;2;1;1;-1|" + photo, photo);
         Functions.GetLocalData();
-        var listener = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
-        listener.Start();
-        var address = "http://127.0.0.1:" + ((System.Net.IPEndPoint)listener.LocalEndpoint).Port + "/";
-        listener.Stop();
+        var address = "http://127.0.0.1:" + StartTests.FreePort() + "/";
         using var server = new System.Net.HttpListener();
         server.Prefixes.Add(address);
         server.Start();

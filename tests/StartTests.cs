@@ -112,7 +112,7 @@ public class StartTests
         Assert.Empty(window.GetLogicalDescendantsOf<Login.Login>());
     }
 
-    private static int FreePort()
+    internal static int FreePort()
     {
         var listener = new System.Net.Sockets.TcpListener(IPAddress.Loopback, 0);
         listener.Start();
