@@ -1,9 +1,0 @@
-using Avalonia.Controls;
-using Avalonia.Interactivity;
-using Avalonia.VisualTree;
-
-namespace ZalraFen.ProductAdd;
-
-public partial class ProductAdder : UserControl
-{
-}
