@@ -90,9 +90,9 @@ namespace ZalraFen.ProductAdd
                 // Each preset thumbnail is 80 px tall, and its width keeps the real aspect ratio.
                 // For example, 40 x 60 gives 80 / 40 = 2 px per unit, so the thumbnail is 2 * 60 =
                 // 120 px wide. This matches the 120 x 80 Custom tile.
-                double pixelWidth = 80 / double.Parse(x.Height);
+                double pixelsPerUnit = 80 / double.Parse(x.Height);
                 double pixelHeight = 80;
-                double newPixelWidth = pixelWidth * double.Parse(x.Width);
+                double newPixelWidth = pixelsPerUnit * double.Parse(x.Width);
                 string newString = "";
                 
                 if (Variables.InInches == true)
@@ -146,9 +146,9 @@ namespace ZalraFen.ProductAdd
 
             foreach (var x in Functions.getSizeListFromOnline(1))
             {
-                double pixelWidth = 80 / double.Parse(x.Height);
+                double pixelsPerUnit = 80 / double.Parse(x.Height);
                 double pixelHeight = 80;
-                double newPixelWidth = pixelWidth * double.Parse(x.Width);
+                double newPixelWidth = pixelsPerUnit * double.Parse(x.Width);
                 string newString = "";
                 
                 if (Variables.InInches == true)
@@ -199,9 +199,9 @@ namespace ZalraFen.ProductAdd
 
             foreach (var x in Functions.getSizeListFromOnline(2))
             {
-                double pixelWidth = 80 / double.Parse(x.Height);
+                double pixelsPerUnit = 80 / double.Parse(x.Height);
                 double pixelHeight = 80;
-                double newPixelWidth = pixelWidth * double.Parse(x.Width);
+                double newPixelWidth = pixelsPerUnit * double.Parse(x.Width);
                 string newString = "";
                 
                 if (Variables.InInches == true)
@@ -238,13 +238,13 @@ namespace ZalraFen.ProductAdd
             // after it is built.
             MultiNameList = Functions.getMultiListFromOnline();
 
-            foreach (var yy in MultiNameList)
+            foreach (var multiName in MultiNameList)
             {
                 // Multi frames that come back with no sizes get no list entry.
-                if (yy.multiList.Length > 0)
+                if (multiName.multiList.Length > 0)
                 {
-                    double MaxWidth = 160;
-                    double MaxHeight = 160;
+                    double maxWidth = 160;
+                    double maxHeight = 160;
                     
                     double ratio = 0;
                     double newWidth = 0;
@@ -252,60 +252,60 @@ namespace ZalraFen.ProductAdd
                     // Only the first size of each multi frame sets the preview. Its longer side is
                     // scaled to 154 px (160 minus 6), and the other side keeps the proportion. For
                     // example, a total of 100 x 50 gives 154 x 77 with a ratio of 1.54.
-                    if (yy.multiList[0].multiTotalWidth > yy.multiList[0].multiTotalHeight)
+                    if (multiName.multiList[0].multiTotalWidth > multiName.multiList[0].multiTotalHeight)
                     {
-                        newWidth = MaxWidth - 6;
-                        newHeight = (yy.multiList[0].multiTotalHeight / yy.multiList[0].multiTotalWidth) * newWidth;
-                        ratio = newWidth / yy.multiList[0].multiTotalWidth;
+                        newWidth = maxWidth - 6;
+                        newHeight = (multiName.multiList[0].multiTotalHeight / multiName.multiList[0].multiTotalWidth) * newWidth;
+                        ratio = newWidth / multiName.multiList[0].multiTotalWidth;
                     }
                     else
                     {
-                        newHeight = MaxHeight - 6;
-                        newWidth = (yy.multiList[0].multiTotalWidth / yy.multiList[0].multiTotalHeight) * newHeight;
-                        ratio = newHeight / yy.multiList[0].multiTotalHeight;
+                        newHeight = maxHeight - 6;
+                        newWidth = (multiName.multiList[0].multiTotalWidth / multiName.multiList[0].multiTotalHeight) * newHeight;
+                        ratio = newHeight / multiName.multiList[0].multiTotalHeight;
                     }
 
                     // The drawing canvas is 6 px larger than the scaled frame on each axis. The
                     // openings are placed with the same ratio from the top-left, so the extra
                     // space lies to the right and below.
-                    var newWidth2 = newWidth + 6;
-                    var newHeight2 = newHeight + 6;
+                    var canvasWidth = newWidth + 6;
+                    var canvasHeight = newHeight + 6;
                     Canvas multiDrawingCanvas = new Canvas();
-                    multiDrawingCanvas.Width = newWidth2;
-                    multiDrawingCanvas.Height = newHeight2;
+                    multiDrawingCanvas.Width = canvasWidth;
+                    multiDrawingCanvas.Height = canvasHeight;
 
                     // The opening outline colour comes from the main window's theme dictionary for
                     // the current theme variant. "Level5Brush" must exist there, or building the
                     // list fails.
                     var themeResources = (ResourceDictionary)((ResourceDictionary)Variables.MainWindow.Resources).ThemeDictionaries[Application.Current.ActualThemeVariant];
-                    SolidColorBrush brush2 = new SolidColorBrush(Color.Parse(themeResources["Level5Brush"].ToString()), 1);
-                    foreach (var y in yy.multiList[0].multiOpeningList)
+                    SolidColorBrush openingBrush = new SolidColorBrush(Color.Parse(themeResources["Level5Brush"].ToString()), 1);
+                    foreach (var multiOpening in multiName.multiList[0].multiOpeningList)
                     {
                         Rectangle opening = new Rectangle();
                         // Opening sizes and positions use the same units as the total size, so one
                         // ratio keeps the layout in proportion.
-                        opening.Width = y.multiOpeningWidth * ratio;
-                        opening.Height = y.multiOpeningHeight * ratio;
+                        opening.Width = multiOpening.multiOpeningWidth * ratio;
+                        opening.Height = multiOpening.multiOpeningHeight * ratio;
                         
-                        opening.Stroke = brush2;
+                        opening.Stroke = openingBrush;
                         opening.StrokeThickness = 1;
                         
-                        Canvas.SetLeft(opening, y.multiOpeningX * ratio);
-                        Canvas.SetTop(opening, y.multiOpeningY * ratio);
+                        Canvas.SetLeft(opening, multiOpening.multiOpeningX * ratio);
+                        Canvas.SetTop(opening, multiOpening.multiOpeningY * ratio);
                         multiDrawingCanvas.Children.Add(opening);
                     }
 
                     
                     MultiList.Add(new MultiItems()
                     {
-                        MainText = yy.multiNameName,
+                        MainText = multiName.multiNameName,
                         SubText = "",
-                        Width = decimal.Parse(newWidth2.ToString()),
-                        Height = decimal.Parse(newHeight2.ToString()),
+                        Width = decimal.Parse(canvasWidth.ToString()),
+                        Height = decimal.Parse(canvasHeight.ToString()),
                         WholeWidth = newWidth.ToString(),
                         WholeHeight = newHeight.ToString(),
                         MultiDrawing = multiDrawingCanvas,
-                        MultiSizes = yy.multiList,
+                        MultiSizes = multiName.multiList,
                     });
                 }               
             }
@@ -339,9 +339,9 @@ namespace ZalraFen.ProductAdd
             {
                 // Mount sizes arrive as numbers, not strings, so they are not parsed here. The 80
                 // px thumbnail rule is the same as for the other products.
-                double pixelWidth = 80 / x.Height;
+                double pixelsPerUnit = 80 / x.Height;
                 double pixelHeight = 80;
-                double newPixelWidth = pixelWidth * x.Width;
+                double newPixelWidth = pixelsPerUnit * x.Width;
                 string newString = "";
 
                 if (Variables.InInches == true)
