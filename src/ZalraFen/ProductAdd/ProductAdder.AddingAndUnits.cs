@@ -94,7 +94,7 @@ public partial class ProductAdder : UserControl
             (new PPFrame
              {
                  Key              = newKey + 1, Location        = "", Height   = height, Width = width,
-                 MatWidth         = (decimal)DefaultMatWidth, MouldingIndex = DefaultFrameMoulding, MatColourIndex = DefaultMatColour,
+                 MatWidth         = DefaultMatWidth, MouldingIndex = DefaultFrameMoulding, MatColourIndex = DefaultMatColour,
                  GlassType        = 1, Floating        = false, Sample = false, Zoom = 1.0, OffsetX        = 0,
                  OffsetY          = 0, onlineId        = -1
              }

@@ -277,7 +277,7 @@ namespace ZalraFen.ProductAdd
                     // The opening outline colour comes from the main window's theme dictionary for
                     // the current theme variant. "Level5Brush" must exist there, or building the
                     // list fails.
-                    var themeResources = (ResourceDictionary)((ResourceDictionary)Variables.MainWindow.Resources).ThemeDictionaries[Application.Current.ActualThemeVariant];
+                    var themeResources = (ResourceDictionary)Variables.MainWindow.Resources.ThemeDictionaries[Application.Current.ActualThemeVariant];
                     SolidColorBrush openingBrush = new SolidColorBrush(Color.Parse(themeResources["Level5Brush"].ToString()), 1);
                     foreach (var multiOpening in multiName.multiList[0].multiOpeningList)
                     {
