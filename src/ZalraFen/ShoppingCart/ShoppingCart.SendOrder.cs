@@ -75,9 +75,9 @@ public partial class ShoppingCart : UserControl
                 List<PPBox> boxes = Variables.BoxList;
                 List<PPMount> mounts = Variables.MountList;
                 List<PPAccessory> accessories = Variables.AccessoryList;
-                // This counts failures despite its name. Any value above zero at the end brings up
-                // the retry prompt instead of clearing the cart.
-                var successCount = 0; //Number of items that fail to send
+                // Any value above zero at the end brings up the retry prompt instead of clearing the
+                // cart.
+                var failureCount = 0; //Number of items that fail to send
                 int dropShippingId = -1; //The id of the drop shipping details
                 if (_config.AppSettings.Settings["dropShippingAddressLine1"].Value != "")
                 {
@@ -228,7 +228,7 @@ public partial class ShoppingCart : UserControl
                     {
                         if (!dontSend) //Testing
                         {
-                            successCount++;
+                            failureCount++;
                         }
                     }
                     else
@@ -262,8 +262,8 @@ public partial class ShoppingCart : UserControl
 
                             using (var img = new MagickImage(c.Location))
                             {
-                                using var img1 = new MagickImage(img);
-                                img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
+                                using var printImage = new MagickImage(img);
+                                printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
                                 byte[] cropMain;
                                 if (c.WrapType == 1) //If it's a full wrap
                                 {
@@ -272,7 +272,7 @@ public partial class ShoppingCart : UserControl
                                     {
                                         IgnoreAspectRatio = true
                                     };
-                                    img1.Resize(geometry);
+                                    printImage.Resize(geometry);
                                     // When a top or bottom border colour is set, that edge gets no
                                     // image. The main crop starts below the top border and is
                                     // shortened by one border width for each coloured edge.
@@ -289,7 +289,7 @@ public partial class ShoppingCart : UserControl
                                         mainCropHeight = mainCropHeight - borderWidth;
                                     }
 
-                                    cropMainImageForGalleryMagick(img1, img, canvasWidth, mainCropHeight, zoom,
+                                    cropMainImageForGalleryMagick(printImage, img, canvasWidth, mainCropHeight, zoom,
                                         new Point(c.OffsetX, c.OffsetY), topBorderStartY);
                                 }
                                 else //If it's no wrap
@@ -299,16 +299,16 @@ public partial class ShoppingCart : UserControl
                                     {
                                         IgnoreAspectRatio = true
                                     };
-                                    img1.Resize(geometry);
-                                    cropImageNoWrapMagick(img1, img, artworkWidth, artworkHeight, zoom,
+                                    printImage.Resize(geometry);
+                                    cropImageNoWrapMagick(printImage, img, artworkWidth, artworkHeight, zoom,
                                         new Point(c.OffsetX, c.OffsetY));
                                 }
                                 
                                 using (MemoryStream ms = new MemoryStream())
                                 {
-                                    img1.Format = MagickFormat.Jpeg;
-                                    img1.Quality = 90;
-                                    img1.Write(ms);
+                                    printImage.Format = MagickFormat.Jpeg;
+                                    printImage.Quality = 90;
+                                    printImage.Write(ms);
                                     cropMain = ms.ToArray();
                                 }
 
@@ -320,10 +320,10 @@ public partial class ShoppingCart : UserControl
                                         // image, so its resize has to happen after cropMain has
                                         // been captured.
                                         var ThumbGeometry = new MagickGeometry(150);
-                                        img1.Resize(ThumbGeometry);
-                                        img1.Format = MagickFormat.Jpeg;
-                                        img1.Quality = 60;
-                                        img1.Write(ms);
+                                        printImage.Resize(ThumbGeometry);
+                                        printImage.Format = MagickFormat.Jpeg;
+                                        printImage.Quality = 60;
+                                        printImage.Write(ms);
                                         byte[] thumb = ms.ToArray();
                                         if (!dontSend)
                                         {
@@ -343,7 +343,7 @@ public partial class ShoppingCart : UserControl
                                             }
                                             else
                                             {
-                                                successCount++;
+                                                failureCount++;
                                             }
                                         }
                                     }
@@ -356,7 +356,7 @@ public partial class ShoppingCart : UserControl
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
                                     path = Path.Combine(path, "Temp", $"{c.Key}.jpg");
-                                    img1.Write(path);
+                                    printImage.Write(path);
                                 }
                             }
 
@@ -382,7 +382,7 @@ public partial class ShoppingCart : UserControl
                     {
                         if (!dontSend) //Testing
                         {
-                            successCount++;
+                            failureCount++;
                         }
                     }
                     else
@@ -410,24 +410,24 @@ public partial class ShoppingCart : UserControl
                             artworkHeight = Math.Round(artworkHeight);
                             using (var img = new MagickImage(c.Location))
                             {
-                                using var img1 = new MagickImage(img);
-                                img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
+                                using var printImage = new MagickImage(img);
+                                printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
 
                                 var geometry = new MagickGeometry(Convert.ToUInt32(artworkWidth),
                                     Convert.ToUInt32(artworkHeight))
                                 {
                                     IgnoreAspectRatio = true
                                 };
-                                img1.Resize(geometry);
-                                cropImageNoWrapMagick(img1, img, artworkWidth, artworkHeight, zoom,
+                                printImage.Resize(geometry);
+                                cropImageNoWrapMagick(printImage, img, artworkWidth, artworkHeight, zoom,
                                     new Point(c.OffsetX, c.OffsetY));
                                 
                                 byte[] cropMain;
                                 using (MemoryStream ms = new MemoryStream())
                                 {
-                                    img1.Format = MagickFormat.Jpeg;
-                                    img1.Quality = 90;
-                                    img1.Write(ms);
+                                    printImage.Format = MagickFormat.Jpeg;
+                                    printImage.Quality = 90;
+                                    printImage.Write(ms);
                                     cropMain = ms.ToArray();
                                 }
                                 
@@ -437,10 +437,10 @@ public partial class ShoppingCart : UserControl
                                     using (MemoryStream ms = new MemoryStream())
                                     {
                                         var ThumbGeometry = new MagickGeometry(150);
-                                        img1.Resize(ThumbGeometry);
-                                        img1.Format = MagickFormat.Jpeg;
-                                        img1.Quality = 60;
-                                        img1.Write(ms);
+                                        printImage.Resize(ThumbGeometry);
+                                        printImage.Format = MagickFormat.Jpeg;
+                                        printImage.Quality = 60;
+                                        printImage.Write(ms);
                                         thumb = ms.ToArray();
                                     }
 
@@ -457,7 +457,7 @@ public partial class ShoppingCart : UserControl
                                         }
                                         else
                                         {
-                                            successCount++;
+                                            failureCount++;
                                         }
                                     }
                                 }
@@ -466,7 +466,7 @@ public partial class ShoppingCart : UserControl
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
                                     path = Path.Combine(path, "Temp", $"Frame", $"{c.Key}.jpg");
-                                    img1.Write(path);
+                                    printImage.Write(path);
                                 }
                             }
 
@@ -492,7 +492,7 @@ public partial class ShoppingCart : UserControl
                     {
                         if (!dontSend) //Testing
                         {
-                            successCount++;
+                            failureCount++;
                         }
                     }
                     else
@@ -519,8 +519,8 @@ public partial class ShoppingCart : UserControl
                             borderWidth = Math.Round(borderWidth);
                             using (var img = new MagickImage(c.Location))
                             {
-                                using var img1 = new MagickImage(img);
-                                img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
+                                using var printImage = new MagickImage(img);
+                                printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
 
                                 // The resize covers the artwork plus a border on each side. The
                                 // whole image is then filled with the border colour, and the
@@ -531,7 +531,7 @@ public partial class ShoppingCart : UserControl
                                 {
                                     IgnoreAspectRatio = true
                                 };
-                                img1.Resize(geometry);
+                                printImage.Resize(geometry);
                                 // Only index 5 gives black. Every other index, including 1, gives
                                 // white.
                                 MagickColor backgroundColour = MagickColors.White;
@@ -545,17 +545,17 @@ public partial class ShoppingCart : UserControl
                                 }
                                 Drawables backgroundDrawable = new Drawables();
                                 backgroundDrawable.FillColor(backgroundColour);
-                                backgroundDrawable.Rectangle(0, 0, img1.Width, img1.Height);
-                                img1.Draw(backgroundDrawable);
-                                cropImageForGlassless(img1, img, artworkWidth, artworkHeight, zoom,
+                                backgroundDrawable.Rectangle(0, 0, printImage.Width, printImage.Height);
+                                printImage.Draw(backgroundDrawable);
+                                cropImageForGlassless(printImage, img, artworkWidth, artworkHeight, zoom,
                                     new Point(c.OffsetX, c.OffsetY), borderWidth);
                                 
                                 byte[] cropMain;
                                 using (MemoryStream ms = new MemoryStream())
                                 {
-                                    img1.Format = MagickFormat.Jpeg;
-                                    img1.Quality = 90;
-                                    img1.Write(ms);
+                                    printImage.Format = MagickFormat.Jpeg;
+                                    printImage.Quality = 90;
+                                    printImage.Write(ms);
                                     cropMain = ms.ToArray();
                                 }
                                 
@@ -565,10 +565,10 @@ public partial class ShoppingCart : UserControl
                                     using (MemoryStream ms = new MemoryStream())
                                     {
                                         var ThumbGeometry = new MagickGeometry(150);
-                                        img1.Resize(ThumbGeometry);
-                                        img1.Format = MagickFormat.Jpeg;
-                                        img1.Quality = 60;
-                                        img1.Write(ms);
+                                        printImage.Resize(ThumbGeometry);
+                                        printImage.Format = MagickFormat.Jpeg;
+                                        printImage.Quality = 60;
+                                        printImage.Write(ms);
                                         thumb = ms.ToArray();
                                     }
 
@@ -585,7 +585,7 @@ public partial class ShoppingCart : UserControl
                                         }
                                         else
                                         {
-                                            successCount++;
+                                            failureCount++;
                                         }
                                     }
                                 }
@@ -594,7 +594,7 @@ public partial class ShoppingCart : UserControl
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
                                     path = Path.Combine(path, "Temp", $"Glassless", $"{c.Key}.jpg");
-                                    img1.Write(path);
+                                    printImage.Write(path);
                                 }
                             }
 
@@ -620,7 +620,7 @@ public partial class ShoppingCart : UserControl
                     {
                         if (!dontSend) //Testing
                         {
-                            successCount++;
+                            failureCount++;
                         }
                     }
                     else
@@ -628,40 +628,40 @@ public partial class ShoppingCart : UserControl
                         if (c.uploaded != 1) //If it's already uploaded, then skip it
                         {
                             //Get all the values needed to create the image that will be printed
-                            decimal magicX1 = 0, magicY1 = 0, magicX2 = 0, magicY2 = 0;
+                            decimal boundsRight = 0, boundsBottom = 0, boundsLeft = 0, boundsTop = 0;
                             var firstOpening = true;
                             foreach (PPMultiOpening so in c.Openings)
                             {
                                 if (firstOpening)
                                 {
-                                    magicX2 = so.XPos;
-                                    magicY2 = so.YPos;
+                                    boundsLeft = so.XPos;
+                                    boundsTop = so.YPos;
                                     firstOpening = false;
                                 }
 
-                                if (so.XPos + so.Width > magicX1)
+                                if (so.XPos + so.Width > boundsRight)
                                 {
-                                    magicX1 = so.XPos + so.Width;
+                                    boundsRight = so.XPos + so.Width;
                                 }
 
-                                if (so.YPos + so.Height > magicY1)
+                                if (so.YPos + so.Height > boundsBottom)
                                 {
-                                    magicY1 = so.YPos + so.Height;
+                                    boundsBottom = so.YPos + so.Height;
                                 }
 
-                                if (so.XPos < magicX2)
+                                if (so.XPos < boundsLeft)
                                 {
-                                    magicX2 = so.XPos;
+                                    boundsLeft = so.XPos;
                                 }
 
-                                if (so.YPos < magicY2)
+                                if (so.YPos < boundsTop)
                                 {
-                                    magicY2 = so.YPos;
+                                    boundsTop = so.YPos;
                                 }
                             }
 
-                            var printWidth = magicX1 - magicX2;
-                            var printHeight = magicY1 - magicY2;
+                            var printWidth = boundsRight - boundsLeft;
+                            var printHeight = boundsBottom - boundsTop;
                             var dpi =
                                 300.0; // Decreasing to 200 for big images
                             var artworkWidth = Convert.ToDouble(printWidth) / 2.54 * dpi;
@@ -682,19 +682,19 @@ public partial class ShoppingCart : UserControl
                             // Openings[0] throws on an empty list.
                             using (var img = new MagickImage(c.Openings[0].Location))
                             {
-                                using var img1 = new MagickImage(img);
-                                img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
+                                using var printImage = new MagickImage(img);
+                                printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
                                 Drawables backgroundDrawable = new Drawables();
                                 backgroundDrawable.FillColor(MagickColors.White);
-                                backgroundDrawable.Rectangle(0, 0, img1.Width, img1.Height);
-                                img1.Draw(backgroundDrawable);
+                                backgroundDrawable.Rectangle(0, 0, printImage.Width, printImage.Height);
+                                printImage.Draw(backgroundDrawable);
 
                                 var geometry = new MagickGeometry(Convert.ToUInt32(artworkWidth),
                                     Convert.ToUInt32(artworkHeight))
                                 {
                                     IgnoreAspectRatio = true
                                 };
-                                img1.Resize(geometry);
+                                printImage.Resize(geometry);
                                 foreach (PPMultiOpening so in c.Openings)
                                 {
                                     var currentArtworkWidth = Convert.ToDouble(so.Width) / 2.54 * dpi;
@@ -704,12 +704,12 @@ public partial class ShoppingCart : UserControl
                                     // Each opening's position is taken relative to the top-left
                                     // corner of the bounding box and converted at the same DPI as
                                     // the print.
-                                    var currentArtworkX = Convert.ToDouble(so.XPos - magicX2) / 2.54 * dpi;
-                                    var currentArtworkY = Convert.ToDouble(so.YPos - magicY2) / 2.54 * dpi;
+                                    var currentArtworkX = Convert.ToDouble(so.XPos - boundsLeft) / 2.54 * dpi;
+                                    var currentArtworkY = Convert.ToDouble(so.YPos - boundsTop) / 2.54 * dpi;
                                     currentArtworkX = Math.Round(currentArtworkX);
                                     currentArtworkY = Math.Round(currentArtworkY);
                                     using MagickImage currentArtworkImg = new MagickImage(so.Location);
-                                    cropImageForMultiMagick(img1, currentArtworkImg,
+                                    cropImageForMultiMagick(printImage, currentArtworkImg,
                                         new Point(currentArtworkX, currentArtworkY),
                                         currentArtworkWidth, currentArtworkHeight, so.Zoom,
                                         new Point(so.OffsetX, so.OffsetY));
@@ -717,9 +717,9 @@ public partial class ShoppingCart : UserControl
                                 byte[] cropMain;
                                 using (MemoryStream ms = new MemoryStream())
                                 {
-                                    img1.Format = MagickFormat.Jpeg;
-                                    img1.Quality = 90;
-                                    img1.Write(ms);
+                                    printImage.Format = MagickFormat.Jpeg;
+                                    printImage.Quality = 90;
+                                    printImage.Write(ms);
                                     cropMain = ms.ToArray();
                                 }
                                 
@@ -729,10 +729,10 @@ public partial class ShoppingCart : UserControl
                                     using (MemoryStream ms = new MemoryStream())
                                     {
                                         var ThumbGeometry = new MagickGeometry(150);
-                                        img1.Resize(ThumbGeometry);
-                                        img1.Format = MagickFormat.Jpeg;
-                                        img1.Quality = 60;
-                                        img1.Write(ms);
+                                        printImage.Resize(ThumbGeometry);
+                                        printImage.Format = MagickFormat.Jpeg;
+                                        printImage.Quality = 60;
+                                        printImage.Write(ms);
                                         thumb = ms.ToArray();
                                     }
 
@@ -749,7 +749,7 @@ public partial class ShoppingCart : UserControl
                                         }
                                         else
                                         {
-                                            successCount++;
+                                            failureCount++;
                                         }
                                     }
                                 }
@@ -758,7 +758,7 @@ public partial class ShoppingCart : UserControl
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
                                     path = Path.Combine(path, "Temp", $"Multi", $"{c.Key}.jpg");
-                                    img1.Write(path);
+                                    printImage.Write(path);
                                 }
                             }
 
@@ -784,7 +784,7 @@ public partial class ShoppingCart : UserControl
                     {
                         if (!dontSend) //Testing
                         {
-                            successCount++;
+                            failureCount++;
                         }
                     }
                     else
@@ -833,13 +833,13 @@ public partial class ShoppingCart : UserControl
                                         }
                                         else if (artworkHeight > artworkWidth && img.Width >= img.Height)
                                         {
-                                            var artworkHeightTemp = artworkWidth;
+                                            var artworkWidthTemp = artworkWidth;
                                             artworkWidth = artworkHeight;
-                                            artworkHeight = artworkHeightTemp;
+                                            artworkHeight = artworkWidthTemp;
                                         }
 
-                                        using var img1 = new MagickImage(img);
-                                        img1.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
+                                        using var printImage = new MagickImage(img);
+                                        printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
 
                                         var geometry = new MagickGeometry(
                                             Convert.ToUInt32(artworkWidth),
@@ -847,27 +847,27 @@ public partial class ShoppingCart : UserControl
                                         {
                                             IgnoreAspectRatio = true
                                         };
-                                        img1.Resize(geometry);
+                                        printImage.Resize(geometry);
                                         // Mount images are always cropped centred at zoom 1. Any
                                         // per-image zoom or offset is not used.
-                                        cropImageForMountMagick(img1, img, artworkWidth, artworkHeight, 1, new Point(0.5, 0.5));
+                                        cropImageForMountMagick(printImage, img, artworkWidth, artworkHeight, 1, new Point(0.5, 0.5));
                                         
                                         byte[] cropMain;
                                         using (MemoryStream ms = new MemoryStream())
                                         {
-                                            img1.Format = MagickFormat.Jpeg;
-                                            img1.Quality = 90;
-                                            img1.Write(ms);
+                                            printImage.Format = MagickFormat.Jpeg;
+                                            printImage.Quality = 90;
+                                            printImage.Write(ms);
                                             cropMain = ms.ToArray();
                                         }
                                         byte[] thumb;
                                         using (MemoryStream ms = new MemoryStream())
                                         {
                                             var ThumbGeometry = new MagickGeometry(150);
-                                            img1.Resize(ThumbGeometry);
-                                            img1.Format = MagickFormat.Jpeg;
-                                            img1.Quality = 60;
-                                            img1.Write(ms);
+                                            printImage.Resize(ThumbGeometry);
+                                            printImage.Format = MagickFormat.Jpeg;
+                                            printImage.Quality = 60;
+                                            printImage.Write(ms);
                                             thumb = ms.ToArray();
                                         }
 
@@ -884,7 +884,7 @@ public partial class ShoppingCart : UserControl
                                             }
                                             else
                                             {
-                                                successCount++;
+                                                failureCount++;
                                             }
                                         }
                                     }
@@ -900,7 +900,7 @@ public partial class ShoppingCart : UserControl
                     }
                 }
 
-                if (successCount > 0)
+                if (failureCount > 0)
                 {
                     Dispatcher
                         .UIThread
