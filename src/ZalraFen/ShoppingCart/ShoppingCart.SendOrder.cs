@@ -114,65 +114,65 @@ public partial class ShoppingCart : UserControl
 
                 // Only items with onlineId -1 get a database row here. Items already recorded are
                 // left alone, so a retry does not duplicate them.
-                foreach (PPCanvas c in canvases) //Upload any item that isn't already in the database
+                foreach (PPCanvas canvas in canvases) //Upload any item that isn't already in the database
                 {
-                    if (c.onlineId == -1)
+                    if (canvas.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
-                            Functions.newOnlineCanvas(c, dropShippingId, Variables.onlineOrderId);
+                            Functions.newOnlineCanvas(canvas, dropShippingId, Variables.onlineOrderId);
                         }
                     }
                 }
 
-                foreach (PPFrame c in frames)
+                foreach (PPFrame frame in frames)
                 {
-                    if (c.onlineId == -1)
+                    if (frame.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
-                            Functions.newOnlineFrame(c, dropShippingId, Variables.onlineOrderId);
+                            Functions.newOnlineFrame(frame, dropShippingId, Variables.onlineOrderId);
                         }
                     }
                 }
 
-                foreach (PPGlassless c in glassless)
+                foreach (PPGlassless glasslessItem in glassless)
                 {
-                    if (c.onlineId == -1)
+                    if (glasslessItem.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
-                            Functions.newOnlineGlassless(c, dropShippingId, Variables.onlineOrderId);
+                            Functions.newOnlineGlassless(glasslessItem, dropShippingId, Variables.onlineOrderId);
                         }
                     }
                 }
 
-                foreach (PPMulti c in multiFrames)
+                foreach (PPMulti multi in multiFrames)
                 {
-                    if (c.onlineId == -1)
+                    if (multi.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
                             // The openings are linked to the multi frame id just returned, so they
                             // must be created after it.
-                            var multiId = Functions.newOnlineMultiFrame(c, dropShippingId, Variables.onlineOrderId);
-                            foreach (PPMultiOpening so in c.Openings)
+                            var multiId = Functions.newOnlineMultiFrame(multi, dropShippingId, Variables.onlineOrderId);
+                            foreach (PPMultiOpening opening in multi.Openings)
                             {
-                                Functions.newOnlineMultiFrameOpening(so, multiId);
+                                Functions.newOnlineMultiFrameOpening(opening, multiId);
                             }
                         }
                     }
                 }
 
-                foreach (PPMount c in mounts)
+                foreach (PPMount mount in mounts)
                 {
                     // Mounts use <= 0 as the "not recorded" test, while other items compare
                     // against -1.
-                    if (c.onlineId <= 0)
+                    if (mount.onlineId <= 0)
                     {
                         if (!dontSend) //Testing
                         {
-                            Functions.newOnlineMount(c, dropShippingId, Variables.onlineOrderId);
+                            Functions.newOnlineMount(mount, dropShippingId, Variables.onlineOrderId);
                         }
                     }
                 }
@@ -222,9 +222,9 @@ public partial class ShoppingCart : UserControl
                 // An item still at onlineId -1 at this point did not get a database row, so it
                 // counts as a failure. An item with uploaded == 1 is skipped, so a retry only
                 // renders what is still missing.
-                foreach (PPCanvas c in Variables.CanvasList)
+                foreach (PPCanvas canvas in Variables.CanvasList)
                 {
-                    if (c.onlineId == -1)
+                    if (canvas.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
@@ -233,13 +233,13 @@ public partial class ShoppingCart : UserControl
                     }
                     else
                     {
-                        if (c.uploaded != 1) //If it's already uploaded, then skip it
+                        if (canvas.uploaded != 1) //If it's already uploaded, then skip it
                         {
                             // Canvas prints render at a fixed 150 DPI. The other product types use
                             // 300 DPI.
                             var dpi = 150.0;
                             decimal borderDec = 4;
-                            if (c.Depth == 3)
+                            if (canvas.Depth == 3)
                             {
                                 borderDec = 3;
                             }
@@ -247,12 +247,12 @@ public partial class ShoppingCart : UserControl
                             // bleed. Example: a 40 cm wide canvas with a 5 cm border is 50 cm,
                             // which gives 50 / 2.54 × 150 ≈ 2952.76 and floors to 2952 px.
                             borderDec = borderDec + 1;
-                            var canvasWidth = Convert.ToDouble(c.Width + borderDec * 2) / 2.54 * dpi;
-                            var canvasHeight = Convert.ToDouble(c.Height + borderDec * 2) / 2.54 * dpi;
-                            var artworkWidth = Convert.ToDouble(c.Width) / 2.54 * dpi;
-                            var artworkHeight = Convert.ToDouble(c.Height) / 2.54 * dpi;
+                            var canvasWidth = Convert.ToDouble(canvas.Width + borderDec * 2) / 2.54 * dpi;
+                            var canvasHeight = Convert.ToDouble(canvas.Height + borderDec * 2) / 2.54 * dpi;
+                            var artworkWidth = Convert.ToDouble(canvas.Width) / 2.54 * dpi;
+                            var artworkHeight = Convert.ToDouble(canvas.Height) / 2.54 * dpi;
                             var borderWidth = Convert.ToDouble(borderDec) / 2.54 * dpi;
-                            var zoom = c.Zoom;
+                            var zoom = canvas.Zoom;
                             // The full canvas size is floored but the artwork size is rounded, so
                             // the two can differ by a pixel.
                             canvasWidth = Math.Floor(canvasWidth);
@@ -260,12 +260,12 @@ public partial class ShoppingCart : UserControl
                             artworkWidth = Math.Round(artworkWidth);
                             artworkHeight = Math.Round(artworkHeight);
 
-                            using (var img = new MagickImage(c.Location))
+                            using (var img = new MagickImage(canvas.Location))
                             {
                                 using var printImage = new MagickImage(img);
                                 printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
                                 byte[] cropMain;
-                                if (c.WrapType == 1) //If it's a full wrap
+                                if (canvas.WrapType == 1) //If it's a full wrap
                                 {
                                     var geometry = new MagickGeometry(Convert.ToUInt32(canvasWidth),
                                         Convert.ToUInt32(canvasHeight))
@@ -278,19 +278,19 @@ public partial class ShoppingCart : UserControl
                                     // shortened by one border width for each coloured edge.
                                     var topBorderStartY = 0.0; //Y value to start cropping the image from
                                     var mainCropHeight = canvasHeight; //Height of the main crop
-                                    if (c.TopColour != null) //If a top border is being used but the image isn't
+                                    if (canvas.TopColour != null) //If a top border is being used but the image isn't
                                     {
                                         topBorderStartY = borderWidth;
                                         mainCropHeight = mainCropHeight - borderWidth;
                                     }
 
-                                    if (c.BottomColour != null) //If a bottom border is being used but the image isn't
+                                    if (canvas.BottomColour != null) //If a bottom border is being used but the image isn't
                                     {
                                         mainCropHeight = mainCropHeight - borderWidth;
                                     }
 
                                     cropMainImageForGalleryMagick(printImage, img, canvasWidth, mainCropHeight, zoom,
-                                        new Point(c.OffsetX, c.OffsetY), topBorderStartY);
+                                        new Point(canvas.OffsetX, canvas.OffsetY), topBorderStartY);
                                 }
                                 else //If it's no wrap
                                 {
@@ -301,7 +301,7 @@ public partial class ShoppingCart : UserControl
                                     };
                                     printImage.Resize(geometry);
                                     cropImageNoWrapMagick(printImage, img, artworkWidth, artworkHeight, zoom,
-                                        new Point(c.OffsetX, c.OffsetY));
+                                        new Point(canvas.OffsetX, canvas.OffsetY));
                                 }
                                 
                                 using (MemoryStream ms = new MemoryStream())
@@ -332,14 +332,14 @@ public partial class ShoppingCart : UserControl
                                             // the item to be retried.
                                             Functions.uploadToAmazon(thumb,
                                                 "UserFiles/" + Variables.UserId.ToString() + "/Canvas/Thumbs/" +
-                                                c.onlineId + ".jpg");
+                                                canvas.onlineId + ".jpg");
                                             if (Functions.uploadToAmazon(cropMain,
                                                     "UserFiles/" + Variables.UserId.ToString() + "/Canvas/" +
-                                                    c.onlineId + ".jpg"))
+                                                    canvas.onlineId + ".jpg"))
                                             {
                                                 // Marks the item as uploaded on the server, so it is
                                                 // skipped on a later retry.
-                                                Functions.updateUploadStatus("Canvas", c.onlineId);
+                                                Functions.updateUploadStatus("Canvas", canvas.onlineId);
                                             }
                                             else
                                             {
@@ -355,7 +355,7 @@ public partial class ShoppingCart : UserControl
                                     // already exist.
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
-                                    path = Path.Combine(path, "Temp", $"{c.Key}.jpg");
+                                    path = Path.Combine(path, "Temp", $"{canvas.Key}.jpg");
                                     printImage.Write(path);
                                 }
                             }
@@ -376,9 +376,9 @@ public partial class ShoppingCart : UserControl
                     });
                 }
 
-                foreach (PPFrame c in Variables.FrameList)
+                foreach (PPFrame frame in Variables.FrameList)
                 {
-                    if (c.onlineId == -1)
+                    if (frame.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
@@ -387,13 +387,13 @@ public partial class ShoppingCart : UserControl
                     }
                     else
                     {
-                        if (c.uploaded != 1) //If it's already uploaded, then skip it
+                        if (frame.uploaded != 1) //If it's already uploaded, then skip it
                         {
                             var dpi =
                                 300.0; // Decreasing to 200 for big images
-                            var artworkWidth = Convert.ToDouble(c.Width) / 2.54 * dpi;
-                            var artworkHeight = Convert.ToDouble(c.Height) / 2.54 * dpi;
-                            var zoom = c.Zoom;
+                            var artworkWidth = Convert.ToDouble(frame.Width) / 2.54 * dpi;
+                            var artworkHeight = Convert.ToDouble(frame.Height) / 2.54 * dpi;
+                            var zoom = frame.Zoom;
                             // 54,000,000 px is the area limit for a 300 DPI render. Above it the
                             // DPI drops to 200. Example: 100 × 150 cm at 300 DPI is 3543 × 5906 ≈
                             // 20.9 M px, which stays at 300; 200 × 200 cm is ≈ 22.3 M px in each
@@ -402,13 +402,13 @@ public partial class ShoppingCart : UserControl
                             {
                                 //Decreasing DPI
                                 dpi = 200;
-                                artworkWidth = Convert.ToDouble(c.Width) / 2.54 * dpi;
-                                artworkHeight = Convert.ToDouble(c.Height) / 2.54 * dpi;
+                                artworkWidth = Convert.ToDouble(frame.Width) / 2.54 * dpi;
+                                artworkHeight = Convert.ToDouble(frame.Height) / 2.54 * dpi;
                             }
 
                             artworkWidth = Math.Round(artworkWidth);
                             artworkHeight = Math.Round(artworkHeight);
-                            using (var img = new MagickImage(c.Location))
+                            using (var img = new MagickImage(frame.Location))
                             {
                                 using var printImage = new MagickImage(img);
                                 printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
@@ -420,7 +420,7 @@ public partial class ShoppingCart : UserControl
                                 };
                                 printImage.Resize(geometry);
                                 cropImageNoWrapMagick(printImage, img, artworkWidth, artworkHeight, zoom,
-                                    new Point(c.OffsetX, c.OffsetY));
+                                    new Point(frame.OffsetX, frame.OffsetY));
                                 
                                 byte[] cropMain;
                                 using (MemoryStream ms = new MemoryStream())
@@ -448,12 +448,12 @@ public partial class ShoppingCart : UserControl
                                     {
                                         Functions.uploadToAmazon(thumb,
                                             "UserFiles/" + Variables.UserId.ToString() + "/Frame/Thumbs/" +
-                                            c.onlineId + ".jpg");
+                                            frame.onlineId + ".jpg");
                                         if (Functions.uploadToAmazon(cropMain,
                                                 "UserFiles/" + Variables.UserId.ToString() + "/Frame/" +
-                                                c.onlineId + ".jpg"))
+                                                frame.onlineId + ".jpg"))
                                         {
-                                            Functions.updateUploadStatus("Frame", c.onlineId);
+                                            Functions.updateUploadStatus("Frame", frame.onlineId);
                                         }
                                         else
                                         {
@@ -465,7 +465,7 @@ public partial class ShoppingCart : UserControl
                                 {
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
-                                    path = Path.Combine(path, "Temp", $"Frame", $"{c.Key}.jpg");
+                                    path = Path.Combine(path, "Temp", $"Frame", $"{frame.Key}.jpg");
                                     printImage.Write(path);
                                 }
                             }
@@ -486,9 +486,9 @@ public partial class ShoppingCart : UserControl
                     });
                 }
 
-                foreach (PPGlassless c in Variables.GlasslessList)
+                foreach (PPGlassless glasslessItem in Variables.GlasslessList)
                 {
-                    if (c.onlineId == -1)
+                    if (glasslessItem.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
@@ -497,27 +497,27 @@ public partial class ShoppingCart : UserControl
                     }
                     else
                     {
-                        if (c.uploaded != 1) //If it's already uploaded, then skip it
+                        if (glasslessItem.uploaded != 1) //If it's already uploaded, then skip it
                         {
                             var dpi =
                                 300.0; // Decreasing to 200 for big images
-                            var artworkWidth = Convert.ToDouble(c.Width) / 2.54 * dpi;
-                            var artworkHeight = Convert.ToDouble(c.Height) / 2.54 * dpi;
-                            var borderWidth = Convert.ToDouble(c.Borderwidth) / 2.54 * dpi;
-                            var zoom = c.Zoom;
+                            var artworkWidth = Convert.ToDouble(glasslessItem.Width) / 2.54 * dpi;
+                            var artworkHeight = Convert.ToDouble(glasslessItem.Height) / 2.54 * dpi;
+                            var borderWidth = Convert.ToDouble(glasslessItem.Borderwidth) / 2.54 * dpi;
+                            var zoom = glasslessItem.Zoom;
                             if (artworkWidth * artworkHeight > 54000000)
                             {
                                 //Decreasing DPI
                                 dpi = 200;
-                                artworkWidth = Convert.ToDouble(c.Width) / 2.54 * dpi;
-                                artworkHeight = Convert.ToDouble(c.Height) / 2.54 * dpi;
-                                borderWidth = Convert.ToDouble(c.Borderwidth) / 2.54 * dpi;
+                                artworkWidth = Convert.ToDouble(glasslessItem.Width) / 2.54 * dpi;
+                                artworkHeight = Convert.ToDouble(glasslessItem.Height) / 2.54 * dpi;
+                                borderWidth = Convert.ToDouble(glasslessItem.Borderwidth) / 2.54 * dpi;
                             }
 
                             artworkWidth = Math.Round(artworkWidth);
                             artworkHeight = Math.Round(artworkHeight);
                             borderWidth = Math.Round(borderWidth);
-                            using (var img = new MagickImage(c.Location))
+                            using (var img = new MagickImage(glasslessItem.Location))
                             {
                                 using var printImage = new MagickImage(img);
                                 printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
@@ -535,11 +535,11 @@ public partial class ShoppingCart : UserControl
                                 // Only index 5 gives black. Every other index, including 1, gives
                                 // white.
                                 MagickColor backgroundColour = MagickColors.White;
-                                if (c.BorderColourIndex == 1) //White
+                                if (glasslessItem.BorderColourIndex == 1) //White
                                 {
                                     backgroundColour = MagickColors.White;
                                 }
-                                else if (c.BorderColourIndex == 5) //Black
+                                else if (glasslessItem.BorderColourIndex == 5) //Black
                                 {
                                     backgroundColour = MagickColors.Black;
                                 }
@@ -548,7 +548,7 @@ public partial class ShoppingCart : UserControl
                                 backgroundDrawable.Rectangle(0, 0, printImage.Width, printImage.Height);
                                 printImage.Draw(backgroundDrawable);
                                 cropImageForGlassless(printImage, img, artworkWidth, artworkHeight, zoom,
-                                    new Point(c.OffsetX, c.OffsetY), borderWidth);
+                                    new Point(glasslessItem.OffsetX, glasslessItem.OffsetY), borderWidth);
                                 
                                 byte[] cropMain;
                                 using (MemoryStream ms = new MemoryStream())
@@ -576,12 +576,12 @@ public partial class ShoppingCart : UserControl
                                     {
                                         Functions.uploadToAmazon(thumb,
                                             "UserFiles/" + Variables.UserId.ToString() + "/Glassless/Thumbs/" +
-                                            c.onlineId + ".jpg");
+                                            glasslessItem.onlineId + ".jpg");
                                         if (Functions.uploadToAmazon(cropMain,
                                                 "UserFiles/" + Variables.UserId.ToString() + "/Glassless/" +
-                                                c.onlineId + ".jpg"))
+                                                glasslessItem.onlineId + ".jpg"))
                                         {
-                                            Functions.updateUploadStatus("Glassless", c.onlineId);
+                                            Functions.updateUploadStatus("Glassless", glasslessItem.onlineId);
                                         }
                                         else
                                         {
@@ -593,7 +593,7 @@ public partial class ShoppingCart : UserControl
                                 {
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
-                                    path = Path.Combine(path, "Temp", $"Glassless", $"{c.Key}.jpg");
+                                    path = Path.Combine(path, "Temp", $"Glassless", $"{glasslessItem.Key}.jpg");
                                     printImage.Write(path);
                                 }
                             }
@@ -614,9 +614,9 @@ public partial class ShoppingCart : UserControl
                     });
                 }
 
-                foreach (PPMulti c in Variables.MultiList)
+                foreach (PPMulti multi in Variables.MultiList)
                 {
-                    if (c.onlineId == -1)
+                    if (multi.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
@@ -625,38 +625,38 @@ public partial class ShoppingCart : UserControl
                     }
                     else
                     {
-                        if (c.uploaded != 1) //If it's already uploaded, then skip it
+                        if (multi.uploaded != 1) //If it's already uploaded, then skip it
                         {
                             //Get all the values needed to create the image that will be printed
                             decimal boundsRight = 0, boundsBottom = 0, boundsLeft = 0, boundsTop = 0;
                             var firstOpening = true;
-                            foreach (PPMultiOpening so in c.Openings)
+                            foreach (PPMultiOpening opening in multi.Openings)
                             {
                                 if (firstOpening)
                                 {
-                                    boundsLeft = so.XPos;
-                                    boundsTop = so.YPos;
+                                    boundsLeft = opening.XPos;
+                                    boundsTop = opening.YPos;
                                     firstOpening = false;
                                 }
 
-                                if (so.XPos + so.Width > boundsRight)
+                                if (opening.XPos + opening.Width > boundsRight)
                                 {
-                                    boundsRight = so.XPos + so.Width;
+                                    boundsRight = opening.XPos + opening.Width;
                                 }
 
-                                if (so.YPos + so.Height > boundsBottom)
+                                if (opening.YPos + opening.Height > boundsBottom)
                                 {
-                                    boundsBottom = so.YPos + so.Height;
+                                    boundsBottom = opening.YPos + opening.Height;
                                 }
 
-                                if (so.XPos < boundsLeft)
+                                if (opening.XPos < boundsLeft)
                                 {
-                                    boundsLeft = so.XPos;
+                                    boundsLeft = opening.XPos;
                                 }
 
-                                if (so.YPos < boundsTop)
+                                if (opening.YPos < boundsTop)
                                 {
-                                    boundsTop = so.YPos;
+                                    boundsTop = opening.YPos;
                                 }
                             }
 
@@ -680,7 +680,7 @@ public partial class ShoppingCart : UserControl
                             // white and resized, and then each opening is drawn onto it at its
                             // offset from the box corner. This needs at least one opening, because
                             // Openings[0] throws on an empty list.
-                            using (var img = new MagickImage(c.Openings[0].Location))
+                            using (var img = new MagickImage(multi.Openings[0].Location))
                             {
                                 using var printImage = new MagickImage(img);
                                 printImage.Density = new Density(dpi, DensityUnit.PixelsPerInch); //Setting DPI
@@ -695,24 +695,24 @@ public partial class ShoppingCart : UserControl
                                     IgnoreAspectRatio = true
                                 };
                                 printImage.Resize(geometry);
-                                foreach (PPMultiOpening so in c.Openings)
+                                foreach (PPMultiOpening opening in multi.Openings)
                                 {
-                                    var currentArtworkWidth = Convert.ToDouble(so.Width) / 2.54 * dpi;
-                                    var currentArtworkHeight = Convert.ToDouble(so.Height) / 2.54 * dpi;
+                                    var currentArtworkWidth = Convert.ToDouble(opening.Width) / 2.54 * dpi;
+                                    var currentArtworkHeight = Convert.ToDouble(opening.Height) / 2.54 * dpi;
                                     currentArtworkWidth = Math.Round(currentArtworkWidth);
                                     currentArtworkHeight = Math.Round(currentArtworkHeight);
                                     // Each opening's position is taken relative to the top-left
                                     // corner of the bounding box and converted at the same DPI as
                                     // the print.
-                                    var currentArtworkX = Convert.ToDouble(so.XPos - boundsLeft) / 2.54 * dpi;
-                                    var currentArtworkY = Convert.ToDouble(so.YPos - boundsTop) / 2.54 * dpi;
+                                    var currentArtworkX = Convert.ToDouble(opening.XPos - boundsLeft) / 2.54 * dpi;
+                                    var currentArtworkY = Convert.ToDouble(opening.YPos - boundsTop) / 2.54 * dpi;
                                     currentArtworkX = Math.Round(currentArtworkX);
                                     currentArtworkY = Math.Round(currentArtworkY);
-                                    using MagickImage currentArtworkImg = new MagickImage(so.Location);
+                                    using MagickImage currentArtworkImg = new MagickImage(opening.Location);
                                     cropImageForMultiMagick(printImage, currentArtworkImg,
                                         new Point(currentArtworkX, currentArtworkY),
-                                        currentArtworkWidth, currentArtworkHeight, so.Zoom,
-                                        new Point(so.OffsetX, so.OffsetY));
+                                        currentArtworkWidth, currentArtworkHeight, opening.Zoom,
+                                        new Point(opening.OffsetX, opening.OffsetY));
                                 }
                                 byte[] cropMain;
                                 using (MemoryStream ms = new MemoryStream())
@@ -740,12 +740,12 @@ public partial class ShoppingCart : UserControl
                                     {
                                         Functions.uploadToAmazon(thumb,
                                             "UserFiles/" + Variables.UserId.ToString() + "/Multi/Thumbs/" +
-                                            c.onlineId + ".jpg");
+                                            multi.onlineId + ".jpg");
                                         if (Functions.uploadToAmazon(cropMain,
                                                 "UserFiles/" + Variables.UserId.ToString() + "/Multi/" +
-                                                c.onlineId + ".jpg"))
+                                                multi.onlineId + ".jpg"))
                                         {
-                                            Functions.updateUploadStatus("MultiFrame", c.onlineId);
+                                            Functions.updateUploadStatus("MultiFrame", multi.onlineId);
                                         }
                                         else
                                         {
@@ -757,7 +757,7 @@ public partial class ShoppingCart : UserControl
                                 {
                                     var path = Environment.GetFolderPath(
                                         Environment.SpecialFolder.DesktopDirectory);
-                                    path = Path.Combine(path, "Temp", $"Multi", $"{c.Key}.jpg");
+                                    path = Path.Combine(path, "Temp", $"Multi", $"{multi.Key}.jpg");
                                     printImage.Write(path);
                                 }
                             }
@@ -778,9 +778,9 @@ public partial class ShoppingCart : UserControl
                     });
                 }
 
-                foreach (PPMount c in Variables.MountList)
+                foreach (PPMount mount in Variables.MountList)
                 {
-                    if (c.onlineId == -1)
+                    if (mount.onlineId == -1)
                     {
                         if (!dontSend) //Testing
                         {
@@ -793,12 +793,12 @@ public partial class ShoppingCart : UserControl
                         // for images whose check below is reached, so a missing file still uses up
                         // its number.
                         var imgCount = 1;
-                        foreach (PPMountImage image in c.images)
+                        foreach (PPMountImage image in mount.images)
                         {
                             // The uploaded flag is per mount, not per image. Once any image marks
                             // the mount uploaded, a retry skips all of that mount's images,
                             // including ones that failed.
-                            if (c.uploaded != 1) //If it's already uploaded, then skip it
+                            if (mount.uploaded != 1) //If it's already uploaded, then skip it
                             {
                                 if (image.Location != "" && File.Exists(image.Location))
                                 {
@@ -806,14 +806,14 @@ public partial class ShoppingCart : UserControl
                                         300.0; // Decreasing to 200 for big images
                                     double artworkWidth = 0;
                                     double artworkHeight = 0;
-                                    artworkWidth = Convert.ToDouble(c.OpeningWidth) / 2.54 * dpi;
-                                    artworkHeight = Convert.ToDouble(c.OpeningHeight) / 2.54 * dpi;
+                                    artworkWidth = Convert.ToDouble(mount.OpeningWidth) / 2.54 * dpi;
+                                    artworkHeight = Convert.ToDouble(mount.OpeningHeight) / 2.54 * dpi;
                                     if (artworkWidth * artworkHeight > 54000000)
                                     {
                                         //Decreasing DPI
                                         dpi = 200;
-                                        artworkWidth = Convert.ToDouble(c.OpeningWidth) / 2.54 * dpi;
-                                        artworkHeight = Convert.ToDouble(c.OpeningHeight) / 2.54 * dpi;
+                                        artworkWidth = Convert.ToDouble(mount.OpeningWidth) / 2.54 * dpi;
+                                        artworkHeight = Convert.ToDouble(mount.OpeningHeight) / 2.54 * dpi;
                                     }
 
                                     artworkWidth = Math.Round(artworkWidth);
@@ -875,12 +875,12 @@ public partial class ShoppingCart : UserControl
                                         {
                                             Functions.uploadToAmazon(thumb,
                                                 "UserFiles/" + Variables.UserId.ToString() + "/Mounts/Thumbs/" +
-                                                c.onlineId + "/" + imgCount + ".jpg");
+                                                mount.onlineId + "/" + imgCount + ".jpg");
                                             if (Functions.uploadToAmazon(cropMain,
                                                     "UserFiles/" + Variables.UserId.ToString() + "/Mounts/" +
-                                                    c.onlineId + "/" + imgCount + ".jpg"))
+                                                    mount.onlineId + "/" + imgCount + ".jpg"))
                                             {
-                                                Functions.updateUploadStatus("Mount", c.onlineId);
+                                                Functions.updateUploadStatus("Mount", mount.onlineId);
                                             }
                                             else
                                             {
