@@ -53,24 +53,24 @@ public partial class ShoppingCart : UserControl {
     double subTot = 0;
 
     // Do each canvas
-    foreach (PPCanvas i in Variables.CanvasList) {
+    foreach (PPCanvas canvas in Variables.CanvasList) {
 
       totalProducts++;
 
       double finalPrice = 0;
 
       // Get the price
-      if (i.WrapType == 4) { // Frame
-        int framedCanvasType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
-        finalPrice = Functions.framedCanvasPrice((double)i.Width,(double)i.Height,framedCanvasType,i.Sample);
+      if (canvas.WrapType == 4) { // Frame
+        int framedCanvasType = Variables.MouldingList[canvas.MouldingIndex].mouldingCategory;
+        finalPrice = Functions.framedCanvasPrice((double)canvas.Width,(double)canvas.Height,framedCanvasType,canvas.Sample);
       } else { // Stretched
-        finalPrice = Functions.canvasPrice((double)i.Width,(double)i.Height,i.Sample);
+        finalPrice = Functions.canvasPrice((double)canvas.Width,(double)canvas.Height,canvas.Sample);
       }
 
       // Do they have a discount and if yes is it this type of discount, and is it not a sample
       if (discountProductType == "canvas" || discountProductType == "all") {
         // Samples never receive a discount.
-        if (i.Sample == false) {
+        if (canvas.Sample == false) {
           double discountedAmount = 0;
           if (discountType == 1) { // Dollar amount
             discountedAmount = discountAmount;
@@ -94,45 +94,45 @@ public partial class ShoppingCart : UserControl {
       subTot += finalPrice;
 
       // Show prices for inches
-      double displayHeight = (double)i.Height;
-      double displayWidth = (double)i.Width;
-      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Canvas";
+      double displayHeight = (double)canvas.Height;
+      double displayWidth = (double)canvas.Width;
+      string description = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Canvas";
       if (Variables.InInches == true) {
         // Dimensions are converted to inches to 2 decimals, so 50cm shows as 19.69".
         displayHeight = Math.Round(displayHeight/2.54,2);
         displayWidth = Math.Round(displayWidth/2.54,2);
-        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Canvas";
+        description = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Canvas";
       }
 
       // Path
-      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","canvas",i.Key.ToString()+".bmp");
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","canvas",canvas.Key.ToString()+".bmp");
 
       // Check if Thumb in Cache Has Key
-      if (Variables.thumbCache.ContainsKey("canvas") && Variables.thumbCache["canvas"].ContainsKey(i.Key)) {
-        i.FinalImage = Variables.thumbCache["canvas"][i.Key];
+      if (Variables.thumbCache.ContainsKey("canvas") && Variables.thumbCache["canvas"].ContainsKey(canvas.Key)) {
+        canvas.FinalImage = Variables.thumbCache["canvas"][canvas.Key];
       }
 
       // The placeholder shows when the cached bitmap file is missing on disk, even if an image was
       // found in the memory cache.
-      ShoppingCartItem shoppingCartItem = new() {FinalImage = i.FinalImage,Price = finalPrice,Description = products,Qty = 1,ShowPlaceholder = (File.Exists(path) == false)};
+      ShoppingCartItem shoppingCartItem = new() {FinalImage = canvas.FinalImage,Price = finalPrice,Description = description,Qty = 1,ShowPlaceholder = (File.Exists(path) == false)};
       ShoppingCartList.Add(shoppingCartItem);
     }
 
     // Do each frame
-    foreach (PPFrame i in Variables.FrameList) {
+    foreach (PPFrame frame in Variables.FrameList) {
 
       totalProducts++;
       
-      int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
+      int frameType = Variables.MouldingList[frame.MouldingIndex].mouldingCategory;
       // A floating frame is always priced as category 2, whatever its moulding is.
-      if (i.Floating == true) {
+      if (frame.Floating == true) {
         frameType = 2;
       }
-      double finalPrice = Functions.framePrice((double)i.Width, (double)i.Height, (double)i.MatWidth, i.MatColourIndex, frameType, i.GlassType, i.Sample);
+      double finalPrice = Functions.framePrice((double)frame.Width, (double)frame.Height, (double)frame.MatWidth, frame.MatColourIndex, frameType, frame.GlassType, frame.Sample);
 
       // Do they have a discount
       if (discountProductType == "frame" || discountProductType == "all") {
-        if (i.Sample == false) {
+        if (frame.Sample == false) {
           double discountedAmount = 0;
           if (discountType == 1) { // Dollar amount
             discountedAmount = discountAmount;
@@ -151,42 +151,42 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = (double)i.Height;
-      double displayWidth = (double)i.Width;
-      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Frame";
+      double displayHeight = (double)frame.Height;
+      double displayWidth = (double)frame.Width;
+      string description = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Frame";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
         displayWidth = Math.Round(displayWidth/2.54,2);
-        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Frame";
+        description = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Frame";
       }
 
       // Path
-      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","frame",i.Key.ToString()+".bmp");
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","frame",frame.Key.ToString()+".bmp");
 
       // Check if Thumb in Cache Has Key
-      if (Variables.thumbCache.ContainsKey("frame") && Variables.thumbCache["frame"].ContainsKey(i.Key)) {
-        i.FinalImage = Variables.thumbCache["frame"][i.Key];
+      if (Variables.thumbCache.ContainsKey("frame") && Variables.thumbCache["frame"].ContainsKey(frame.Key)) {
+        frame.FinalImage = Variables.thumbCache["frame"][frame.Key];
       }
 
-      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Price = finalPrice, Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = frame.FinalImage, Price = finalPrice, Description = description, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
       ShoppingCartList.Add(shoppingCartItem);
     }
 
     // Do each multi
-    foreach (PPMulti i in Variables.MultiList) {
+    foreach (PPMulti multi in Variables.MultiList) {
 
       totalProducts++;
       
-      int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
-      if (i.Floating == true) {
+      int frameType = Variables.MouldingList[multi.MouldingIndex].mouldingCategory;
+      if (multi.Floating == true) {
         frameType = 2;
       }
       // Every multi is priced with the same shared mat width rather than a per-item value.
-      double finalPrice = Functions.framePrice((double)i.Width, (double)i.Height, Variables.multiFrameMatWidthForPrice, i.MatColourIndex, frameType, i.GlassType, i.Sample);
+      double finalPrice = Functions.framePrice((double)multi.Width, (double)multi.Height, Variables.multiFrameMatWidthForPrice, multi.MatColourIndex, frameType, multi.GlassType, multi.Sample);
 
       // Do they have a discount
       if (discountProductType == "multi" || discountProductType == "all") {
-        if (i.Sample == false) {
+        if (multi.Sample == false) {
           double discountedAmount = 0;
           if (discountType == 1) { // Dollar amount
             discountedAmount = discountAmount;
@@ -205,40 +205,40 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = (double)i.Height;
-      double displayWidth = (double)i.Width;
-      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Multi";
+      double displayHeight = (double)multi.Height;
+      double displayWidth = (double)multi.Width;
+      string description = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Multi";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
         displayWidth = Math.Round(displayWidth/2.54,2);
-        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Multi";
+        description = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Multi";
       }
 
       // Path
-      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","multi",i.Key.ToString()+".bmp");
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","multi",multi.Key.ToString()+".bmp");
 
       // Check if Thumb in Cache Has Key
-      if (Variables.thumbCache.ContainsKey("multi") && Variables.thumbCache["multi"].ContainsKey(i.Key)) {
-        i.FinalImage = Variables.thumbCache["multi"][i.Key];
+      if (Variables.thumbCache.ContainsKey("multi") && Variables.thumbCache["multi"].ContainsKey(multi.Key)) {
+        multi.FinalImage = Variables.thumbCache["multi"][multi.Key];
       }
 
-      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Price = finalPrice, Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = multi.FinalImage, Price = finalPrice, Description = description, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
       ShoppingCartList.Add(shoppingCartItem);
     }
 
     // Do each Glassless
-    foreach (PPGlassless i in Variables.GlasslessList) {
+    foreach (PPGlassless glassless in Variables.GlasslessList) {
 
       totalProducts++;
       
-      int frameType = Variables.MouldingList[i.MouldingIndex].mouldingCategory;
+      int frameType = Variables.MouldingList[glassless.MouldingIndex].mouldingCategory;
 
       // Priced with its border on each side, as the editor and the order's record price it.
-      double finalPrice = Functions.glasslessPrice((double)(i.Width + i.Borderwidth*2), (double)(i.Height + i.Borderwidth*2),frameType,i.PrintType, i.Sample);
+      double finalPrice = Functions.glasslessPrice((double)(glassless.Width + glassless.Borderwidth*2), (double)(glassless.Height + glassless.Borderwidth*2),frameType,glassless.PrintType, glassless.Sample);
 
       // Do they have a discount
       if (discountProductType == "glassless" || discountProductType == "all") {
-        if (i.Sample == false) {
+        if (glassless.Sample == false) {
           double discountedAmount = 0;
           if (discountType == 1) { // Dollar amount
             discountedAmount = discountAmount;
@@ -257,37 +257,37 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = (double)i.Height;
-      double displayWidth = (double)i.Width;
-      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Glassless";
+      double displayHeight = (double)glassless.Height;
+      double displayWidth = (double)glassless.Width;
+      string description = displayHeight.ToString()+"x"+displayWidth.ToString()+"cm Glassless";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
         displayWidth = Math.Round(displayWidth/2.54,2);
-        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Glassless";
+        description = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" Glassless";
       }
 
       // Path
-      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","glassless",i.Key.ToString()+".bmp");
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData),"Product Place","Cache","glassless",glassless.Key.ToString()+".bmp");
             
       // Check if Thumb in Cache Has Key
-      if (Variables.thumbCache.ContainsKey("glassless") && Variables.thumbCache["glassless"].ContainsKey(i.Key)) {
-        i.FinalImage = Variables.thumbCache["glassless"][i.Key];
+      if (Variables.thumbCache.ContainsKey("glassless") && Variables.thumbCache["glassless"].ContainsKey(glassless.Key)) {
+        glassless.FinalImage = Variables.thumbCache["glassless"][glassless.Key];
       }
 
-      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = i.FinalImage, Price = finalPrice, Description = products, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
+      ShoppingCartItem shoppingCartItem = new() { Path = path,FinalImage = glassless.FinalImage, Price = finalPrice, Description = description, Qty = 1, ShowPlaceholder = (File.Exists(path) == false) };
       ShoppingCartList.Add(shoppingCartItem);
     }
 
     // Do each Mount
-    foreach (PPMount i in Variables.MountList) {
+    foreach (PPMount mount in Variables.MountList) {
 
-      double finalPrice = Functions.mountPrice((double)i.Width,(double)i.Height,i.images.Count);
+      double finalPrice = Functions.mountPrice((double)mount.Width,(double)mount.Height,mount.images.Count);
 
       int openingImageCount = 0;
-      foreach (PPMountImage image in i.images) {
-        if (i.MountType == 0) { // Standard
-        } else if (i.MountType == 1) { // Mega
-        } else if (i.MountType == 2 && openingImageCount == 0) { // Gallery
+      foreach (PPMountImage image in mount.images) {
+        if (mount.MountType == 0) { // Standard
+        } else if (mount.MountType == 1) { // Mega
+        } else if (mount.MountType == 2 && openingImageCount == 0) { // Gallery
           // The gallery multiplier is 10% of the bare mount, taken once, before any print price.
           finalPrice *= 1.1;
         }
@@ -296,7 +296,7 @@ public partial class ShoppingCart : UserControl {
         // nothing.
         if (imageLoc != "") {
           if (File.Exists(imageLoc)) {
-            finalPrice += Functions.mountPrintPrice((double)i.OpeningWidth,(double)i.OpeningHeight,i.PrintType);
+            finalPrice += Functions.mountPrintPrice((double)mount.OpeningWidth,(double)mount.OpeningHeight,mount.PrintType);
           }
         }
         openingImageCount++;
@@ -305,31 +305,31 @@ public partial class ShoppingCart : UserControl {
       // Add to subtotal
       subTot += finalPrice;
 
-      double displayHeight = (double)i.Height;
-      double displayWidth = (double)i.Width;
-      double displayHeightOpening = (double)i.OpeningHeight;
-      double displayWidthOpening = (double)i.OpeningWidth;
-      string products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"cm ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
+      double displayHeight = (double)mount.Height;
+      double displayWidth = (double)mount.Width;
+      double displayHeightOpening = (double)mount.OpeningHeight;
+      double displayWidthOpening = (double)mount.OpeningWidth;
+      string description = displayHeight.ToString()+"x"+displayWidth.ToString()+$"cm ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
       if (Variables.InInches == true) {
         displayHeight = Math.Round(displayHeight/2.54,2);
         displayWidth = Math.Round(displayWidth/2.54,2);
         displayHeightOpening = Math.Round(displayHeightOpening/2.54,2);
         displayWidthOpening = Math.Round(displayWidthOpening/2.54,2);
-        products = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
+        description = displayHeight.ToString()+"x"+displayWidth.ToString()+$"\" ({displayHeightOpening.ToString()}x{displayWidthOpening.ToString()})"+$" Mount";
       }
 
-      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Product Place", "Cache", "mount", i.Key.ToString()+".bmp");
+      string path = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "Product Place", "Cache", "mount", mount.Key.ToString()+".bmp");
 
       // The mount thumbnail comes only from the cache and is not stored back on the mount.
       Bitmap? finalImage = null;
       
       // Check if Thumb in Cache Has Key
-      if (Variables.thumbCache.ContainsKey("mount") && Variables.thumbCache["mount"].ContainsKey(i.Key)) {
-        finalImage = Variables.thumbCache["mount"][i.Key];
+      if (Variables.thumbCache.ContainsKey("mount") && Variables.thumbCache["mount"].ContainsKey(mount.Key)) {
+        finalImage = Variables.thumbCache["mount"][mount.Key];
       }
 
       // Qty shows the number of openings rather than 1. The price is already for the whole mount.
-      ShoppingCartItem shoppingCartItem = new() { FinalImage = finalImage, Path = path, Price = finalPrice, Description = products, Qty = i.images.Count, ShowPlaceholder= (File.Exists(path) == false)};
+      ShoppingCartItem shoppingCartItem = new() { FinalImage = finalImage, Path = path, Price = finalPrice, Description = description, Qty = mount.images.Count, ShowPlaceholder= (File.Exists(path) == false)};
       ShoppingCartList.Add(shoppingCartItem);
     }
 
@@ -422,25 +422,25 @@ public partial class ShoppingCart : UserControl {
     // Do each canvas
     if (Variables.CanvasList.Count > 0) {
       totalOfTypes++;
-      foreach (PPCanvas i in Variables.CanvasList) {
+      foreach (PPCanvas canvas in Variables.CanvasList) {
 
         totalProducts++;
 
         double mouldingWidth = 0;
         // A MouldingIndex of -1 means no moulding, so only the buffer is added.
-        if (i.MouldingIndex != -1) {
-          mouldingWidth = Variables.MouldingList[i.MouldingIndex].mouldingWidth*2;
+        if (canvas.MouldingIndex != -1) {
+          mouldingWidth = Variables.MouldingList[canvas.MouldingIndex].mouldingWidth*2;
         }
 
         // The canvas volume includes moulding on both sides plus a 2cm buffer on each side. For
         // example, a 40x50 canvas with 2cm moulding and depth 4 gives (40+4+2)*(50+4+2)*4 = 10304,
         // and a weight of 10304/11500 ≈ 0.90.
-        double volumetric = ((double)i.Width+mouldingWidth+bufferWidth) * ((double)i.Height+mouldingWidth+bufferHeight) * i.Depth;
+        double volumetric = ((double)canvas.Width+mouldingWidth+bufferWidth) * ((double)canvas.Height+mouldingWidth+bufferHeight) * canvas.Depth;
         totalVolumetric += volumetric;
         totalVolumetricWeight += volumetric/11500;
         // "Small" means both padded sides are 100 or less. A single larger item makes the whole
         // parcel not small.
-        if ((double)i.Width+mouldingWidth+bufferWidth > 100 || (double)i.Height+mouldingWidth+bufferHeight > 100) {
+        if ((double)canvas.Width+mouldingWidth+bufferWidth > 100 || (double)canvas.Height+mouldingWidth+bufferHeight > 100) {
           isSmall = false;
         }
 
@@ -450,15 +450,15 @@ public partial class ShoppingCart : UserControl {
     // Do each frame
     if (Variables.FrameList.Count > 0) {
       totalOfTypes++;
-      foreach (PPFrame i in Variables.FrameList) {
+      foreach (PPFrame frame in Variables.FrameList) {
 
         totalProducts++;
 
         // Each dimension gets the mat and the moulding on both sides plus both buffers. For
         // example, a 30x40 frame with a 5cm mat and 2cm moulding becomes 48x58, so 48*58*3 = 8352
         // and the weight is 8352/6900 ≈ 1.21.
-        double height = (double)i.Height+(double)i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
-        double width = (double)i.Width+(double)i.MatWidth*2+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double height = (double)frame.Height+(double)frame.MatWidth*2+Variables.MouldingList[frame.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double width = (double)frame.Width+(double)frame.MatWidth*2+Variables.MouldingList[frame.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
 
         double volumetric = width * height * 3;
         totalVolumetric += volumetric;
@@ -474,12 +474,12 @@ public partial class ShoppingCart : UserControl {
     // Do each multi
     if (Variables.MultiList.Count > 0) {
       totalOfTypes++;
-      foreach (PPMulti i in Variables.MultiList) {
+      foreach (PPMulti multi in Variables.MultiList) {
         totalProducts++;
 
         // Multis add no mat width to the parcel size, only moulding and both buffers.
-        double height = (double)i.Height+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
-        double width = (double)i.Width+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double height = (double)multi.Height+Variables.MouldingList[multi.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
+        double width = (double)multi.Width+Variables.MouldingList[multi.MouldingIndex].mouldingWidth*2+bufferHeight+bufferWidth;
 
         double volumetric = width * height * 3;
         totalVolumetric += volumetric;
@@ -494,13 +494,13 @@ public partial class ShoppingCart : UserControl {
     // Do each Glassless
     if (Variables.GlasslessList.Count > 0) {
       totalOfTypes++;
-      foreach (PPGlassless i in Variables.GlasslessList) {
+      foreach (PPGlassless glassless in Variables.GlasslessList) {
 
         totalProducts++;
 
         // The glassless border is added once per dimension, and only one buffer is added.
-        double height = (double)i.Height+(double)i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
-        double width = (double)i.Width+(double)i.Borderwidth+Variables.MouldingList[i.MouldingIndex].mouldingWidth*2+bufferWidth;
+        double height = (double)glassless.Height+(double)glassless.Borderwidth+Variables.MouldingList[glassless.MouldingIndex].mouldingWidth*2+bufferWidth;
+        double width = (double)glassless.Width+(double)glassless.Borderwidth+Variables.MouldingList[glassless.MouldingIndex].mouldingWidth*2+bufferWidth;
 
         double volumetric = width * height * 3;
         totalVolumetric += volumetric;
@@ -525,13 +525,13 @@ public partial class ShoppingCart : UserControl {
       totalOfTypes++;
       // All mounts together count as one product, however many there are.
       totalProducts++;
-      foreach (PPMount i in Variables.MountList) {
+      foreach (PPMount mount in Variables.MountList) {
 
-        int numberOfImages = i.images.Count;
+        int numberOfImages = mount.images.Count;
         // Mounts are padded by 4 per side. Each image adds a 0.6-thick layer, so a 30x40 mount
         // with 2 images gives 34*44*0.6*2 = 1795.2, with a weight of 1795.2/711 ≈ 2.52.
-        double height = (double)i.Height+4;
-        double width = (double)i.Width+4;
+        double height = (double)mount.Height+4;
+        double width = (double)mount.Width+4;
         double volumetric = (width * height * 0.6) * numberOfImages;
         totalVolumetricWeight += volumetric/711;
         // The extra 1 goes into the volume only, after the weight has been taken.
