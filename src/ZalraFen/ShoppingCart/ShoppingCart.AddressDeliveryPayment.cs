@@ -497,19 +497,19 @@ public partial class ShoppingCart : UserControl
         string jsonValue = await response.Content.ReadAsStringAsync();
         // The string is re-encoded as UTF-16 (Encoding.Unicode). DataContractJsonSerializer
         // detects the encoding from the bytes, so both calls must use the same encoding.
-        MemoryStream stream1 = new MemoryStream(unicode.GetBytes(jsonValue));
+        MemoryStream stream = new MemoryStream(unicode.GetBytes(jsonValue));
         
 
-        using (stream1)
+        using (stream)
         {
             var settings = new DataContractJsonSerializerSettings();
             settings.UseSimpleDictionaryFormat = true;
             DataContractJsonSerializer ser = new DataContractJsonSerializer(typeof(ShippingPrices), settings);
-            var dataContracts = ser.ReadObject(stream1) as ShippingPrices;
-            double ppOne = 0.0;
+            var shippingPrices = ser.ReadObject(stream) as ShippingPrices;
+            double postagePrice = 0.0;
             // When several services match, the last match in the response wins. If none match,
-            // ppOne stays 0 and the floors below apply.
-            foreach (var service in dataContracts.services)
+            // postagePrice stays 0 and the floors below apply.
+            foreach (var service in shippingPrices.services)
             {
                 // The AusPost and express flags choose which carrier/service pair is read:
                 // MyPostBusiness Parcel Post, MyPostBusiness Express Post, or any TollIPEC
@@ -518,21 +518,21 @@ public partial class ShoppingCart : UserControl
                 {
                     if (service.carrier == "MyPostBusiness" && service.service_name == "Parcel Post")
                     {
-                        ppOne = service.total_price;
+                        postagePrice = service.total_price;
                     }
                 }
                 else if (AusPost & express)
                 {
                     if (service.carrier == "MyPostBusiness" && service.service_name == "Express Post")
                     {
-                        ppOne = service.total_price;
+                        postagePrice = service.total_price;
                     }
                 }
                 else if (!(AusPost))
                 {
                     if (service.carrier == "TollIPEC")
                     {
-                        ppOne = service.total_price;
+                        postagePrice = service.total_price;
                     }
                 }
 
@@ -540,29 +540,29 @@ public partial class ShoppingCart : UserControl
 
             // A price under 5 for AusPost, including no match at 0, becomes 20. This floor is
             // applied before the handling surcharge, so 0 ends up as 20 + 8 = 28.
-            if (AusPost && ppOne < 5) ppOne = 20;
+            if (AusPost && postagePrice < 5) postagePrice = 20;
             // TollIPEC has a minimum of 30 before surcharges. Example: a quote of 22 becomes 30,
             // then 30 + 12 = 42, or 52 with express.
-            if (!AusPost && ppOne < 30) ppOne = 30;
+            if (!AusPost && postagePrice < 30) postagePrice = 30;
 
             // The AusPost surcharge is tiered on the price after the floor: under 17 adds 4,
             // otherwise it adds 8. Example: 16 becomes 20, and 17 becomes 25.
-            if (AusPost && ppOne < 17) ppOne += 4.0;
-            else if (AusPost) ppOne += 8.0;
-            else ppOne += 12;
+            if (AusPost && postagePrice < 17) postagePrice += 4.0;
+            else if (AusPost) postagePrice += 8.0;
+            else postagePrice += 12;
 
             // Express adds 10 only for the non-AusPost route. For AusPost, express already selects
             // the Express Post service.
-            if (!AusPost & express) ppOne = ppOne + 10.0;
+            if (!AusPost & express) postagePrice = postagePrice + 10.0;
 
             // A quote that arrives after the delivery choice changed (e.g. to pickup) is not the
             // price of the current choice, so it is dropped.
             if (!(deliveryStandardBool ? express == jump : deliveryExpressBool && express)) return;
-            shippingTotal = ppOne;
+            shippingTotal = postagePrice;
             // The total is recalculated with the flag set to true. Every other caller passes
             // false, so this route is reserved for when a fresh postage quote has arrived.
             setupAmounts(totalDiscount, true);
-            stream1.Close();
+            stream.Close();
         }
     }
 }
