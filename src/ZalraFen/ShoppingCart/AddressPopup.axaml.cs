@@ -119,10 +119,10 @@ public partial class AddressPopup : UserControl
                 break;
         }
 
-        var l = phone.Length;
+        var length = phone.Length;
         if (!IsRequired)
         {
-            switch (l)
+            switch (length)
             {
                 case 0:
                     return true;
@@ -131,11 +131,11 @@ public partial class AddressPopup : UserControl
                 case > 0 and < 10:
                     return false;
                 default:
-                    return l == phone_length;
+                    return length == phone_length;
             }
         }
 
-        return l == phone_length;
+        return length == phone_length;
     }
 
     private async void getSuburbs(string postcode)
