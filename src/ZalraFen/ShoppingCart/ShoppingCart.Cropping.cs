@@ -61,17 +61,17 @@ public partial class ShoppingCart : UserControl
             finalSY = (sHeight - sy);
         }
 
-        using MagickImage subTest = new(image);
+        using MagickImage subImage = new(image);
         // A zoom of 0 makes the sizes infinite, and Convert then throws. Convert.ToInt32 rounds
         // halves to even, not down.
-        subTest.Crop(new MagickGeometry(Convert.ToInt32(finalSX), Convert.ToInt32(finalSY), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
-        MagickGeometry subTestGeo = new(Convert.ToUInt32(wholeWidth), Convert.ToUInt32(wholeHeight));
+        subImage.Crop(new MagickGeometry(Convert.ToInt32(finalSX), Convert.ToInt32(finalSY), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
+        MagickGeometry subImageGeometry = new(Convert.ToUInt32(wholeWidth), Convert.ToUInt32(wholeHeight));
         // Without IgnoreAspectRatio, Magick fits the crop inside wholeWidth x wholeHeight while
         // keeping its proportions.
-        subTest.Resize(subTestGeo);
+        subImage.Resize(subImageGeometry);
 
         // The wrap is shifted down by offsetY, rounded up to whole pixels.
-        finalImage.Composite(subTest, 0, Convert.ToInt32(Math.Ceiling(offsetY)));
+        finalImage.Composite(subImage, 0, Convert.ToInt32(Math.Ceiling(offsetY)));
     }
 
     private void cropImageNoWrapMagick(MagickImage finalImage, MagickImage sourceImage, double wholeWidth, double wholeHeight, double zoomLevel, Point imageCentre, double canvasFloatGap = 0)
@@ -116,15 +116,15 @@ public partial class ShoppingCart : UserControl
         // pixel.
         Rect cropRect = new Rect(Math.Floor(finalSX), Math.Floor(finalSY), Math.Ceiling(sx), Math.Ceiling(sy));
 
-        using MagickImage subTest = new(sourceImage);
-        subTest.Crop(new MagickGeometry(Convert.ToInt32(Math.Floor(finalSX)), Convert.ToInt32(Math.Floor(finalSY)), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
-        MagickGeometry subTestGeo = new(Convert.ToUInt32(Math.Floor(wholeWidth)), Convert.ToUInt32(Math.Floor(wholeHeight)));
+        using MagickImage subImage = new(sourceImage);
+        subImage.Crop(new MagickGeometry(Convert.ToInt32(Math.Floor(finalSX)), Convert.ToInt32(Math.Floor(finalSY)), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
+        MagickGeometry subImageGeometry = new(Convert.ToUInt32(Math.Floor(wholeWidth)), Convert.ToUInt32(Math.Floor(wholeHeight)));
         // The crop is stretched to exactly the target size, so rounding never leaves a gap at the
         // edge.
-        subTestGeo.IgnoreAspectRatio = true;
-        subTest.Resize(subTestGeo);
+        subImageGeometry.IgnoreAspectRatio = true;
+        subImage.Resize(subImageGeometry);
 
-        finalImage.Composite(subTest, 0, 0);
+        finalImage.Composite(subImage, 0, 0);
     }
 
     private void cropImageForGlassless(MagickImage finalImage, MagickImage sourceImage, double wholeWidth, double wholeHeight, double zoomLevel, Point imageCentre, double borderWidth)
@@ -165,16 +165,16 @@ public partial class ShoppingCart : UserControl
         }
         Rect cropRect = new Rect(Math.Floor(finalSX), Math.Floor(finalSY), Math.Ceiling(sx), Math.Ceiling(sy));
 
-        using (MagickImage subTest = new(sourceImage))
+        using (MagickImage subImage = new(sourceImage))
         {
-            subTest.Crop(new MagickGeometry(Convert.ToInt32(Math.Floor(finalSX)), Convert.ToInt32(Math.Floor(finalSY)), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
-            MagickGeometry subTestGeo = new(Convert.ToUInt32(Math.Floor(wholeWidth)), Convert.ToUInt32(Math.Floor(wholeHeight)));
-            subTestGeo.IgnoreAspectRatio = true;
-            subTest.Resize(subTestGeo);
+            subImage.Crop(new MagickGeometry(Convert.ToInt32(Math.Floor(finalSX)), Convert.ToInt32(Math.Floor(finalSY)), Convert.ToUInt32(Math.Ceiling(sx)), Convert.ToUInt32(Math.Ceiling(sy))));
+            MagickGeometry subImageGeometry = new(Convert.ToUInt32(Math.Floor(wholeWidth)), Convert.ToUInt32(Math.Floor(wholeHeight)));
+            subImageGeometry.IgnoreAspectRatio = true;
+            subImage.Resize(subImageGeometry);
 
             // The image sits inside the border, offset by borderWidth on both axes. finalImage
             // must be at least whole size plus the border.
-            finalImage.Composite(subTest, Convert.ToInt32(borderWidth), Convert.ToInt32(borderWidth));
+            finalImage.Composite(subImage, Convert.ToInt32(borderWidth), Convert.ToInt32(borderWidth));
         }
     }
 
@@ -199,14 +199,14 @@ public partial class ShoppingCart : UserControl
         double difX = (normalX - finalImage.Width) / 2;
         double difY = (normalY - finalImage.Height) / 2;
         Rect cropRect = new Rect(Math.Floor(difX), Math.Floor(difY), Math.Ceiling(normalX), Math.Ceiling(normalY));
-        using MagickImage subTest = new(sourceImage);
-        MagickGeometry subTestGeo = new(Convert.ToUInt32(normalX), Convert.ToUInt32(normalY));
-        subTest.Resize(subTestGeo);
+        using MagickImage subImage = new(sourceImage);
+        MagickGeometry subImageGeometry = new(Convert.ToUInt32(normalX), Convert.ToUInt32(normalY));
+        subImage.Resize(subImageGeometry);
         // The crop uses the full scaled size from the offset. Magick clips it at the image edge,
         // so the overflow side is dropped.
-        subTest.Crop(new MagickGeometry(Convert.ToInt32(cropRect.X), Convert.ToInt32(cropRect.Y), Convert.ToUInt32(cropRect.Width), Convert.ToUInt32(cropRect.Height)));
+        subImage.Crop(new MagickGeometry(Convert.ToInt32(cropRect.X), Convert.ToInt32(cropRect.Y), Convert.ToUInt32(cropRect.Width), Convert.ToUInt32(cropRect.Height)));
 
-        finalImage.Composite(subTest, 0, 0);
+        finalImage.Composite(subImage, 0, 0);
     }
 
     /// <summary>
@@ -249,12 +249,12 @@ public partial class ShoppingCart : UserControl
         }
         selectedCropBounds = new Rect(Math.Floor(finalSX), Math.Floor(finalSY), Math.Ceiling(sx), Math.Ceiling(sy));
 
-        using MagickImage subTest = new(sourceImage);
-        subTest.Crop(new MagickGeometry(Convert.ToInt32(selectedCropBounds.X), Convert.ToInt32(selectedCropBounds.Y), Convert.ToUInt32(selectedCropBounds.Width), Convert.ToUInt32(selectedCropBounds.Height)));
+        using MagickImage subImage = new(sourceImage);
+        subImage.Crop(new MagickGeometry(Convert.ToInt32(selectedCropBounds.X), Convert.ToInt32(selectedCropBounds.Y), Convert.ToUInt32(selectedCropBounds.Width), Convert.ToUInt32(selectedCropBounds.Height)));
         // Without IgnoreAspectRatio, the result may fall a pixel short of the opening on one side.
-        MagickGeometry subTestGeo = new(Convert.ToUInt32(openingWidth), Convert.ToUInt32(openingHeight));
-        subTest.Resize(subTestGeo);
+        MagickGeometry subImageGeometry = new(Convert.ToUInt32(openingWidth), Convert.ToUInt32(openingHeight));
+        subImage.Resize(subImageGeometry);
 
-        finalImage.Composite(subTest, Convert.ToInt32(drawFrom.X), Convert.ToInt32(drawFrom.Y));
+        finalImage.Composite(subImage, Convert.ToInt32(drawFrom.X), Convert.ToInt32(drawFrom.Y));
     }
 }
