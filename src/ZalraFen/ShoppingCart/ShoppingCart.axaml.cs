@@ -343,8 +343,7 @@ public partial class ShoppingCart : UserControl {
 
     // The results are returned in a fixed order: product count, subtotal, discount. The count is
     // stored as a double.
-    List<double> amounts = [totalProducts,subTot,totalDiscounts];
-    return amounts;
+    return [totalProducts,subTot,totalDiscounts];
   }
 
   public void setupRightView(double discountAmount = 0.0) {
