@@ -54,7 +54,6 @@ public partial class ShoppingCart : UserControl
 
     private void setupAddress()
     {
-        string location = Assembly.GetExecutingAssembly().Location;
         // An empty dropShippingAddressLine1 is the only test for whether a drop-shipping address
         // exists. DeleteAddress_OnTapped clears it to "" to switch back to the account address.
         if (_config.AppSettings.Settings["dropShippingAddressLine1"].Value != "")
@@ -144,7 +143,6 @@ public partial class ShoppingCart : UserControl
 
     public void addressSaved()
     {
-        var location = Assembly.GetExecutingAssembly().Location;
         _config.AppSettings.Settings["dropShippingAddressLine1"].Value = addressPopup.addressLine1.Text;
         _config.AppSettings.Settings["dropShippingAddressLine2"].Value = addressPopup.addressLine2.Text;
         // Suburb and state both come from the selected Location. With no suburb selected,
@@ -174,7 +172,6 @@ public partial class ShoppingCart : UserControl
     
     private void EditAddress_OnTapped(object? sender, TappedEventArgs e)
     {
-        var location = Assembly.GetExecutingAssembly().Location;
         // The popup is shown and laid out first: before its first showing the postcode box is not
         // set up yet and loses a text given to it.
         addressPopupBorder.IsVisible = true;
@@ -205,7 +202,6 @@ public partial class ShoppingCart : UserControl
     }
     private void DeleteAddress_OnTapped(object? sender, TappedEventArgs e)
     {
-        var location = Assembly.GetExecutingAssembly().Location;
         _config.AppSettings.Settings["dropShippingAddressLine1"].Value = "";
         _config.AppSettings.Settings["dropShippingAddressLine2"].Value = "";
         _config.AppSettings.Settings["dropShippingAddressSuburb"].Value = "";
@@ -250,7 +246,6 @@ public partial class ShoppingCart : UserControl
                 deliveryExpressBool = false;
                 setupAmounts(0, false);
 
-                var location = Assembly.GetExecutingAssembly().Location;
                 // deliveryType is stored as "1" for standard, "2" for express and "0" for pickup.
                 _config.AppSettings.Settings["deliveryType"].Value = "1";
                 _config.Save(ConfigurationSaveMode.Modified);
@@ -286,7 +281,6 @@ public partial class ShoppingCart : UserControl
                 deliveryStandardBool = false;
                 setupAmounts(0, false);
                 
-                var location = Assembly.GetExecutingAssembly().Location;
                 _config.AppSettings.Settings["deliveryType"].Value = "2";
                 _config.Save(ConfigurationSaveMode.Modified);
                 ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
@@ -306,7 +300,6 @@ public partial class ShoppingCart : UserControl
                 deliveryExpressBool = false;
                 setupAmounts(0, false);
                 
-                var location = Assembly.GetExecutingAssembly().Location;
                 _config.AppSettings.Settings["deliveryType"].Value = "0";
                 _config.Save(ConfigurationSaveMode.Modified);
                 ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
@@ -327,7 +320,6 @@ public partial class ShoppingCart : UserControl
         
         setupAmounts(0, false);
 
-        var location = Assembly.GetExecutingAssembly().Location;
         // Flags are stored as "1" or "0" through Convert.ToInt32(bool).
         _config.AppSettings.Settings["queueJump"].Value = Convert.ToInt32(jump).ToString();
         _config.Save(ConfigurationSaveMode.Modified);
@@ -349,7 +341,6 @@ public partial class ShoppingCart : UserControl
         
         setupAmounts(0, false);
 
-        var location = Assembly.GetExecutingAssembly().Location;
         // The standard and express signature boxes share one deliverySign flag and one setting, so
         // whichever box changed last decides the value.
         _config.AppSettings.Settings["signOnDelivery"].Value = Convert.ToInt32(deliverySign).ToString();
@@ -372,7 +363,6 @@ public partial class ShoppingCart : UserControl
         
         setupAmounts(0, false);
 
-        var location = Assembly.GetExecutingAssembly().Location;
         _config.AppSettings.Settings["signOnDelivery"].Value = Convert.ToInt32(deliverySign).ToString();
         _config.Save(ConfigurationSaveMode.Modified);
         ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
@@ -390,7 +380,6 @@ public partial class ShoppingCart : UserControl
             cc = false;
         }
 
-        var location = Assembly.GetExecutingAssembly().Location;
         _config.AppSettings.Settings["paymentCC"].Value = Convert.ToInt32(cc).ToString();
         _config.Save(ConfigurationSaveMode.Modified);
         ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
@@ -427,7 +416,6 @@ public partial class ShoppingCart : UserControl
                 ",\r\n            \"width\": " + len.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\r\n            \"length\": " + len.ToString(System.Globalization.CultureInfo.InvariantCulture) + ",\r\n            \"package_name\": \"Package\"\r\n        }\r\n";
         }
 
-        var location = Assembly.GetExecutingAssembly().Location;
         var destination = "";
         // Same rule as setupAddress: a non-empty dropShippingAddressLine1 means the drop-shipping
         // address is the destination. Otherwise the account's own shipping address is quoted.
