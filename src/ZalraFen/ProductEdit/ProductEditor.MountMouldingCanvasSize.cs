@@ -82,11 +82,11 @@ namespace ZalraFen.ProductEdit
             int i = 0;
             foreach (var image in Variables.MountList[CurrentIndex].images)
             {
-                var thisImage = image.Location;
+                var imagePath = image.Location;
 
                 // An empty location or a missing file leaves the opening drawn empty and adds no
                 // print price.
-                if (thisImage != "" && System.IO.File.Exists(thisImage))
+                if (imagePath != "" && System.IO.File.Exists(imagePath))
                 {
                     var fileData = new Bitmap(image.Location);
                     // Turns the image a quarter turn when its orientation does not match the
@@ -400,22 +400,22 @@ namespace ZalraFen.ProductEdit
                     // A -90 degree turn lays the strip horizontally for the top edge.
                     tempImage.Rotate(-90);
 
-                    using (var tempImage2 = tempImage.Clone())
+                    using (var horizontalStrip = tempImage.Clone())
                     {
                         // The canvas is widened to hold every repeat before they are composited
                         // side by side from the east end.
-                        tempImage2.Extent((uint)numberOfSectionsHorizontal * tempImage.Width, tempImage.Height, Gravity.East);
+                        horizontalStrip.Extent((uint)numberOfSectionsHorizontal * tempImage.Width, tempImage.Height, Gravity.East);
                         for (var i = 0; i < numberOfSectionsHorizontal; i++)
                         {
-                            tempImage2.Composite(tempImage, Gravity.East, i * (int)tempImage.Width, 0, CompositeOperator.Over);
+                            horizontalStrip.Composite(tempImage, Gravity.East, i * (int)tempImage.Width, 0, CompositeOperator.Over);
                         }
 
                         // An alpha channel is needed so the corner triangles can become
                         // transparent.
-                        tempImage2.Alpha(ImageMagick.AlphaAction.Set);
+                        horizontalStrip.Alpha(ImageMagick.AlphaAction.Set);
                         // Cut to the full outer width (two mouldings + two mats + image) and one
                         // moulding deep.
-                        tempImage2.Crop((uint)(frameMouldingWidthPixels * 2 + frameMatWidthPixels * 2 + frameWidthPixels), (uint)(frameMouldingWidthPixels));
+                        horizontalStrip.Crop((uint)(frameMouldingWidthPixels * 2 + frameMatWidthPixels * 2 + frameWidthPixels), (uint)(frameMouldingWidthPixels));
                         // The corner triangles are painted in a key colour, then that colour is
                         // made transparent, giving 45-degree mitre ends. Any moulding pixel of
                         // exactly this colour would also turn transparent.
@@ -426,18 +426,18 @@ namespace ZalraFen.ProductEdit
                             new ImageMagick.Drawing.PathLineToAbs(0, frameMouldingWidthPixels)
                         ]);
                         var topRight = new ImageMagick.Drawing.DrawablePath([
-                            new ImageMagick.Drawing.PathMoveToAbs(tempImage2.Width, 0),
-                            new ImageMagick.Drawing.PathLineToAbs(tempImage2.Width - frameMouldingWidthPixels, frameMouldingWidthPixels),
-                            new ImageMagick.Drawing.PathLineToAbs(tempImage2.Width, frameMouldingWidthPixels)
+                            new ImageMagick.Drawing.PathMoveToAbs(horizontalStrip.Width, 0),
+                            new ImageMagick.Drawing.PathLineToAbs(horizontalStrip.Width - frameMouldingWidthPixels, frameMouldingWidthPixels),
+                            new ImageMagick.Drawing.PathLineToAbs(horizontalStrip.Width, frameMouldingWidthPixels)
                         ]);
-                        tempImage2.Draw([wrapColor, topLeft, topRight]);
-                        tempImage2.Transparent(new MagickColor("#96ff00"));
-                        finalImage.Composite(tempImage2, 0, 0, CompositeOperator.Over);
+                        horizontalStrip.Draw([wrapColor, topLeft, topRight]);
+                        horizontalStrip.Transparent(new MagickColor("#96ff00"));
+                        finalImage.Composite(horizontalStrip, 0, 0, CompositeOperator.Over);
 
                         // Turning the finished top strip 180 degrees gives the bottom edge, mitres
                         // included. It is placed below the image and both mats.
-                        tempImage2.Rotate(180);
-                        finalImage.Composite(tempImage2, 0, frameMouldingWidthPixels + frameMatWidthPixels + frameHeightPixels + frameMatWidthPixels, CompositeOperator.Over);
+                        horizontalStrip.Rotate(180);
+                        finalImage.Composite(horizontalStrip, 0, frameMouldingWidthPixels + frameMatWidthPixels + frameHeightPixels + frameMatWidthPixels, CompositeOperator.Over);
                     }
 
                 }
@@ -524,13 +524,13 @@ namespace ZalraFen.ProductEdit
 
                 TabItem currentTab = (TabItem)ProductTabs.SelectedItem;
 
-                string Suffix = "cm";
+                string suffix = "cm";
                 decimal myWidth = Variables.CanvasList[CurrentIndex].Width;
                 decimal myHeight = Variables.CanvasList[CurrentIndex].Height;
 
                 if (Variables.InInches)
                 {
-                    Suffix = "\"";
+                    suffix = "\"";
                     myWidth = myWidth / 2.54M;
                     myHeight = myHeight / 2.54M;
                 }
@@ -551,7 +551,7 @@ namespace ZalraFen.ProductEdit
                 ProductTabs.SelectionChanged -= ProductTabs_OnSelectionChanged;
                 // The label puts height first, then width, in the current unit. The tab's Width
                 // and Height are always in centimetres.
-                ProductTabs.Items[thisIndex] = new TabItem { Id = currentTab.Id, Width = Variables.CanvasList[CurrentIndex].Width, Height = Variables.CanvasList[CurrentIndex].Height, Text = myHeight.ToString() + "x" + myWidth.ToString() + Suffix };
+                ProductTabs.Items[thisIndex] = new TabItem { Id = currentTab.Id, Width = Variables.CanvasList[CurrentIndex].Width, Height = Variables.CanvasList[CurrentIndex].Height, Text = myHeight.ToString() + "x" + myWidth.ToString() + suffix };
                 ProductTabs.SelectedIndex = thisIndex;
                 ProductTabs.SelectionChanged += ProductTabs_OnSelectionChanged;
 
@@ -609,13 +609,13 @@ namespace ZalraFen.ProductEdit
 
                 TabItem currentTab = (TabItem)ProductTabs.SelectedItem;
 
-                string Suffix = "cm";
+                string suffix = "cm";
                 decimal myWidth = Variables.CanvasList[CurrentIndex].Width;
                 decimal myHeight = Variables.CanvasList[CurrentIndex].Height;
 
                 if (Variables.InInches)
                 {
-                    Suffix = "\"";
+                    suffix = "\"";
                     myWidth = myWidth / 2.54M;
                     myHeight = myHeight / 2.54M;
                 }
@@ -631,7 +631,7 @@ namespace ZalraFen.ProductEdit
                 }
 
                 ProductTabs.SelectionChanged -= ProductTabs_OnSelectionChanged;
-                ProductTabs.Items[thisIndex] = new TabItem { Id = currentTab.Id, Width = Variables.CanvasList[CurrentIndex].Width, Height = Variables.CanvasList[CurrentIndex].Height, Text = myHeight.ToString() + "x" + myWidth.ToString() + Suffix };
+                ProductTabs.Items[thisIndex] = new TabItem { Id = currentTab.Id, Width = Variables.CanvasList[CurrentIndex].Width, Height = Variables.CanvasList[CurrentIndex].Height, Text = myHeight.ToString() + "x" + myWidth.ToString() + suffix };
                 ProductTabs.SelectedIndex = thisIndex;
                 ProductTabs.SelectionChanged += ProductTabs_OnSelectionChanged;
 
