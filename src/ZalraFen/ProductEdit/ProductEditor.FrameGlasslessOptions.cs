@@ -129,14 +129,14 @@ public partial class ProductEditor : UserControl
             }
             // The position is found by Id rather than by CurrentIndex, so the selected tab itself
             // gets replaced.
-            var SelectedIndex = 0;
-            foreach(TabItem TabItem in ProductTabs.Items)
+            var tabIndex = 0;
+            foreach(TabItem tab in ProductTabs.Items)
             {
-                if (TabItem.Id == item.Id)
+                if (tab.Id == item.Id)
                 {
                     break;
                 }
-                SelectedIndex++;
+                tabIndex++;
             }
             // Detach the selection handler while the tab is swapped and reselected. Replacing the
             // item and setting SelectedIndex would otherwise run tab-switch logic in the middle of
@@ -144,14 +144,14 @@ public partial class ProductEditor : UserControl
             ProductTabs.SelectionChanged -= ProductTabs_OnSelectionChanged;
             // The tab is replaced with a new item instead of being edited, and its Width and
             // Height stay in centimetres.
-            ProductTabs.Items[SelectedIndex] = new TabItem
+            ProductTabs.Items[tabIndex] = new TabItem
             {
                 Id = item.Id,
                 Width = Variables.FrameList[CurrentIndex].Width,
                 Height = Variables.FrameList[CurrentIndex].Height,
                 Text = tabHeight + "x" + tabWidth + unit
             };
-            ProductTabs.SelectedIndex = SelectedIndex;
+            ProductTabs.SelectedIndex = tabIndex;
             ProductTabs.SelectionChanged += ProductTabs_OnSelectionChanged;
             SaveChanges();
             setupFrame();
@@ -210,24 +210,24 @@ public partial class ProductEditor : UserControl
                 tabWidth = tabWidth / 2.54m;
                 tabHeight = tabHeight / 2.54m;
             }
-            var SelectedIndex = 0;
-            foreach (TabItem TabItem in ProductTabs.Items)
+            var tabIndex = 0;
+            foreach (TabItem tab in ProductTabs.Items)
             {
-                if (TabItem.Id == item.Id)
+                if (tab.Id == item.Id)
                 {
                     break;
                 }
-                SelectedIndex++;
+                tabIndex++;
             }
             ProductTabs.SelectionChanged -= ProductTabs_OnSelectionChanged;
-            ProductTabs.Items[SelectedIndex] = new TabItem
+            ProductTabs.Items[tabIndex] = new TabItem
             {
                 Id = item.Id,
                 Width = Variables.FrameList[CurrentIndex].Width,
                 Height = Variables.FrameList[CurrentIndex].Height,
                 Text = tabHeight + "x" + tabWidth + unit
             };
-            ProductTabs.SelectedIndex = SelectedIndex;
+            ProductTabs.SelectedIndex = tabIndex;
             ProductTabs.SelectionChanged += ProductTabs_OnSelectionChanged;
             SaveChanges();
             setupFrame();
@@ -490,24 +490,24 @@ public partial class ProductEditor : UserControl
                 tabWidth = tabWidth / 2.54m;
                 tabHeight = tabHeight / 2.54m;
             }
-            var SelectedIndex = 0;
-            foreach (TabItem TabItem in ProductTabs.Items)
+            var tabIndex = 0;
+            foreach (TabItem tab in ProductTabs.Items)
             {
-                if (TabItem.Id == item.Id)
+                if (tab.Id == item.Id)
                 {
                     break;
                 }
-                SelectedIndex++;
+                tabIndex++;
             }
             ProductTabs.SelectionChanged -= ProductTabs_OnSelectionChanged;
-            ProductTabs.Items[SelectedIndex] = new TabItem
+            ProductTabs.Items[tabIndex] = new TabItem
             {
                 Id = item.Id,
                 Width = Variables.GlasslessList[CurrentIndex].Width,
                 Height = Variables.GlasslessList[CurrentIndex].Height,
                 Text = tabHeight + "x" + tabWidth + unit
             };
-            ProductTabs.SelectedIndex = SelectedIndex;
+            ProductTabs.SelectedIndex = tabIndex;
             ProductTabs.SelectionChanged += ProductTabs_OnSelectionChanged;
             SaveChanges();
             // setupFrame also redraws the glassless preview here.
@@ -563,24 +563,24 @@ public partial class ProductEditor : UserControl
                 tabWidth = tabWidth / 2.54m;
                 tabHeight = tabHeight / 2.54m;
             }
-            var SelectedIndex = 0;
-            foreach (TabItem TabItem in ProductTabs.Items)
+            var tabIndex = 0;
+            foreach (TabItem tab in ProductTabs.Items)
             {
-                if (TabItem.Id == item.Id)
+                if (tab.Id == item.Id)
                 {
                     break;
                 }
-                SelectedIndex++;
+                tabIndex++;
             }
             ProductTabs.SelectionChanged -= ProductTabs_OnSelectionChanged;
-            ProductTabs.Items[SelectedIndex] = new TabItem
+            ProductTabs.Items[tabIndex] = new TabItem
             {
                 Id = item.Id,
                 Width = Variables.GlasslessList[CurrentIndex].Width,
                 Height = Variables.GlasslessList[CurrentIndex].Height,
                 Text = tabHeight + "x" + tabWidth + unit
             };
-            ProductTabs.SelectedIndex = SelectedIndex;
+            ProductTabs.SelectedIndex = tabIndex;
             ProductTabs.SelectionChanged += ProductTabs_OnSelectionChanged;
             SaveChanges();
             setupFrame();
