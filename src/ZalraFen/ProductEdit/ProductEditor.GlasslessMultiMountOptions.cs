@@ -152,11 +152,11 @@ public partial class ProductEditor : UserControl
         double width = decimal.ToDouble(Variables.GlasslessList[CurrentIndex].Width);
         double height = decimal.ToDouble(Variables.GlasslessList[CurrentIndex].Height);
         double borderWidth = decimal.ToDouble(Variables.GlasslessList[CurrentIndex].Borderwidth);
-        int MouldingIndex = Variables.GlasslessList[CurrentIndex].MouldingIndex;
+        int mouldingIndex = Variables.GlasslessList[CurrentIndex].MouldingIndex;
 
-        Moulding mould1 = Variables.MouldingList[MouldingIndex];
+        Moulding moulding = Variables.MouldingList[mouldingIndex];
         // The moulding index is used directly as a position in MouldingList.
-        doPrice(Functions.glasslessPrice(width + borderWidth * 2, height + borderWidth * 2, mould1.mouldingCategory,
+        doPrice(Functions.glasslessPrice(width + borderWidth * 2, height + borderWidth * 2, moulding.mouldingCategory,
             Variables.GlasslessList[CurrentIndex].PrintType, Variables.GlasslessList[CurrentIndex].Sample));
     }
 
@@ -198,12 +198,12 @@ public partial class ProductEditor : UserControl
             for (int i = 0; i < ProductTabs.Items.Count; i++)
             {
                 TabItem tabItem = (TabItem)ProductTabs.Items[i];
-                String mType = "cm";
+                String unit = "cm";
                 decimal tabWidth = tabItem.Width;
                 decimal tabHeight = tabItem.Height;
                 if (Variables.InInches)
                 {
-                    mType = "\"";
+                    unit = "\"";
                     // Tabs keep their sizes in centimetres, and only the label is converted. For
                     // example, 30 cm reads as 11.81. The label puts height before width.
                     tabWidth = Math.Round(tabWidth / 2.54M, 2);
@@ -215,7 +215,7 @@ public partial class ProductEditor : UserControl
                 ProductTabs.Items[i] = new TabItem()
                 {
                     Id = tabItem.Id, Width = tabItem.Width, Height = tabItem.Height,
-                    Text = tabHeight + "x" + tabWidth + mType
+                    Text = tabHeight + "x" + tabWidth + unit
                 };
             }
 
@@ -309,17 +309,17 @@ public partial class ProductEditor : UserControl
         SaveChanges();
         double width = decimal.ToDouble(Variables.MultiList[CurrentIndex].Width);
         double height = decimal.ToDouble(Variables.MultiList[CurrentIndex].Height);
-        int MouldingIndex = Variables.MultiList[CurrentIndex].MouldingIndex;
-        int MatColourIndex = Variables.MultiList[CurrentIndex].MatColourIndex;
-        int GlassType = Variables.MultiList[CurrentIndex].GlassType;
+        int mouldingIndex = Variables.MultiList[CurrentIndex].MouldingIndex;
+        int matColourIndex = Variables.MultiList[CurrentIndex].MatColourIndex;
+        int glassType = Variables.MultiList[CurrentIndex].GlassType;
         bool floating = Variables.MultiList[CurrentIndex].Floating;
         bool sample = Variables.MultiList[CurrentIndex].Sample;
 
-        Moulding mould1 = Variables.MouldingList[MouldingIndex];
+        Moulding moulding = Variables.MouldingList[mouldingIndex];
         // Multi frames are priced with the shared mat width from Variables rather than a per-item
         // value.
-        doPrice(Functions.framePrice(width, height, Variables.multiFrameMatWidthForPrice, MatColourIndex,
-            mould1.mouldingCategory, GlassType, sample));
+        doPrice(Functions.framePrice(width, height, Variables.multiFrameMatWidthForPrice, matColourIndex,
+            moulding.mouldingCategory, glassType, sample));
     }
 
     private void RightMountMeasurementDrop_OnDropDownClosed(object sender, EventArgs e)
@@ -329,12 +329,12 @@ public partial class ProductEditor : UserControl
         for (int i = 0; i < ProductTabs.Items.Count; i++)
         {
             TabItem tabItem = (TabItem)ProductTabs.Items[i];
-            String mType = "cm";
+            String unit = "cm";
             decimal tabWidth = tabItem.Width;
             decimal tabHeight = tabItem.Height;
             if (Variables.InInches)
             {
-                mType = "\"";
+                unit = "\"";
                 tabWidth = Math.Round(tabWidth / 2.54M, 2);
                 tabHeight = Math.Round(tabHeight / 2.54M, 2);
             }
@@ -342,7 +342,7 @@ public partial class ProductEditor : UserControl
             ProductTabs.Items[i] = new TabItem()
             {
                 Id = tabItem.Id, Width = tabItem.Width, Height = tabItem.Height,
-                Text = tabHeight + "x" + tabWidth + mType
+                Text = tabHeight + "x" + tabWidth + unit
             };
         }
 
@@ -375,8 +375,8 @@ public partial class ProductEditor : UserControl
             // images.
             foreach (var image in Variables.MountList[CurrentIndex].images)
             {
-                string i = image.Location;
-                if (i != "" && File.Exists(i))
+                string imagePath = image.Location;
+                if (imagePath != "" && File.Exists(imagePath))
                 {
                     mountsWithImages++;
                 }
@@ -565,13 +565,13 @@ public partial class ProductEditor : UserControl
             // Files are given to mounts in order. If there are more files than mounts, the extra
             // files are left out. If there are fewer, the remaining mounts keep their current
             // image.
-            foreach (var image1 in Variables.MountList[CurrentIndex].images)
+            foreach (var image in Variables.MountList[CurrentIndex].images)
             {
                 if (files.Count > i)
                 {
-                    image1.Location = files[i].TryGetLocalPath();
+                    image.Location = files[i].TryGetLocalPath();
                     i++;
-                    Console.WriteLine(image1.Location);
+                    Console.WriteLine(image.Location);
                 }
                 else
                 {
@@ -628,7 +628,7 @@ public partial class ProductEditor : UserControl
         double.TryParse(printWidth.Text, out tmpPrintWidth);
         double.TryParse(printHeight.Text, out tmpPrintHeight);
 
-        double matWidthA = 0.0d;
+        double matWidthValue = 0.0d;
         if (matWidth != null)
         {
             if (matWidth.Text.EndsWith(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator))
@@ -637,7 +637,7 @@ public partial class ProductEditor : UserControl
             }
 
             matWidth.Text = Regex.Replace(matWidth.Text, "[^0-9" + Regex.Escape(NumberFormatInfo.CurrentInfo.NumberDecimalSeparator) + "]", "");
-            double.TryParse(matWidth.Text, out matWidthA);
+            double.TryParse(matWidth.Text, out matWidthValue);
         }
 
         double.TryParse(printWidth.Text, out var printWidthVal);
@@ -650,36 +650,36 @@ public partial class ProductEditor : UserControl
             {
                 tmpPrintWidth = tmpPrintWidth * 2.54d;
                 tmpPrintHeight = tmpPrintHeight * 2.54d;
-                matWidthA = matWidthA * 2.54d;
+                matWidthValue = matWidthValue * 2.54d;
             }
 
             double minimum = 0.0d;
-            double max1 = 0.0d;
+            double maxLongSide = 0.0d;
             // The mat or border is on both sides of the print, so twice its width comes off the
-            // outer limit. For example, a 5 cm border lowers max1 and max2 by 10 cm. For canvases
-            // the mat width is ignored. For any other menu the limits stay 0.
-            double max2 = 0.0d;
+            // outer limit. For example, a 5 cm border lowers maxLongSide and maxShortSide by
+            // 10 cm. For canvases the mat width is ignored. For any other menu the limits stay 0.
+            double maxShortSide = 0.0d;
             if (currentLeftMenu == "LeftMenuFrames")
             {
                 minimum = Variables.minimumFrameSize;
-                max1 = Variables.maximumFrameWidth - matWidthA * 2;
-                max2 = Variables.maximumFrameHeight - matWidthA * 2;
+                maxLongSide = Variables.maximumFrameWidth - matWidthValue * 2;
+                maxShortSide = Variables.maximumFrameHeight - matWidthValue * 2;
             }
             else if (currentLeftMenu == "LeftMenuCanvases")
             {
                 minimum = Variables.minimumCanvasSize;
-                max1 = Variables.maximumCanvasWidth;
-                max2 = Variables.maximumCanvasHeight;
+                maxLongSide = Variables.maximumCanvasWidth;
+                maxShortSide = Variables.maximumCanvasHeight;
             }
             else if (currentLeftMenu == "LeftMenuGlassless")
             {
                 minimum = Variables.minimumGlasslessSize;
-                max1 = Variables.maximumGlasslessWidth - matWidthA * 2;
-                max2 = Variables.maximumGlasslessHeight - matWidthA * 2;
+                maxLongSide = Variables.maximumGlasslessWidth - matWidthValue * 2;
+                maxShortSide = Variables.maximumGlasslessHeight - matWidthValue * 2;
             }
 
             // Both sides are raised to the minimum first. The maximum checks below then run in
-            // this order: width against max1, then height against max1.
+            // this order: width against maxLongSide, then height against maxLongSide.
             if (tmpPrintWidth < minimum)
             {
                 tmpPrintWidth = minimum;
@@ -690,27 +690,28 @@ public partial class ProductEditor : UserControl
                 tmpPrintHeight = minimum;
             }
 
-            if (tmpPrintWidth > max1)
+            if (tmpPrintWidth > maxLongSide)
             {
-                tmpPrintWidth = max1;
+                tmpPrintWidth = maxLongSide;
             }
 
-            // max1 and max2 bound the longer and shorter sides, whichever way the print is turned.
-            // Height is pulled down to max2 only when both sides are over max2 and width is the
-            // longer side. The check at 643 is the same rule with the sides swapped.
-            if (tmpPrintWidth > max2 && tmpPrintWidth >= tmpPrintHeight && tmpPrintHeight > max2)
+            // maxLongSide and maxShortSide bound the longer and shorter sides, whichever way the
+            // print is turned. Height is pulled down to maxShortSide only when both sides are over
+            // maxShortSide and width is the longer side. The check at 643 is the same rule with
+            // the sides swapped.
+            if (tmpPrintWidth > maxShortSide && tmpPrintWidth >= tmpPrintHeight && tmpPrintHeight > maxShortSide)
             {
-                tmpPrintHeight = max2;
+                tmpPrintHeight = maxShortSide;
             }
 
-            if (tmpPrintHeight > max1)
+            if (tmpPrintHeight > maxLongSide)
             {
-                tmpPrintHeight = max1;
+                tmpPrintHeight = maxLongSide;
             }
 
-            if (tmpPrintHeight > max2 && tmpPrintHeight >= tmpPrintWidth && tmpPrintWidth > max2)
+            if (tmpPrintHeight > maxShortSide && tmpPrintHeight >= tmpPrintWidth && tmpPrintWidth > maxShortSide)
             {
-                tmpPrintWidth = max2;
+                tmpPrintWidth = maxShortSide;
             }
 
             // A value clamped in centimetres goes back to the box in the unit on screen, rounded
