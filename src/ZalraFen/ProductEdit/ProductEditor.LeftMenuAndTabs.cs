@@ -214,9 +214,9 @@ public partial class ProductEditor : UserControl
                     
                     // Only each image's location is kept per mount image. An empty image list
                     // leaves just the header.
-                    foreach (PPMountImage op in currentMount.images)
+                    foreach (PPMountImage image in currentMount.images)
                     {
-                        data+="|" + op.Location; 
+                        data+="|" + image.Location; 
                     }
                     
                     currentSettings[mountID.ToString()].Value = data;
@@ -238,48 +238,48 @@ public partial class ProductEditor : UserControl
         /// </summary>
         public void getMouldingTypes(ComboBox frameStyleSelector, bool floatingFramedCanvas = false)
         {
-            List<frameStyleSelectorItem> stdMb = new List<frameStyleSelectorItem>();
-            List<frameStyleSelectorItem> ultMb = new List<frameStyleSelectorItem>();
+            List<frameStyleSelectorItem> standardItems = new List<frameStyleSelectorItem>();
+            List<frameStyleSelectorItem> premiumItems = new List<frameStyleSelectorItem>();
             if (!floatingFramedCanvas)
             {
                 // Headings carry Value and Index -1 and are disabled, so they show in the list but
                 // cannot be chosen.
-                stdMb.Add(new frameStyleSelectorItem(){Name = "--- Standard Frames ---", Value = -1, Index = -1, IsEnabled = false});
+                standardItems.Add(new frameStyleSelectorItem(){Name = "--- Standard Frames ---", Value = -1, Index = -1, IsEnabled = false});
             
-                ultMb.Add(new frameStyleSelectorItem(){Name = "--- Premium Frames ---", Value = -1, Index = -1, IsEnabled = false});
+                premiumItems.Add(new frameStyleSelectorItem(){Name = "--- Premium Frames ---", Value = -1, Index = -1, IsEnabled = false});
             }
-            int placeholder = 0;
+            int mouldingPosition = 0;
             foreach (Moulding item in Variables.MouldingList)
             {
                 // The counter advances for every moulding, including skipped ones, so Index stays
                 // equal to the moulding's position in Variables.MouldingList. That position is
                 // what MouldingIndex stores and what the list is indexed by elsewhere.
-                int i = placeholder++;
+                int i = mouldingPosition++;
                 if (floatingFramedCanvas && item.mouldingCategory is 0 or 1
                 ) continue;
                 if (!floatingFramedCanvas && item.mouldingCategory is 2 or 3)
                     continue;
                 if (item.mouldingCategory == 0)
                 {
-                    stdMb.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
+                    standardItems.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
                 }
                 else if (item.mouldingCategory == 1)
                 {
-                    ultMb.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
+                    premiumItems.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
                 }
                 else if (item.mouldingCategory == 2)
                 {
-                    stdMb.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
+                    standardItems.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
                 }
                 else if (item.mouldingCategory == 3)
                 {
-                    ultMb.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
+                    premiumItems.Add(new frameStyleSelectorItem() { Name = item.mouldingName, Index = i, Value = item.mouldingTypeId, IsEnabled = true });
                 }
             }
             
             List<frameStyleSelectorItem> both = new List<frameStyleSelectorItem>();
-            both.AddRange(stdMb);
-            both.AddRange(ultMb);
+            both.AddRange(standardItems);
+            both.AddRange(premiumItems);
             
             
             frameStyleSelector.ItemsSource = both;
@@ -291,11 +291,11 @@ public partial class ProductEditor : UserControl
             
             // The picker must already carry a Style as its first style. That style's setters are
             // replaced so each row's enabled state comes from its own IsEnabled.
-            var selectorTemplate = frameStyleSelector.Styles[0] as Style;
-            selectorTemplate.Setters.Clear();
+            var selectorStyle = frameStyleSelector.Styles[0] as Style;
+            selectorStyle.Setters.Clear();
                 
-            selectorTemplate.Setters.Add(new Setter() { Property = InputElement.IsEnabledProperty, Value = new Avalonia.Data.Binding("IsEnabled") });
-            selectorTemplate.Setters.Add(new Setter() { Property = Layoutable.WidthProperty, Value = 155d });
+            selectorStyle.Setters.Add(new Setter() { Property = InputElement.IsEnabledProperty, Value = new Avalonia.Data.Binding("IsEnabled") });
+            selectorStyle.Setters.Add(new Setter() { Property = Layoutable.WidthProperty, Value = 155d });
         }
         
         
@@ -308,9 +308,9 @@ public partial class ProductEditor : UserControl
 
             // The menu entry's first child must be its Label, and its last child is the marker
             // shown for the active entry.
-            Label textBlock = dp.Children.First() as Label;
-            this.TryFindResource("ForegroundBrush", ActualThemeVariant, out object brush2);
-            textBlock.Foreground = Avalonia.Media.SolidColorBrush.Parse(brush2.ToString());
+            Label label = dp.Children.First() as Label;
+            this.TryFindResource("ForegroundBrush", ActualThemeVariant, out object foregroundBrush);
+            label.Foreground = Avalonia.Media.SolidColorBrush.Parse(foregroundBrush.ToString());
             
             dp.Children.Last().IsVisible = true;
         }
@@ -321,9 +321,9 @@ public partial class ProductEditor : UserControl
                 dp.Background = Avalonia.Media.SolidColorBrush.Parse(brush.ToString());
             }
 
-            Label textBlock = dp.Children.First() as Label;
-            if (this.TryFindResource("Level5Brush", ActualThemeVariant, out object brush2)) {
-                textBlock.Foreground = Avalonia.Media.SolidColorBrush.Parse(brush2.ToString());
+            Label label = dp.Children.First() as Label;
+            if (this.TryFindResource("Level5Brush", ActualThemeVariant, out object foregroundBrush)) {
+                label.Foreground = Avalonia.Media.SolidColorBrush.Parse(foregroundBrush.ToString());
             }
 
             // The marker stays visible on the active entry, so resetting all entries keeps the
@@ -514,9 +514,9 @@ public partial class ProductEditor : UserControl
             
             double width = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Width);
             double height = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Height);
-            bool samp = Variables.CanvasList[CurrentIndex].Sample;
+            bool sample = Variables.CanvasList[CurrentIndex].Sample;
             
-            doPrice(Functions.canvasPrice(width, height, samp));
+            doPrice(Functions.canvasPrice(width, height, sample));
 
             if (currentLeftMenu == "LeftMenuCanvases")
             {
@@ -526,9 +526,9 @@ public partial class ProductEditor : UserControl
                 {
                     double canvasWidth = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Width);
                     double canvasHeight = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Height);
-                    int mouldingId = Variables.CanvasList[CurrentIndex].MouldingIndex;
+                    int mouldingIndex = Variables.CanvasList[CurrentIndex].MouldingIndex;
                     
-                    Moulding moulding = Variables.MouldingList[mouldingId];
+                    Moulding moulding = Variables.MouldingList[mouldingIndex];
                     
                     doPrice(Functions.framedCanvasPrice(canvasWidth, canvasHeight, moulding.mouldingCategory, Variables.CanvasList[CurrentIndex].Sample));
                 }
@@ -612,14 +612,14 @@ public partial class ProductEditor : UserControl
             currentMountHover = -1;
             foreach (MountItem item in MountListBox.Items)
             {
-                ListBoxItem cont = (ListBoxItem)MountListBox.ContainerFromItem(item);
+                ListBoxItem container = (ListBoxItem)MountListBox.ContainerFromItem(item);
 
-                PixelPoint imagePos = cont.PointToScreen(new Point(0, 0));
+                PixelPoint imagePos = container.PointToScreen(new Point(0, 0));
 
                 if ((mousePos.X >= imagePos.X) &&
-                    (mousePos.X <= imagePos.X + cont.Bounds.Width) &&
+                    (mousePos.X <= imagePos.X + container.Bounds.Width) &&
                     (mousePos.Y >= imagePos.Y) &&
-                    (mousePos.Y <= imagePos.Y + cont.Bounds.Height)
+                    (mousePos.Y <= imagePos.Y + container.Bounds.Height)
                    )
                 {
                     Console.WriteLine("--> " + item.Id.ToString());
@@ -628,7 +628,7 @@ public partial class ProductEditor : UserControl
                 
                 // IsPointerOver also marks a row as hovered, even when the bounds test above
                 // fails.
-                if (cont.IsPointerOver)
+                if (container.IsPointerOver)
                 {
                     currentMountHover = item.Id;
                 }
@@ -645,20 +645,20 @@ public partial class ProductEditor : UserControl
         {
             // Overlays belong to the previous item, so they are removed before another item's
             // editor is built.
-            foreach (ZoomBorder zo in overlayList)
+            foreach (ZoomBorder overlay in overlayList)
             {
-                editGrid.Children.Remove(zo);
+                editGrid.Children.Remove(overlay);
             }
 
             overlayList.Clear();
             
-            TabControl tc = (TabControl)sender;
+            TabControl tabControl = (TabControl)sender;
 
             // Changing the tab items can raise this event with no selection. CurrentIndex is
             // changed only when an item is selected.
-            if (tc.SelectedItem != null)
+            if (tabControl.SelectedItem != null)
             {
-                CurrentIndex = tc.SelectedIndex;
+                CurrentIndex = tabControl.SelectedIndex;
                 
                 if (currentLeftMenu == "LeftMenuCanvases")
                 {
@@ -704,9 +704,9 @@ public partial class ProductEditor : UserControl
             Variables.MainWindow.changeContent(Variables.ProductAdd);
             
             // Overlays are removed when leaving this screen so none remain when it is shown again.
-            foreach (ZoomBorder zo in overlayList)
+            foreach (ZoomBorder overlay in overlayList)
             {
-                editGrid.Children.Remove(zo);
+                editGrid.Children.Remove(overlay);
             }
             
             overlayList.Clear();
@@ -722,9 +722,9 @@ public partial class ProductEditor : UserControl
             Variables.ProductAdd.MainTabs.SelectedIndex = 1;
             Variables.ProductAdd.CancelButton.IsVisible = true;
             Variables.MainWindow.changeContent(Variables.ProductAdd);
-            foreach (ZoomBorder zo in overlayList)
+            foreach (ZoomBorder overlay in overlayList)
             {
-                editGrid.Children.Remove(zo);
+                editGrid.Children.Remove(overlay);
             }
             
             overlayList.Clear();
@@ -739,9 +739,9 @@ public partial class ProductEditor : UserControl
             Variables.ProductAdd.MainTabs.SelectedIndex = 3;
             Variables.ProductAdd.CancelButton.IsVisible = true;
             Variables.MainWindow.changeContent(Variables.ProductAdd);
-            foreach (ZoomBorder zo in overlayList)
+            foreach (ZoomBorder overlay in overlayList)
             {
-                editGrid.Children.Remove(zo);
+                editGrid.Children.Remove(overlay);
             }
             
             overlayList.Clear();
