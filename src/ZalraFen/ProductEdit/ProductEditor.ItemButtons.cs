@@ -31,9 +31,9 @@ public partial class ProductEditor : UserControl
         Variables.ProductAdd.MainTabs.SelectedIndex = 2;
         Variables.ProductAdd.CancelButton.IsVisible = true;
         Variables.MainWindow.changeContent(Variables.ProductAdd);
-        foreach (var a in overlayList)
+        foreach (var overlay in overlayList)
         {
-            editGrid.Children.Remove(a);
+            editGrid.Children.Remove(overlay);
         }
 
         overlayList.Clear();
@@ -49,9 +49,9 @@ public partial class ProductEditor : UserControl
         Variables.ProductAdd.MainTabs.SelectedIndex = 5;
         Variables.ProductAdd.CancelButton.IsVisible = true;
         Variables.MainWindow.changeContent(Variables.ProductAdd);
-        foreach (var a in overlayList)
+        foreach (var overlay in overlayList)
         {
-            editGrid.Children.Remove(a);
+            editGrid.Children.Remove(overlay);
         }
 
         overlayList.Clear();
@@ -67,9 +67,9 @@ public partial class ProductEditor : UserControl
         Variables.ProductAdd.MainTabs.SelectedIndex = 4;
         Variables.ProductAdd.CancelButton.IsVisible = true;
         Variables.MainWindow.changeContent(Variables.ProductAdd);
-        foreach (var a in overlayList)
+        foreach (var overlay in overlayList)
         {
-            editGrid.Children.Remove(a);
+            editGrid.Children.Remove(overlay);
         }
 
         overlayList.Clear();
@@ -85,9 +85,9 @@ public partial class ProductEditor : UserControl
         Variables.ProductAdd.MainTabs.SelectedIndex = 6;
         Variables.ProductAdd.CancelButton.IsVisible = true;
         Variables.MainWindow.changeContent(Variables.ProductAdd);
-        foreach (var a in overlayList)
+        foreach (var overlay in overlayList)
         {
-            editGrid.Children.Remove(a);
+            editGrid.Children.Remove(overlay);
         }
 
         overlayList.Clear();
@@ -95,28 +95,28 @@ public partial class ProductEditor : UserControl
 
     private void ItemRemoveButton_OnClick(object? sender, RoutedEventArgs e)
     {
-        var p = (Button)sender;
+        var button = (Button)sender;
         // The button's Tag holds the item's Key as a boxed int. The unboxing casts here and below
         // throw if any other type is stored. Only the list for the menu now on screen is searched.
         if (currentLeftMenu == "LeftMenuCanvases")
         {
             var settings = ((AppSettingsSection)_config.GetSection("canvasList")).Settings;
-            int a1 = -1;
-            foreach (var a in Variables.CanvasList)
+            int removedKey = -1;
+            foreach (var canvas in Variables.CanvasList)
             {
-                if (a.Key == (int)p.Tag)
+                if (canvas.Key == (int)button.Tag)
                 {
-                    a1 = a.Key;
+                    removedKey = canvas.Key;
                     // Break right after Remove. Going on with the foreach over a list that has
                     // just changed would throw.
-                    Variables.CanvasList.Remove(a);
+                    Variables.CanvasList.Remove(canvas);
                     break;
                 }
             }
 
-            // The saved entry is keyed by the item's Key as a string. a1 stays -1 when no item
-            // matched.
-            settings.Remove(a1.ToString());
+            // The saved entry is keyed by the item's Key as a string. removedKey stays -1 when no
+            // item matched.
+            settings.Remove(removedKey.ToString());
             // Once the last canvas is gone, its panel is turned off and the preview images are
             // cleared, so nothing removed stays on screen.
             if (Variables.CanvasList.Count == 0)
@@ -130,18 +130,18 @@ public partial class ProductEditor : UserControl
         else if (currentLeftMenu == "LeftMenuFrames")
         {
             var settings = ((AppSettingsSection)_config.GetSection("frameList")).Settings;
-            int a1 = -1;
-            foreach (var a in Variables.FrameList)
+            int removedKey = -1;
+            foreach (var frame in Variables.FrameList)
             {
-                if (a.Key == (int)p.Tag)
+                if (frame.Key == (int)button.Tag)
                 {
-                    a1 = a.Key;
-                    Variables.FrameList.Remove(a);
+                    removedKey = frame.Key;
+                    Variables.FrameList.Remove(frame);
                     break;
                 }
             }
 
-            settings.Remove(a1.ToString());
+            settings.Remove(removedKey.ToString());
             if (Variables.FrameList.Count == 0)
             {
                 rightFrame.IsEnabled = false;
@@ -153,18 +153,18 @@ public partial class ProductEditor : UserControl
         else if (currentLeftMenu == "LeftMenuGlassless")
         {
             var settings = ((AppSettingsSection)_config.GetSection("glasslessList")).Settings;
-            int a1 = -1;
-            foreach (var a in Variables.GlasslessList)
+            int removedKey = -1;
+            foreach (var glassless in Variables.GlasslessList)
             {
-                if (a.Key == (int)p.Tag)
+                if (glassless.Key == (int)button.Tag)
                 {
-                    a1 = a.Key;
-                    Variables.GlasslessList.Remove(a);
+                    removedKey = glassless.Key;
+                    Variables.GlasslessList.Remove(glassless);
                     break;
                 }
             }
 
-            settings.Remove(a1.ToString());
+            settings.Remove(removedKey.ToString());
             if (Variables.GlasslessList.Count == 0)
             {
                 rightGlassless.IsEnabled = false;
@@ -176,18 +176,18 @@ public partial class ProductEditor : UserControl
         else if (currentLeftMenu == "LeftMenuMultis")
         {
             var settings = ((AppSettingsSection)_config.GetSection("multiList")).Settings;
-            int a1 = -1;
-            foreach (var a in Variables.MultiList)
+            int removedKey = -1;
+            foreach (var multi in Variables.MultiList)
             {
-                if (a.Key == (int)p.Tag)
+                if (multi.Key == (int)button.Tag)
                 {
-                    a1 = a.Key;
-                    Variables.MultiList.Remove(a);
+                    removedKey = multi.Key;
+                    Variables.MultiList.Remove(multi);
                     break;
                 }
             }
 
-            settings.Remove(a1.ToString());
+            settings.Remove(removedKey.ToString());
             if (Variables.MultiList.Count == 0)
             {
                 rightMulti.IsEnabled = false;
@@ -199,18 +199,18 @@ public partial class ProductEditor : UserControl
         else if (currentLeftMenu == "LeftMenuMounts")
         {
             var settings = ((AppSettingsSection)_config.GetSection("mountList")).Settings;
-            int a1 = -1;
-            foreach (var a in Variables.MountList)
+            int removedKey = -1;
+            foreach (var mount in Variables.MountList)
             {
-                if (a.Key == (int)p.Tag)
+                if (mount.Key == (int)button.Tag)
                 {
-                    a1 = a.Key;
-                    Variables.MountList.Remove(a);
+                    removedKey = mount.Key;
+                    Variables.MountList.Remove(mount);
                     break;
                 }
             }
 
-            settings.Remove(a1.ToString());
+            settings.Remove(removedKey.ToString());
             if (Variables.MountList.Count == 0)
             {
                 rightMount.IsEnabled = false;
@@ -228,11 +228,11 @@ public partial class ProductEditor : UserControl
 
         // The tab is found by Id, which must match the same Tag value that was used for the list
         // removal.
-        foreach (TabItem a in ProductTabs.Items)
+        foreach (TabItem tab in ProductTabs.Items)
         {
-            if (a.Id == (int)p.Tag)
+            if (tab.Id == (int)button.Tag)
             {
-                ProductTabs.Items.Remove(a);
+                ProductTabs.Items.Remove(tab);
                 break;
             }
         }
@@ -277,9 +277,9 @@ public partial class ProductEditor : UserControl
                 Variables.MainWindow.changeContent(Variables.ProductAdd);
                 // The overlays in overlayList were added to editGrid. They are taken off before
                 // leaving, and the list is cleared so that it and the grid stay in step.
-                foreach (var a in overlayList)
+                foreach (var overlay in overlayList)
                 {
-                    editGrid.Children.Remove(a);
+                    editGrid.Children.Remove(overlay);
                 }
 
                 overlayList.Clear();
@@ -300,32 +300,32 @@ public partial class ProductEditor : UserControl
         }
         else
         {
-            foreach (PPCanvas can in Variables.CanvasList)
+            foreach (PPCanvas canvas in Variables.CanvasList)
             {
                 // An empty path and a path whose file no longer exists are both rejected. The
                 // first failure returns, so staff see one warning at a time.
-                if (can.Location == "" || File.Exists(can.Location) == false)
+                if (canvas.Location == "" || File.Exists(canvas.Location) == false)
                 {
                     Functions.showAlertWarning("A canvas is missing an image.", this);
                     return;
                 }
             }
 
-            foreach (PPFrame f in Variables.FrameList)
+            foreach (PPFrame frame in Variables.FrameList)
             {
-                if (f.Location == "" || File.Exists(f.Location) == false)
+                if (frame.Location == "" || File.Exists(frame.Location) == false)
                 {
                     Functions.showAlertWarning("A frame is missing an image", this);
                     return;
                 }
             }
 
-            foreach (PPMulti m in Variables.MultiList)
+            foreach (PPMulti multi in Variables.MultiList)
             {
                 // For a multi, every opening needs its own image, not just the multi as a whole.
-                foreach (var g in m.Openings)
+                foreach (var opening in multi.Openings)
                 {
-                    if (g.Location == "" || File.Exists(g.Location) == false)
+                    if (opening.Location == "" || File.Exists(opening.Location) == false)
                     {
                         Functions.showAlertWarning("A multi is missing an image", this);
                         return;
@@ -333,9 +333,9 @@ public partial class ProductEditor : UserControl
                 }
             }
 
-            foreach (PPGlassless g in Variables.GlasslessList)
+            foreach (PPGlassless glassless in Variables.GlasslessList)
             {
-                if (g.Location == "" || File.Exists(g.Location) == false)
+                if (glassless.Location == "" || File.Exists(glassless.Location) == false)
                 {
                     Functions.showAlertWarning("A glassless is missing an image", this);
                     return;
