@@ -133,14 +133,14 @@ namespace ZalraFen.ProductEdit
                 Foreground = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Colors.White, 1)
             };
 
-            var bm = new Avalonia.PixelSize((int)size, (int)size);
+            var pixelSize = new Avalonia.PixelSize((int)size, (int)size);
             var renderSize = new Avalonia.Size(size, size);
-            using var redTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(bm, new Avalonia.Vector(96, 96));
+            using var renderTarget = new Avalonia.Media.Imaging.RenderTargetBitmap(pixelSize, new Avalonia.Vector(96, 96));
             icon.Measure(renderSize);
             icon.Arrange(new Avalonia.Rect(renderSize));
-            redTarget.Render(icon);
+            renderTarget.Render(icon);
             using var stream = new System.IO.MemoryStream();
-            redTarget.Save(stream);
+            renderTarget.Save(stream);
             stream.Seek(0, System.IO.SeekOrigin.Begin);
             // The hotspot (0, 19) is the bottom-left pixel of the 20x20 bitmap, where the tip of
             // the eyedropper glyph is drawn, so clicks register at the tip.
@@ -358,7 +358,7 @@ namespace ZalraFen.ProductEdit
                 // blends the block into a single colour, which smooths out single-pixel noise
                 // under the cursor.
                 using var bitmap = Avalonia.Media.Imaging.Bitmap.DecodeToWidth(memoryStream, 1, Avalonia.Media.Imaging.BitmapInterpolationMode.HighQuality);
-                hexCode = GetPixelFromRenderTarget(bitmap, 0, 0);
+                hexCode = GetPixelHex(bitmap, 0, 0);
             }
 
             if (topClicked)
@@ -430,14 +430,14 @@ namespace ZalraFen.ProductEdit
             }
         }
 
-        public unsafe string GetPixelFromRenderTarget(Avalonia.Media.Imaging.Bitmap renderTarget, int x, int y)
+        public unsafe string GetPixelHex(Avalonia.Media.Imaging.Bitmap bitmap, int x, int y)
         {
-            var bm = renderTarget.PixelSize;
-            using var frameBuffer = new Avalonia.Media.Imaging.WriteableBitmap(bm,
+            var pixelSize = bitmap.PixelSize;
+            using var frameBuffer = new Avalonia.Media.Imaging.WriteableBitmap(pixelSize,
                 new Avalonia.Vector(96, 96), Avalonia.Platform.PixelFormat.Bgra8888, Avalonia.Platform.AlphaFormat.Premul);
 
             using var fb = frameBuffer.Lock();
-            renderTarget.CopyPixels(fb);
+            bitmap.CopyPixels(fb);
 
             // Bgra8888 stores each pixel as four bytes in B, G, R, A order, and rows can be
             // padded, so the offset uses RowBytes for rows and 4 for columns.
@@ -477,20 +477,20 @@ namespace ZalraFen.ProductEdit
             // The border shows the face plus a depth strip on each side, so each measure is scaled
             // by the border size over (size + 2 × depth). For example, a border width of 400 with
             // Width 20 and Depth 4 gives 400 / 28 × 20 ≈ 286.
-            var widthRatio = Convert.ToInt32(MainImageBorder.Width / (width + (depth * 2)) * width);
-            var heightRatio = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * height);
+            var scaledWidth = Convert.ToInt32(MainImageBorder.Width / (width + (depth * 2)) * width);
+            var scaledHeight = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * height);
             // The depth strip is scaled against the height only, so top, bottom, left and right
             // strips share one thickness. For example, a border height of 300 with Height 16 and
             // Depth 4 gives 300 / 24 × 4 = 50.
-            var depthRatio = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * depth);
+            var scaledDepth = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * depth);
 
             topColourRect.IsVisible = true;
             // The top strip starts one depth in from the left so it covers only the face width and
             // leaves the corners empty.
-            Canvas.SetLeft(topColourRect, Canvas.GetLeft(MainImageBorder) + depthRatio);
+            Canvas.SetLeft(topColourRect, Canvas.GetLeft(MainImageBorder) + scaledDepth);
             Canvas.SetTop(topColourRect, Canvas.GetTop(MainImageBorder));
-            topColourRect.Width = widthRatio;
-            topColourRect.Height = depthRatio;
+            topColourRect.Width = scaledWidth;
+            topColourRect.Height = scaledDepth;
             topColourRect.Fill = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(hex), 1);
         }
 
@@ -499,16 +499,16 @@ namespace ZalraFen.ProductEdit
             var width = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Width);
             var height = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Height);
             var depth = Variables.CanvasList[CurrentIndex].Depth;
-            var widthRatio = Convert.ToInt32(MainImageBorder.Width / (width + (depth * 2)) * width);
-            var heightRatio = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * height);
-            var depthRatio = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * depth);
+            var scaledWidth = Convert.ToInt32(MainImageBorder.Width / (width + (depth * 2)) * width);
+            var scaledHeight = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * height);
+            var scaledDepth = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * depth);
 
             bottomColourRect.IsVisible = true;
-            Canvas.SetLeft(bottomColourRect, Canvas.GetLeft(MainImageBorder) + depthRatio);
+            Canvas.SetLeft(bottomColourRect, Canvas.GetLeft(MainImageBorder) + scaledDepth);
             // The bottom strip sits below the top depth strip and the scaled face height.
-            Canvas.SetTop(bottomColourRect, Canvas.GetTop(MainImageBorder) + depthRatio + heightRatio);
-            bottomColourRect.Width = widthRatio;
-            bottomColourRect.Height = depthRatio;
+            Canvas.SetTop(bottomColourRect, Canvas.GetTop(MainImageBorder) + scaledDepth + scaledHeight);
+            bottomColourRect.Width = scaledWidth;
+            bottomColourRect.Height = scaledDepth;
             bottomColourRect.Fill = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(hex), 1);
         }
 
@@ -521,36 +521,36 @@ namespace ZalraFen.ProductEdit
             var width = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Width);
             var height = decimal.ToDouble(Variables.CanvasList[CurrentIndex].Height);
             var depth = Variables.CanvasList[CurrentIndex].Depth;
-            var widthRatio = Convert.ToInt32(MainImageBorder.Width / (width + (depth * 2)) * width);
-            var heightRatio = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * height);
-            var depthRatio = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * depth);
+            var scaledWidth = Convert.ToInt32(MainImageBorder.Width / (width + (depth * 2)) * width);
+            var scaledHeight = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * height);
+            var scaledDepth = Convert.ToInt32(MainImageBorder.Height / (height + (depth * 2)) * depth);
 
             topColourRect.IsVisible = true;
-            Canvas.SetLeft(topColourRect, Canvas.GetLeft(MainImageBorder) + depthRatio);
+            Canvas.SetLeft(topColourRect, Canvas.GetLeft(MainImageBorder) + scaledDepth);
             Canvas.SetTop(topColourRect, Canvas.GetTop(MainImageBorder));
-            topColourRect.Width = widthRatio;
-            topColourRect.Height = depthRatio;
+            topColourRect.Width = scaledWidth;
+            topColourRect.Height = scaledDepth;
             topColourRect.Fill = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(hex), 1);
 
             bottomColourRect.IsVisible = true;
-            Canvas.SetLeft(bottomColourRect, Canvas.GetLeft(MainImageBorder) + depthRatio);
-            Canvas.SetTop(bottomColourRect, Canvas.GetTop(MainImageBorder) + depthRatio + heightRatio);
-            bottomColourRect.Width = widthRatio;
-            bottomColourRect.Height = depthRatio;
+            Canvas.SetLeft(bottomColourRect, Canvas.GetLeft(MainImageBorder) + scaledDepth);
+            Canvas.SetTop(bottomColourRect, Canvas.GetTop(MainImageBorder) + scaledDepth + scaledHeight);
+            bottomColourRect.Width = scaledWidth;
+            bottomColourRect.Height = scaledDepth;
             bottomColourRect.Fill = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(hex), 1);
 
             leftColourRect.IsVisible = true;
             Canvas.SetLeft(leftColourRect, Canvas.GetLeft(MainImageBorder));
-            Canvas.SetTop(leftColourRect, Canvas.GetTop(MainImageBorder) + depthRatio);
-            leftColourRect.Width = depthRatio;
-            leftColourRect.Height = heightRatio;
+            Canvas.SetTop(leftColourRect, Canvas.GetTop(MainImageBorder) + scaledDepth);
+            leftColourRect.Width = scaledDepth;
+            leftColourRect.Height = scaledHeight;
             leftColourRect.Fill = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(hex), 1);
 
             rightColourRect.IsVisible = true;
-            Canvas.SetLeft(rightColourRect, Canvas.GetLeft(MainImageBorder) + depthRatio + widthRatio);
-            Canvas.SetTop(rightColourRect, Canvas.GetTop(MainImageBorder) + depthRatio);
-            rightColourRect.Width = depthRatio;
-            rightColourRect.Height = heightRatio;
+            Canvas.SetLeft(rightColourRect, Canvas.GetLeft(MainImageBorder) + scaledDepth + scaledWidth);
+            Canvas.SetTop(rightColourRect, Canvas.GetTop(MainImageBorder) + scaledDepth);
+            rightColourRect.Width = scaledDepth;
+            rightColourRect.Height = scaledHeight;
             rightColourRect.Fill = new Avalonia.Media.SolidColorBrush(Avalonia.Media.Color.Parse(hex), 1);
         }
 
