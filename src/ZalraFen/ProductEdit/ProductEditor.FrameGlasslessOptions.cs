@@ -94,9 +94,9 @@ public partial class ProductEditor : UserControl
         }
         else
         {
-            // checkWidth runs before anything is parsed, so the values read below are whatever it
+            // checkSizes runs before anything is parsed, so the values read below are whatever it
             // leaves in the three boxes.
-            checkWidth(rightFrameWidth, rightFrameHeight, rightFrameMatWidth);
+            checkSizes(rightFrameWidth, rightFrameHeight, rightFrameMatWidth);
             // Inches are turned into centimetres before comparing, for example 10" is stored as
             // 25.4 cm. When the value is unchanged the method returns early, so nothing is saved
             // and the tab is not rebuilt.
@@ -184,9 +184,9 @@ public partial class ProductEditor : UserControl
         }
         else
         {
-            // checkWidth runs before anything is parsed, so the values read below are whatever it
+            // checkSizes runs before anything is parsed, so the values read below are whatever it
             // leaves in the three boxes.
-            checkWidth(rightFrameWidth, rightFrameHeight, rightFrameMatWidth);
+            checkSizes(rightFrameWidth, rightFrameHeight, rightFrameMatWidth);
             if (Variables.InInches && Variables.FrameList[CurrentIndex].Height != decimal.Parse(rightFrameHeight.Text) * 2.54m)
             {
                 Variables.FrameList[CurrentIndex].Width = decimal.Parse(rightFrameWidth.Text) * 2.54m;
@@ -354,7 +354,7 @@ public partial class ProductEditor : UserControl
         }
         else
         {
-            checkWidth(rightFrameWidth, rightFrameHeight, rightFrameMatWidth);
+            checkSizes(rightFrameWidth, rightFrameHeight, rightFrameMatWidth);
             // Nothing is saved unless the mat width itself changed. A change made only to width or
             // height in their boxes waits for their own handlers.
             if (Variables.InInches && Variables.FrameList[CurrentIndex].MatWidth != decimal.Parse(rightFrameMatWidth.Text) * 2.54m)
@@ -464,9 +464,9 @@ public partial class ProductEditor : UserControl
         }
         else
         {
-            // checkWidth runs before anything is parsed, so the values read below are whatever it
+            // checkSizes runs before anything is parsed, so the values read below are whatever it
             // leaves in the three boxes.
-            checkWidth(rightGlasslessWidth, rightGlasslessHeight, rightGlasslessBorderWidth);
+            checkSizes(rightGlasslessWidth, rightGlasslessHeight, rightGlasslessBorderWidth);
             if (Variables.InInches && Variables.GlasslessList[CurrentIndex].Width != decimal.Parse(rightGlasslessWidth.Text) * 2.54m)
             {
                 Variables.GlasslessList[CurrentIndex].Width = decimal.Parse(rightGlasslessWidth.Text) * 2.54m;
@@ -537,9 +537,9 @@ public partial class ProductEditor : UserControl
         }
         else
         {
-            // checkWidth runs before anything is parsed, so the values read below are whatever it
+            // checkSizes runs before anything is parsed, so the values read below are whatever it
             // leaves in the three boxes.
-            checkWidth(rightGlasslessWidth, rightGlasslessHeight, rightGlasslessBorderWidth);
+            checkSizes(rightGlasslessWidth, rightGlasslessHeight, rightGlasslessBorderWidth);
             if (Variables.InInches && Variables.GlasslessList[CurrentIndex].Height != decimal.Parse(rightGlasslessHeight.Text) * 2.54m)
             {
                 Variables.GlasslessList[CurrentIndex].Width = decimal.Parse(rightGlasslessWidth.Text) * 2.54m;

@@ -44,9 +44,9 @@ public partial class ProductEditor : UserControl
             return;
         }
 
-        // checkWidth may rewrite all three boxes, so the parses below read the values after
+        // checkSizes may rewrite all three boxes, so the parses below read the values after
         // clamping.
-        checkWidth(rightGlasslessWidth, rightGlasslessHeight, rightGlasslessBorderWidth);
+        checkSizes(rightGlasslessWidth, rightGlasslessHeight, rightGlasslessBorderWidth);
         if (Variables.InInches)
         {
             // If the border width has not changed, nothing is saved, even when the width or height
@@ -607,7 +607,7 @@ public partial class ProductEditor : UserControl
     /// is stripped. The result is written back into the boxes in the unit on screen. Values are
     /// compared in centimetres, so inch input is converted first and converted back at the end.
     /// </summary>
-    private void checkWidth(TextBox printWidth, TextBox printHeight, TextBox matWidth = null)
+    private void checkSizes(TextBox printWidth, TextBox printHeight, TextBox matWidth = null)
     {
         double tmpPrintWidth = 0.0d;
         double tmpPrintHeight = 0.0d;

@@ -495,7 +495,7 @@ namespace ZalraFen.ProductEdit
             }
             else
             {
-                checkWidth(rightCanvasWidth, rightCanvasHeight);
+                checkSizes(rightCanvasWidth, rightCanvasHeight);
 
                 if (Variables.InInches)
                 {
@@ -582,7 +582,7 @@ namespace ZalraFen.ProductEdit
             }
             else
             {
-                checkWidth(rightCanvasWidth, rightCanvasHeight);
+                checkSizes(rightCanvasWidth, rightCanvasHeight);
 
                 if (Variables.InInches)
                 {
