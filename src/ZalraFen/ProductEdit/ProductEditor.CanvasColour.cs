@@ -451,7 +451,7 @@ namespace ZalraFen.ProductEdit
 
             // Alpha is read but dropped; the returned hex is always opaque and matches the
             // "#000000" fallback format.
-            try { hexValue = Avalonia.Media.Color.FromRgb((byte)pixelR, (byte)pixelG, (byte)pixelB).ToString(); }
+            try { hexValue = Avalonia.Media.Color.FromRgb(pixelR, pixelG, pixelB).ToString(); }
             catch (Exception) { }
 
             return hexValue;

@@ -327,7 +327,7 @@ public partial class ProductEditor : UserControl
     private void RightFrameMatColourDrop_OnSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
         // Items with null Content are skipped, so no placeholder entry is saved.
-        if ((ComboBoxItem)rightFrameMatColourDrop.SelectedValue == null || ((ComboBoxItem)rightFrameMatColourDrop.SelectedValue).Content == null)
+        if (rightFrameMatColourDrop.SelectedValue == null || ((ComboBoxItem)rightFrameMatColourDrop.SelectedValue).Content == null)
         {
             return;
         }
@@ -677,7 +677,7 @@ public partial class ProductEditor : UserControl
     /// </summary>
     private void RightGlasslessBorderColourDrop_OnSelectionChanged(object? sender, SelectionChangedEventArgs e)
     {
-        if ((ComboBoxItem)rightGlasslessBorderColourDrop.SelectedValue == null || ((ComboBoxItem)rightGlasslessBorderColourDrop.SelectedValue).Content == null)
+        if (rightGlasslessBorderColourDrop.SelectedValue == null || ((ComboBoxItem)rightGlasslessBorderColourDrop.SelectedValue).Content == null)
         {
             return;
         }

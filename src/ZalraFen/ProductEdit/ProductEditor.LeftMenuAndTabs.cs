@@ -464,8 +464,8 @@ public partial class ProductEditor : UserControl
                     
                     // Converting to inches is shown only, never stored. For example, 50.8 cm
                     // becomes 20 and 30 cm becomes 11.81.
-                    rightCanvasWidth.Text = (Variables.CanvasList[CurrentIndex].Width / (decimal)2.54).ToString("0.##");
-                    rightCanvasHeight.Text = (Variables.CanvasList[CurrentIndex].Height / (decimal)2.54).ToString("0.##");
+                    rightCanvasWidth.Text = (Variables.CanvasList[CurrentIndex].Width / 2.54m).ToString("0.##");
+                    rightCanvasHeight.Text = (Variables.CanvasList[CurrentIndex].Height / 2.54m).ToString("0.##");
                 }
 
                 // The handler is detached while the tabs are replaced, so rebuilding the items
@@ -482,8 +482,8 @@ public partial class ProductEditor : UserControl
                     if (Variables.InInches == true)
                     {
                         measurement = "\"";
-                        width = Math.Round(width / (decimal)2.54, 2);
-                        height = Math.Round(height / (decimal)2.54, 2);
+                        width = Math.Round(width / 2.54m, 2);
+                        height = Math.Round(height / 2.54m, 2);
                     }
                     
                     // The tab keeps its cm Width and Height; only the label text uses the chosen
@@ -590,10 +590,10 @@ public partial class ProductEditor : UserControl
                 {
                     // Opening positions are measured from the inside of the moulding, hence the
                     // added wrapWidth. If openings overlap, the last one in the list wins.
-                    if ((mouseX >= (double)wrapWidth + (double)op.XPos) &&
-                        (mouseY >= (double)wrapWidth + (double)op.YPos) &&
-                        (mouseX <= (double)wrapWidth + (double)op.XPos + (double)op.Width) &&
-                        (mouseY <= (double)wrapWidth + (double)op.YPos + (double)op.Height)
+                    if ((mouseX >= wrapWidth + (double)op.XPos) &&
+                        (mouseY >= wrapWidth + (double)op.YPos) &&
+                        (mouseX <= wrapWidth + (double)op.XPos + (double)op.Width) &&
+                        (mouseY <= wrapWidth + (double)op.YPos + (double)op.Height)
                        )
                     {
                         currentOpeningHover = op.Key;

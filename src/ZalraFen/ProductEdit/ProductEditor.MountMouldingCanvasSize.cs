@@ -243,7 +243,7 @@ namespace ZalraFen.ProductEdit
             using (var mems = new System.IO.MemoryStream(moulding.mouldingData))
             {
                 Bitmap fileData = new Bitmap(mems);
-                double ratio = (double)fileData.Size.Height / (double)fileData.Size.Width;
+                double ratio = fileData.Size.Height / fileData.Size.Width;
                 // This is the drawn length of one strip once scaled to the moulding width, less 1
                 // px so that repeats overlap rather than leave a seam. For a 100x1000 strip and 30
                 // px moulding: ratio 10, so 300 - 1 = 299.
