@@ -443,8 +443,7 @@ public partial class ProductEditor : UserControl
 
         // MouldingIndex is used directly as the position in MouldingList, so the two must stay
         // aligned.
-        int index = mouldingIndex;
-        var currMoulding = Variables.MouldingList[index];
+        var currMoulding = Variables.MouldingList[mouldingIndex];
         doPrice(Functions.framePrice(width, height, matWidth, matColourIndex, currMoulding.mouldingCategory,
             glassType, sample));
     }
