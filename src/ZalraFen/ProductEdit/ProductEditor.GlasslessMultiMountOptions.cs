@@ -697,7 +697,7 @@ public partial class ProductEditor : UserControl
 
             // maxLongSide and maxShortSide bound the longer and shorter sides, whichever way the
             // print is turned. Height is pulled down to maxShortSide only when both sides are over
-            // maxShortSide and width is the longer side. The check at 643 is the same rule with
+            // maxShortSide and width is the longer side. The check below is the same rule with
             // the sides swapped.
             if (tmpPrintWidth > maxShortSide && tmpPrintWidth >= tmpPrintHeight && tmpPrintHeight > maxShortSide)
             {

@@ -340,7 +340,7 @@ namespace ZalraFen.ProductEdit
             {
                 double ratio = (double)fileData.Height / (double)fileData.Width;
 
-                // Step 1: Set new width for left and right edges of mouldings
+                // Set new width for left and right edges of mouldings
                 fileData.Scale((uint)frameMouldingWidthPixels, (uint)MyRound(frameMouldingWidthPixels * ratio));
 
                 double mouldingWidth = 0;
