@@ -81,10 +81,10 @@ namespace ZalraFen
             }
             try
             {
-                var newVersion = WebRequest.Create(ServerUrl(url));
-                newVersion.ContentType = "application/json";
-                newVersion.Method = "POST";
-                using (var streamWriter = new StreamWriter(newVersion.GetRequestStream()))
+                var request = WebRequest.Create(ServerUrl(url));
+                request.ContentType = "application/json";
+                request.Method = "POST";
+                using (var streamWriter = new StreamWriter(request.GetRequestStream()))
                 {
                     string json = "{\"userId\":\"" + Variables.UserId + "\"," +
                         "\"productType\":\"nothing\"}";
@@ -94,7 +94,7 @@ namespace ZalraFen
                     streamWriter.Close();
                 }
 
-                var httpResponse = (HttpWebResponse)newVersion.GetResponse();
+                var httpResponse = (HttpWebResponse)request.GetResponse();
                 using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
                 {
                     var responseText = streamReader.ReadToEnd();
@@ -444,12 +444,12 @@ namespace ZalraFen
                 List<string> allVariablesMount = mount_element.Value.Split('|').Select(s => s.Trim()).ToList();
                 List<string> allVariables = allVariablesMount[0].Split(';').Select(s => s.Trim()).ToList();
                 string[] allImagesString = allVariablesMount.Skip(1).ToArray();
-                PPMountImage[] ppOpenings = new PPMountImage[allImagesString.Length];
+                PPMountImage[] ppImages = new PPMountImage[allImagesString.Length];
                 int index = 0;
-                foreach (string opening in allImagesString)
+                foreach (string image in allImagesString)
                 {
-                    List<string> values = opening.Split(';').Select(s => s.Trim()).ToList();
-                    ppOpenings[index] = new PPMountImage
+                    List<string> values = image.Split(';').Select(s => s.Trim()).ToList();
+                    ppImages[index] = new PPMountImage
                     {
                         Location = values[0],
                         Key = index,
@@ -468,7 +468,7 @@ namespace ZalraFen
                     PrintType = Int32.Parse(allVariables[5]),
                     AssemblyType = Int32.Parse(allVariables[6]),
                     MountType = Int32.Parse(allVariables[7]),
-                    images = ppOpenings.ToList(),
+                    images = ppImages.ToList(),
                     onlineId = Int32.Parse(allVariables[8])
                 });
             }
@@ -811,7 +811,7 @@ namespace ZalraFen
             double frameHeight = (height) / 100;
             matWidth /= 100; //Convert to m
 
-            double buildCore = (((frameWidth + matWidth * 2) * 2) + ((frameHeight + matWidth * 2) * 2)); //(width * 2) + (height * 2)
+            double perimeter = (((frameWidth + matWidth * 2) * 2) + ((frameHeight + matWidth * 2) * 2)); //(width * 2) + (height * 2)
 
             double area = ((frameWidth + matWidth * 2) * (frameHeight + matWidth * 2));
 
@@ -866,7 +866,7 @@ namespace ZalraFen
                 glassPrice = Variables.allPrices.frame.glassN;
             }
 
-            double mouldingPriceFinal = mouldingPrice * buildCore;
+            double mouldingPriceFinal = mouldingPrice * perimeter;
             double mattPriceFinal = mattPrice * area;
             double glassPriceFinal = glassPrice * area;
             double foamPriceFinal = foamPrice * area;
@@ -896,7 +896,7 @@ namespace ZalraFen
         {
             double frameWidth = (width) / 100; //convert to metres
             double frameHeight = (height) / 100;
-            double buildCore = ((frameWidth * 2) + (frameHeight * 2)); //(width * 2) + (height * 2)
+            double perimeter = ((frameWidth * 2) + (frameHeight * 2)); //(width * 2) + (height * 2)
             double price;
             double mouldingPrice = 0;
 
@@ -912,7 +912,7 @@ namespace ZalraFen
             double canvasPriceFinal = 0;
             canvasPriceFinal = canvasPrice(width, height, false);
 
-            price = Math.Round(mouldingPrice * buildCore * 1.1 + canvasPriceFinal);
+            price = Math.Round(mouldingPrice * perimeter * 1.1 + canvasPriceFinal);
             if (sample)
             {
                 price = price * 0.7; //30% off
@@ -924,7 +924,7 @@ namespace ZalraFen
         {
             double frameWidth = (width) / 100; //convert to metres
             double frameHeight = (height) / 100;
-            double buildCore = (frameWidth * 2) + (frameHeight * 2); //(width * 2) + (height * 2)
+            double perimeter = (frameWidth * 2) + (frameHeight * 2); //(width * 2) + (height * 2)
             double area = (frameWidth * frameHeight);
             double price;
             double mouldingPrice = 0;
@@ -950,7 +950,7 @@ namespace ZalraFen
             }
 
 
-            double mouldingPriceFinal = mouldingPrice * buildCore;
+            double mouldingPriceFinal = mouldingPrice * perimeter;
             double foamPriceFinal = foamPrice * area;
             double miscPriceFinal = miscPrice * area;
 
@@ -1018,9 +1018,9 @@ namespace ZalraFen
             request.Method = "POST";
             using (var streamWriter = new StreamWriter(request.GetRequestStream()))
             {
-                string debuggerr = "";
+                string debug = "";
                 json = "{\"amount\":\"" + Math.Truncate((amount * 100)).ToString() + "\"," +
-                    "\"debug\":\"" + debuggerr + "\"," +
+                    "\"debug\":\"" + debug + "\"," +
                     "\"userEmail\":\"" + Variables.UserEmail + "\"}";
 
                 streamWriter.Write(json);
@@ -1149,7 +1149,7 @@ namespace ZalraFen
                         mainColour = d.MainColour.ToString();
                     }
 
-                    string json = d.Location + ";"
+                    string savedRecord = d.Location + ";"
                                                     + d.Height.ToString() + ";"
                                                     + d.Width.ToString() + ";"
                                                     + d.Depth.ToString() + ";"
@@ -1163,7 +1163,7 @@ namespace ZalraFen
                                                     + bottomColour.ToString() + ";"
                                                     + mainColour.ToString() + ";"
                                                     + id.ToString();
-                    settings[key.ToString()].Value = json;
+                    settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
                     return true;
@@ -1233,7 +1233,7 @@ namespace ZalraFen
                         ((AppSettingsSection)_config.GetSection("frameList")).Settings;
 
                     PPFrame d = data;
-                    string json = d.Location + ";"
+                    string savedRecord = d.Location + ";"
                                                     + d.Height.ToString() + ";"
                                                     + d.Width.ToString() + ";"
                                                     + d.MatWidth.ToString() + ";"
@@ -1246,7 +1246,7 @@ namespace ZalraFen
                                                     + d.OffsetX.ToString() + ";"
                                                     + d.OffsetY.ToString() + ";"
                                                     + id.ToString();
-                    settings[key.ToString()].Value = json;
+                    settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
                     return true;
@@ -1309,7 +1309,7 @@ namespace ZalraFen
                         ((AppSettingsSection)_config.GetSection("glasslessList")).Settings;
 
                     PPGlassless d = data;
-                    string json = d.Location + ";"
+                    string savedRecord = d.Location + ";"
                                                     + d.Height.ToString() + ";"
                                                     + d.Width.ToString() + ";"
                                                     + d.Borderwidth.ToString() + ";"
@@ -1322,7 +1322,7 @@ namespace ZalraFen
                                                     + d.OffsetX.ToString() + ";"
                                                     + d.OffsetY.ToString() + ";"
                                                     + id.ToString();
-                    settings[key.ToString()].Value = json;
+                    settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
                     return true;
@@ -1391,7 +1391,7 @@ namespace ZalraFen
                         ((AppSettingsSection)_config.GetSection("multiList")).Settings;
 
                     PPMulti d = data;
-                    string json = d.Height.ToString() + ";"
+                    string savedRecord = d.Height.ToString() + ";"
                                     + d.Width.ToString() + ";"
                                     + d.MouldingIndex.ToString() + ";"
                                     + d.MatColourIndex.ToString() + ";"
@@ -1402,7 +1402,7 @@ namespace ZalraFen
 
                     foreach (PPMultiOpening op in d.Openings)
                     {
-                        json = json + "|" + op.Location + ";"
+                        savedRecord = savedRecord + "|" + op.Location + ";"
                                                     + op.XPos.ToString() + ";"
                                                     + op.YPos.ToString() + ";"
                                                     + op.Width.ToString() + ";"
@@ -1411,7 +1411,7 @@ namespace ZalraFen
                                                     + op.OffsetX.ToString() + ";"
                                                     + op.OffsetY.ToString() + ";-1";
                     }
-                    settings[key.ToString()].Value = json;
+                    settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
                     int retVal = -1;
@@ -1491,10 +1491,10 @@ namespace ZalraFen
                         mountPriceTotal = mountPriceTotal * 1.1;
                     }
 
-                    string s = print.Location;
-                    if (s != "" )
+                    string location = print.Location;
+                    if (location != "" )
                     {
-                        if (File.Exists(s))
+                        if (File.Exists(location))
                         {
                             mountPriceTotal += Functions.mountPrintPrice((double)data.OpeningWidth, (double)data.OpeningHeight, data.PrintType);
                         }
@@ -1544,7 +1544,7 @@ namespace ZalraFen
                         ((AppSettingsSection)_config.GetSection("mountList")).Settings;
 
                     PPMount d = data;
-                    string json = d.Width.ToString() + ";"
+                    string savedRecord = d.Width.ToString() + ";"
                     + d.Height.ToString() + ";"
                     + d.OpeningWidth.ToString() + ";"
                     + d.OpeningHeight.ToString() + ";"
@@ -1554,11 +1554,11 @@ namespace ZalraFen
                     + d.MountType.ToString() + ";"
                     + id.ToString();
 
-                    foreach (PPMountImage op in d.images)
+                    foreach (PPMountImage image in d.images)
                     {
-                        json = json + "|" + op.Location;
+                        savedRecord = savedRecord + "|" + image.Location;
                     }
-                    settings[key.ToString()].Value = json;
+                    settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
                     return true;
