@@ -1132,33 +1132,32 @@ namespace ZalraFen
                     KeyValueConfigurationCollection settings = 
                         ((AppSettingsSection)_config.GetSection("canvasList")).Settings;
 
-                    PPCanvas d = data;
                     string topColour = "0";
                     string bottomColour = "0";
                     string mainColour = "0";
-                    if (d.TopColour != null)
+                    if (data.TopColour != null)
                     {
-                        topColour = d.TopColour.ToString();
+                        topColour = data.TopColour.ToString();
                     }
-                    if (d.BottomColour != null)
+                    if (data.BottomColour != null)
                     {
-                        bottomColour = d.BottomColour.ToString();
+                        bottomColour = data.BottomColour.ToString();
                     }
-                    if (d.MainColour != null)
+                    if (data.MainColour != null)
                     {
-                        mainColour = d.MainColour.ToString();
+                        mainColour = data.MainColour.ToString();
                     }
 
-                    string savedRecord = d.Location + ";"
-                                                    + d.Height.ToString() + ";"
-                                                    + d.Width.ToString() + ";"
-                                                    + d.Depth.ToString() + ";"
-                                                    + d.WrapType.ToString() + ";"
-                                                    + d.MouldingIndex.ToString() + ";"
-                                                    + Convert.ToInt16(d.Sample).ToString() + ";"
-                                                    + d.Zoom.ToString() + ";"
-                                                    + d.OffsetX.ToString() + ";"
-                                                    + d.OffsetY.ToString() + ";"
+                    string savedRecord = data.Location + ";"
+                                                    + data.Height.ToString() + ";"
+                                                    + data.Width.ToString() + ";"
+                                                    + data.Depth.ToString() + ";"
+                                                    + data.WrapType.ToString() + ";"
+                                                    + data.MouldingIndex.ToString() + ";"
+                                                    + Convert.ToInt16(data.Sample).ToString() + ";"
+                                                    + data.Zoom.ToString() + ";"
+                                                    + data.OffsetX.ToString() + ";"
+                                                    + data.OffsetY.ToString() + ";"
                                                     + topColour.ToString() + ";"
                                                     + bottomColour.ToString() + ";"
                                                     + mainColour.ToString() + ";"
@@ -1232,19 +1231,18 @@ namespace ZalraFen
                     KeyValueConfigurationCollection settings =
                         ((AppSettingsSection)_config.GetSection("frameList")).Settings;
 
-                    PPFrame d = data;
-                    string savedRecord = d.Location + ";"
-                                                    + d.Height.ToString() + ";"
-                                                    + d.Width.ToString() + ";"
-                                                    + d.MatWidth.ToString() + ";"
-                                                    + d.MouldingIndex.ToString() + ";"
-                                                    + d.MatColourIndex.ToString() + ";"
-                                                    + d.GlassType.ToString() + ";"
-                                                    + Convert.ToInt16(d.Floating).ToString() + ";"
-                                                    + Convert.ToInt16(d.Sample).ToString() + ";"
-                                                    + d.Zoom.ToString() + ";"
-                                                    + d.OffsetX.ToString() + ";"
-                                                    + d.OffsetY.ToString() + ";"
+                    string savedRecord = data.Location + ";"
+                                                    + data.Height.ToString() + ";"
+                                                    + data.Width.ToString() + ";"
+                                                    + data.MatWidth.ToString() + ";"
+                                                    + data.MouldingIndex.ToString() + ";"
+                                                    + data.MatColourIndex.ToString() + ";"
+                                                    + data.GlassType.ToString() + ";"
+                                                    + Convert.ToInt16(data.Floating).ToString() + ";"
+                                                    + Convert.ToInt16(data.Sample).ToString() + ";"
+                                                    + data.Zoom.ToString() + ";"
+                                                    + data.OffsetX.ToString() + ";"
+                                                    + data.OffsetY.ToString() + ";"
                                                     + id.ToString();
                     settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
@@ -1308,19 +1306,18 @@ namespace ZalraFen
                     KeyValueConfigurationCollection settings =
                         ((AppSettingsSection)_config.GetSection("glasslessList")).Settings;
 
-                    PPGlassless d = data;
-                    string savedRecord = d.Location + ";"
-                                                    + d.Height.ToString() + ";"
-                                                    + d.Width.ToString() + ";"
-                                                    + d.Borderwidth.ToString() + ";"
-                                                    + d.MouldingIndex.ToString() + ";"
-                                                    + d.BorderColourIndex.ToString() + ";"
-                                                    + d.PrintType.ToString() + ";"
-                                                    + d.WireType.ToString() + ";"
-                                                    + Convert.ToInt16(d.Sample).ToString() + ";"
-                                                    + d.Zoom.ToString() + ";"
-                                                    + d.OffsetX.ToString() + ";"
-                                                    + d.OffsetY.ToString() + ";"
+                    string savedRecord = data.Location + ";"
+                                                    + data.Height.ToString() + ";"
+                                                    + data.Width.ToString() + ";"
+                                                    + data.Borderwidth.ToString() + ";"
+                                                    + data.MouldingIndex.ToString() + ";"
+                                                    + data.BorderColourIndex.ToString() + ";"
+                                                    + data.PrintType.ToString() + ";"
+                                                    + data.WireType.ToString() + ";"
+                                                    + Convert.ToInt16(data.Sample).ToString() + ";"
+                                                    + data.Zoom.ToString() + ";"
+                                                    + data.OffsetX.ToString() + ";"
+                                                    + data.OffsetY.ToString() + ";"
                                                     + id.ToString();
                     settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
@@ -1390,17 +1387,16 @@ namespace ZalraFen
                     KeyValueConfigurationCollection settings =
                         ((AppSettingsSection)_config.GetSection("multiList")).Settings;
 
-                    PPMulti d = data;
-                    string savedRecord = d.Height.ToString() + ";"
-                                    + d.Width.ToString() + ";"
-                                    + d.MouldingIndex.ToString() + ";"
-                                    + d.MatColourIndex.ToString() + ";"
-                                    + d.GlassType.ToString() + ";"
-                                    + Convert.ToInt16(d.Floating).ToString() + ";"
-                                    + Convert.ToInt16(d.Sample).ToString() + ";"
+                    string savedRecord = data.Height.ToString() + ";"
+                                    + data.Width.ToString() + ";"
+                                    + data.MouldingIndex.ToString() + ";"
+                                    + data.MatColourIndex.ToString() + ";"
+                                    + data.GlassType.ToString() + ";"
+                                    + Convert.ToInt16(data.Floating).ToString() + ";"
+                                    + Convert.ToInt16(data.Sample).ToString() + ";"
                                     + id.ToString();
 
-                    foreach (PPMultiOpening op in d.Openings)
+                    foreach (PPMultiOpening op in data.Openings)
                     {
                         savedRecord = savedRecord + "|" + op.Location + ";"
                                                     + op.XPos.ToString() + ";"
@@ -1543,18 +1539,17 @@ namespace ZalraFen
                     KeyValueConfigurationCollection settings =
                         ((AppSettingsSection)_config.GetSection("mountList")).Settings;
 
-                    PPMount d = data;
-                    string savedRecord = d.Width.ToString() + ";"
-                    + d.Height.ToString() + ";"
-                    + d.OpeningWidth.ToString() + ";"
-                    + d.OpeningHeight.ToString() + ";"
-                    + d.MatColourIndex.ToString() + ";"
-                    + d.PrintType.ToString() + ";"
-                    + d.AssemblyType.ToString() + ";"
-                    + d.MountType.ToString() + ";"
+                    string savedRecord = data.Width.ToString() + ";"
+                    + data.Height.ToString() + ";"
+                    + data.OpeningWidth.ToString() + ";"
+                    + data.OpeningHeight.ToString() + ";"
+                    + data.MatColourIndex.ToString() + ";"
+                    + data.PrintType.ToString() + ";"
+                    + data.AssemblyType.ToString() + ";"
+                    + data.MountType.ToString() + ";"
                     + id.ToString();
 
-                    foreach (PPMountImage image in d.images)
+                    foreach (PPMountImage image in data.images)
                     {
                         savedRecord = savedRecord + "|" + image.Location;
                     }
