@@ -1031,8 +1031,7 @@ namespace ZalraFen
             var httpResponse = (HttpWebResponse)request.GetResponse();
             using (var streamReader = new StreamReader(httpResponse.GetResponseStream()))
             {
-                var responseText = streamReader.ReadToEnd();
-                return responseText;
+                return streamReader.ReadToEnd();
             }
         }
 
@@ -1410,9 +1409,7 @@ namespace ZalraFen
                     settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
                     ConfigurationManager.RefreshSection(_config.AppSettings.SectionInformation.Name);
-                    int retVal = -1;
-                    Int32.TryParse(responseText, out retVal);
-                    return retVal;
+                    return id;
                 }
                 return -1;
             }
