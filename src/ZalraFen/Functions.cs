@@ -1102,8 +1102,8 @@ namespace ZalraFen
                     "\"wrap_type\":\"" + data.WrapType.ToString() + "\"," +
                     "\"topColourEnabled\":\"" + topColourEnabled + "\"," +
                     "\"bottomColourEnabled\":\"" + bottomColourEnabled + "\"," +
-                    "\"topColour\":\"" + topColour.ToString() + "\"," +
-                    "\"bottomColour\":\"" + bottomColour.ToString() + "\"," +
+                    "\"topColour\":\"" + topColour + "\"," +
+                    "\"bottomColour\":\"" + bottomColour + "\"," +
                     "\"dropShippingId\":\"" + dropId + "\"," +
                     "\"sample\":\"" + Convert.ToInt32(data.Sample) + "\"," +
                     "\"canvas_finish\":\"1\"," +
@@ -1157,9 +1157,9 @@ namespace ZalraFen
                                                     + data.Zoom.ToString() + ";"
                                                     + data.OffsetX.ToString() + ";"
                                                     + data.OffsetY.ToString() + ";"
-                                                    + topColour.ToString() + ";"
-                                                    + bottomColour.ToString() + ";"
-                                                    + mainColour.ToString() + ";"
+                                                    + topColour + ";"
+                                                    + bottomColour + ";"
+                                                    + mainColour + ";"
                                                     + id.ToString();
                     settings[key.ToString()].Value = savedRecord;
                     _config.Save(ConfigurationSaveMode.Modified);
