@@ -802,7 +802,7 @@ namespace ZalraFen
                 price = price * 0.6; //40% off
             }
 
-            return Math.Round(price); ;
+            return Math.Round(price);
         }
         //Calculates price from width & height
         public static double framePrice(double width, double height, double matWidth, int matType, int mouldingCategory, int glassType, bool sample)
@@ -917,7 +917,7 @@ namespace ZalraFen
             {
                 price = price * 0.7; //30% off
             }
-            return Math.Round(price); ;
+            return Math.Round(price);
         }
         //Calculates price from width & height
         public static double glasslessPrice(double width, double height, int mouldingCategory, int printType, bool sample)
@@ -962,7 +962,7 @@ namespace ZalraFen
             {
                 price = price * 0.7; //30% off
             }
-            return Math.Round(price); ;
+            return Math.Round(price);
         }
 
         public static int newOnlineOrder(int pickup, int expressDelivery, int sign, double shippingTotal, int queueJump, double discount, int promoCode)
