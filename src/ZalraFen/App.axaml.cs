@@ -95,9 +95,9 @@ public partial class App : Application
                             using (var dwdCont = dwdResp.Content.ReadAsStream())
                             {
                                 filePath = Path.Combine(Path.GetTempPath(), Path.GetFileName(dwdResp.Content.Headers.ContentDisposition.FileName));
-                                using (var p = new FileStream(filePath, FileMode.Create))
+                                using (var fileStream = new FileStream(filePath, FileMode.Create))
                                 {
-                                    dwdCont.CopyTo(p);
+                                    dwdCont.CopyTo(fileStream);
                                 }
                             }
                         }
