@@ -10,14 +10,14 @@ namespace ZalraFen.ProductEdit
 {
     public partial class ProductEditor : UserControl
     {
-        private partial class XamlClosure_5
+        private partial class MountItemTemplate
         {
             /// <summary>
             /// Builds one opening of a multi-opening mat: a mat-coloured rectangle with a light
             /// gray opening and the picture stacked on top. Grid children share a cell, so order
             /// sets the drawing order, with later children on top.
             /// </summary>
-            public static object Build_4(IServiceProvider serviceProvider)
+            public static object Build(IServiceProvider serviceProvider)
             {
                 Grid grid = new Grid();
                 // The bound Id ends up as the grid's Tag, which ZoomBorder compares against an

@@ -50,7 +50,7 @@ public partial class ProductEditor : UserControl
         // The tab headers, the mount list's item template and the two items panels are built in code.
         ProductTabs.ItemTemplate = RemovableItemTemplate;
         ProductTabs.ItemsPanel = SingleRowItemsPanel;
-        MountListBox.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<MountItem>((item, scope) => (Control)XamlClosure_5.Build_4(null!));
+        MountListBox.ItemTemplate = new Avalonia.Controls.Templates.FuncDataTemplate<MountItem>((item, scope) => (Control)MountItemTemplate.Build(null!));
         MountListBox.ItemsPanel = CentredWrapItemsPanel;
         Variables.ProductEdit = this;
         // The first product list that has items picks the starting menu. If every list is empty,
