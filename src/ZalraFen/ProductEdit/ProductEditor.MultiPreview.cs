@@ -65,15 +65,15 @@ public partial class ProductEditor : UserControl
         int mI = Variables.MultiList[CurrentIndex].MouldingIndex;
         int mC = Variables.MultiList[CurrentIndex].MatColourIndex;
         int glass = Variables.MultiList[CurrentIndex].GlassType;
-        bool float1 = Variables.MultiList[CurrentIndex].Floating;
+        bool floating = Variables.MultiList[CurrentIndex].Floating;
         bool sample = Variables.MultiList[CurrentIndex].Sample;
         TextOverlay.IsVisible = false;
         var selectedMoulding = Variables.MouldingList[mI];
         doPrice(Functions.framePrice(decimal.ToDouble(dWidth), decimal.ToDouble(dHeight), Variables.multiFrameMatWidthForPrice,
             mC, selectedMoulding.mouldingCategory, glass, sample));
         double dm1W = selectedMoulding.mouldingWidth;
-        int dimInch = 0;
-        int moulding = 0;
+        int pictureWidthPixels = 0;
+        int pictureHeightPixels = 0;
         int border = 0;
         var frameWi = decimal.ToDouble(dWidth) + (dm1W * 2);
         var frameHi = decimal.ToDouble(dHeight) + (dm1W * 2);
@@ -88,11 +88,9 @@ public partial class ProductEditor : UserControl
             var dm1PropW = (double)dWidth / frameWi;
             var dm1PerW = dm1W / frameWi;
             // Width-limited case: the picture area gets its share of the grid width times quality,
-            // and the picture height follows from the picture's own aspect ratio. Despite the
-            // names, dimInch holds the picture width in pixels and moulding holds the picture
-            // height.
-            dimInch = MyRound(dm1PropW * editGrid.Bounds.Width * quality);
-            moulding = MyRound((double)dHeight / (double)dWidth * dimInch);
+            // and the picture height follows from the picture's own aspect ratio.
+            pictureWidthPixels = MyRound(dm1PropW * editGrid.Bounds.Width * quality);
+            pictureHeightPixels = MyRound((double)dHeight / (double)dWidth * pictureWidthPixels);
             // Border is the moulding width in the same pixel scale, so the bitmap is the picture
             // size plus one border on each side.
             border = MyRound(dm1PerW * editGrid.Bounds.Width * quality);
@@ -101,8 +99,8 @@ public partial class ProductEditor : UserControl
         {
             var dm1PropH = (double)dHeight / frameHi;
             var dm1PerH = dm1W / frameHi;
-            moulding = MyRound(dm1PropH * editGrid.Bounds.Height * quality);
-            dimInch = MyRound((double)dWidth / (double)dHeight * moulding);
+            pictureHeightPixels = MyRound(dm1PropH * editGrid.Bounds.Height * quality);
+            pictureWidthPixels = MyRound((double)dWidth / (double)dHeight * pictureHeightPixels);
             border = MyRound(dm1PerH * editGrid.Bounds.Height * quality);
         }
 
@@ -110,7 +108,7 @@ public partial class ProductEditor : UserControl
             // The bitmap size is the picture plus a border on each side at scale 1. A zero or
             // negative size can occur when the grid has no bounds yet.
             RenderTargetBitmap rtB = new RenderTargetBitmap(
-                PixelSize.FromSize(new Size(dimInch + (border * 2), moulding + (border * 2)),
+                PixelSize.FromSize(new Size(pictureWidthPixels + (border * 2), pictureHeightPixels + (border * 2)),
                     1));
             using (DrawingContext ctx = rtB.CreateDrawingContext())
             {
@@ -137,14 +135,14 @@ public partial class ProductEditor : UserControl
                 SolidColorBrush bg2 = null;
                 if (mC == 2 || mC == 3)
                     bg2 = new SolidColorBrush((Avalonia.Media.Color)matCol2, 1);
-                var baseRect = new Rect(0, 0, border * 2 + dimInch, border * 2 + moulding);
+                var baseRect = new Rect(0, 0, border * 2 + pictureWidthPixels, border * 2 + pictureHeightPixels);
                 var geometryGroupMat = new GeometryGroup();
                 var geometryRectMat = new RectangleGeometry(baseRect);
                 var geometryGroup = new GeometryGroup();
-                PPMultiOpening[] array = Variables.MultiList[CurrentIndex].Openings;
-                for (int i = 0; i < array.Length; i++)
+                PPMultiOpening[] openings = Variables.MultiList[CurrentIndex].Openings;
+                for (int i = 0; i < openings.Length; i++)
                 {
-                    PPMultiOpening iO = array[i];
+                    PPMultiOpening iO = openings[i];
                     double offsetX = iO.OffsetX;
                     double offsetY = iO.OffsetY;
                     double zoom = iO.Zoom;
@@ -153,12 +151,12 @@ public partial class ProductEditor : UserControl
                     // cut-outs aligned with the mat at any scale.
                     double ow = (double)iO.Width / (double)dWidth;
                     double oh = (double)iO.Height / (double)dHeight;
-                    double x = (double)iO.XPos / (double)dWidth;
-                    double y = (double)iO.YPos / (double)dHeight;
-                    int openingWFrame = MyRound(ow * dimInch);
-                    int openingHFrame = MyRound(oh * moulding);
-                    int xFrame = MyRound(x * dimInch);
-                    int yFrame = MyRound(y * moulding);
+                    double xFraction = (double)iO.XPos / (double)dWidth;
+                    double yFraction = (double)iO.YPos / (double)dHeight;
+                    int openingWFrame = MyRound(ow * pictureWidthPixels);
+                    int openingHFrame = MyRound(oh * pictureHeightPixels);
+                    int xFrame = MyRound(xFraction * pictureWidthPixels);
+                    int yFrame = MyRound(yFraction * pictureHeightPixels);
                     geometryGroup.Children.Add(new RectangleGeometry(new Rect(border + xFrame, border + yFrame,
                         openingWFrame, openingHFrame)
                     ));
@@ -190,10 +188,10 @@ public partial class ProductEditor : UserControl
                     overlay.Height = openingHFrame;
                     // These first placements are overwritten below, once the main image size for
                     // this frame has been set.
-                    var fullWidthDiff = (editGrid.Bounds.Height - MainImageBorder.Height) / 2;
-                    var fullHeightDiff = (editGrid.Bounds.Width - MainImageBorder.Width) / 2;
-                    Canvas.SetTop(overlay, fullWidthDiff + border + yFrame);
-                    Canvas.SetLeft(overlay, fullHeightDiff + border + xFrame);
+                    var topOffset = (editGrid.Bounds.Height - MainImageBorder.Height) / 2;
+                    var leftOffset = (editGrid.Bounds.Width - MainImageBorder.Width) / 2;
+                    Canvas.SetTop(overlay, topOffset + border + yFrame);
+                    Canvas.SetLeft(overlay, leftOffset + border + xFrame);
                     double xPos = 0;
                     double yPos = 0;
                     double iWidth = 0;
@@ -202,31 +200,29 @@ public partial class ProductEditor : UserControl
                     iWidth = decimal.ToDouble(iO.Width);
                     var iH = decimal.ToDouble(iO.Height);
                     // This repeats the frame-aspect fit in display units without quality, sizing
-                    // the on-screen image that overlays are placed against. The name height
-                    // actually holds the displayed width and restH the displayed height.
+                    // the on-screen image that overlays are placed against.
                     var ra = (dm1W * 2 + decimal.ToDouble(dWidth)) / (dm1W * 2 + decimal.ToDouble(dHeight));
-                    double height = ra * editGrid.Bounds.Height;
-                    var restH = editGrid.Bounds.Height;
-                    if (height > editGrid.Bounds.Width)
+                    double displayWidth = ra * editGrid.Bounds.Height;
+                    var displayHeight = editGrid.Bounds.Height;
+                    if (displayWidth > editGrid.Bounds.Width)
                     {
-                        height = editGrid.Bounds.Width;
-                        restH = editGrid.Bounds.Width / ra;
+                        displayWidth = editGrid.Bounds.Width;
+                        displayHeight = editGrid.Bounds.Width / ra;
                     }
-                    var appImgW = height * (iWidth / (double)(dm1W * 2 + decimal.ToDouble(dWidth)));
+                    var appImgW = displayWidth * (iWidth / (double)(dm1W * 2 + decimal.ToDouble(dWidth)));
                     var appImgH = (iH / iWidth) * appImgW;
-                    var top = height / 2;
-                    var left = restH / 2;
+                    var centreX = displayWidth / 2;
+                    var centreY = displayHeight / 2;
                     // Offsets from the image centre to the opening centre, using frame fractions
-                    // that include the moulding. topPad is horizontal and leftPad vertical,
-                    // despite their names.
-                    var topPad = top - height * (((dm1W + xPos) / (double)(dm1W * 2 + decimal.ToDouble(dWidth))));
-                    var leftPad = left - (restH * ((dm1W + yPos) / (double)(dm1W * 2 + decimal.ToDouble(dHeight))));
-                    leftPad -= appImgH / 2;
-                    topPad -= appImgW / 2;
-                    MainImageBorder.Width = Convert.ToDouble(height);
-                    MainImageBorder.Height = Convert.ToDouble(restH);
-                    MainImage.Width = Convert.ToDouble(height);
-                    MainImage.Height = Convert.ToDouble(restH);
+                    // that include the moulding.
+                    var padX = centreX - displayWidth * (((dm1W + xPos) / (double)(dm1W * 2 + decimal.ToDouble(dWidth))));
+                    var padY = centreY - (displayHeight * ((dm1W + yPos) / (double)(dm1W * 2 + decimal.ToDouble(dHeight))));
+                    padY -= appImgH / 2;
+                    padX -= appImgW / 2;
+                    MainImageBorder.Width = Convert.ToDouble(displayWidth);
+                    MainImageBorder.Height = Convert.ToDouble(displayHeight);
+                    MainImage.Width = Convert.ToDouble(displayWidth);
+                    MainImage.Height = Convert.ToDouble(displayHeight);
                     overlay.Width = appImgW;
                     overlay.Height = appImgH;
                     // Only an existing file replaces the overlay picture, so a missing file keeps
@@ -254,14 +250,14 @@ public partial class ProductEditor : UserControl
                             ((Image)overlay.Child).Height = overlay.Width / ra1;
                         }
                     }
-                    fullWidthDiff = (editGrid.Bounds.Height - MainImageBorder.Height) / 2;
-                    Canvas.SetTop(MainImageBorder, fullWidthDiff);
-                    fullHeightDiff = (editGrid.Bounds.Width - MainImageBorder.Width) / 2;
-                    Canvas.SetLeft(MainImageBorder, fullHeightDiff);
-                    fullWidthDiff = (editGrid.Bounds.Height - overlay.Height) / 2;
-                    fullHeightDiff = (editGrid.Bounds.Width - overlay.Width) / 2;
-                    Canvas.SetTop(overlay, fullWidthDiff - leftPad);
-                    Canvas.SetLeft(overlay, fullHeightDiff - topPad);
+                    topOffset = (editGrid.Bounds.Height - MainImageBorder.Height) / 2;
+                    Canvas.SetTop(MainImageBorder, topOffset);
+                    leftOffset = (editGrid.Bounds.Width - MainImageBorder.Width) / 2;
+                    Canvas.SetLeft(MainImageBorder, leftOffset);
+                    topOffset = (editGrid.Bounds.Height - overlay.Height) / 2;
+                    leftOffset = (editGrid.Bounds.Width - overlay.Width) / 2;
+                    Canvas.SetTop(overlay, topOffset - padY);
+                    Canvas.SetLeft(overlay, leftOffset - padX);
                     var translateTransform = overlay.GetTranslateTransform(overlay.Child);
                     var scaleTransform = overlay.GetScaleTransform(overlay.Child);
                     scaleTransform.ScaleX = zoom;
@@ -282,7 +278,7 @@ public partial class ProductEditor : UserControl
                 ctx.DrawRectangle(bg, null, baseRect);
                 if (mC == 2 || mC == 3)
                     ctx.DrawGeometry(bg2, null, geometryGroupMat);
-                DrawMouldingNew(ctx, selectedMoulding, (double)frameWi, (double)frameHi, dimInch, moulding, 0, border);
+                DrawMouldingNew(ctx, selectedMoulding, (double)frameWi, (double)frameHi, pictureWidthPixels, pictureHeightPixels, 0, border);
                 
             }
             
@@ -299,7 +295,7 @@ public partial class ProductEditor : UserControl
             // The buttons are rebuilt on the UI thread after the preview is finished, without
             // awaiting, so this method returns before that work is done.
             _ = Task.Run(() =>
-                Dispatcher.UIThread.Invoke(() => FunctionalityButtons(Variables.MultiList[CurrentIndex].Openings)));
+                Dispatcher.UIThread.Invoke(() => RebuildChoosePhotoButtons(Variables.MultiList[CurrentIndex].Openings)));
             // The returned text carries no result. Callers only await completion.
             return "nothing";
         }
@@ -310,7 +306,7 @@ public partial class ProductEditor : UserControl
     /// its centre that opens the file picker for that opening. A button is removed with its
     /// opening's overlay, and the next rebuild removes the rest.
     /// </summary>
-    private void FunctionalityButtons(PPMultiOpening[] openings)
+    private void RebuildChoosePhotoButtons(PPMultiOpening[] openings)
     {
         foreach (Button old in editGrid.Children.OfType<Button>().ToList())
         {
