@@ -150,8 +150,8 @@ namespace ZalraFen.ProductEdit
 
             double ImageWidth = 0;
             double ImageHeight = 0;
-            double frameImage = 0;
-            double widthShrink = 0;
+            double overlayHeight = 0;
+            double overlayWidth = 0;
             double heightShrink = 0;
             // Wrap type 1 sizes the overlay from the full ratioWidth. When both edge colours are
             // set, the overlay is the face height only. When exactly one is set, it is face plus
@@ -160,19 +160,19 @@ namespace ZalraFen.ProductEdit
             // the whole height.
             if (outputImageWrapType == 1)
             {
-                widthShrink = frameImage = ImageWidth = ratioWidth;
+                overlayWidth = overlayHeight = ImageWidth = ratioWidth;
                 if (Variables.CanvasList[CurrentIndex].TopColour != null && Variables.CanvasList[CurrentIndex].BottomColour != null)
                 {
-                    frameImage = ImageHeight = (double)height / ((double)width + (depth * 2)) * widthShrink;
+                    overlayHeight = ImageHeight = (double)height / ((double)width + (depth * 2)) * overlayWidth;
                 }
                 else if (Variables.CanvasList[CurrentIndex].TopColour != null || Variables.CanvasList[CurrentIndex].BottomColour != null)
                 {
-                    frameImage = ImageHeight = (double)(height + depth) / ((double)width + (depth * 2)) * widthShrink;
+                    overlayHeight = ImageHeight = (double)(height + depth) / ((double)width + (depth * 2)) * overlayWidth;
                     heightShrink = (depth / ((double)height + depth)) * ImageHeight;
                 }
                 else
                 {
-                    frameImage = ImageHeight = ratioHeight;
+                    overlayHeight = ImageHeight = ratioHeight;
                 }
                 // After the overlay size is taken, ImageWidth and ImageHeight are recomputed as
                 // the face inside the floating gap and moulding on each side. This reads
@@ -183,24 +183,24 @@ namespace ZalraFen.ProductEdit
             }
             else if (outputImageWrapType == 4)
             {
-                widthShrink = frameImage = ImageWidth = ratioWidth * ((double)width / (double)((double)width + FloatingCanvasGap * 2 + (Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth) * 2));
-                frameImage = ImageHeight = ((double)height / (double)width) * ImageWidth;
+                overlayWidth = overlayHeight = ImageWidth = ratioWidth * ((double)width / (double)((double)width + FloatingCanvasGap * 2 + (Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth) * 2));
+                overlayHeight = ImageHeight = ((double)height / (double)width) * ImageWidth;
             }
             else
             {
                 // All other wrap types take the face as width/(width+2*depth) of the fitted width.
                 // For example, 40/(40+8) of 758 is about 632, and the height follows from the face
                 // aspect ratio.
-                widthShrink = frameImage = ImageWidth = ratioWidth * ((double)width / (double)((double)width + depth * 2));
-                frameImage = ImageHeight = ((double)height / (double)width) * ImageWidth;
+                overlayWidth = overlayHeight = ImageWidth = ratioWidth * ((double)width / (double)((double)width + depth * 2));
+                overlayHeight = ImageHeight = ((double)height / (double)width) * ImageWidth;
             }
 
             MainImageBorder.Width = (System.Convert.ToDouble(ratioWidth));
             MainImageBorder.Height = (System.Convert.ToDouble(ratioHeight));
             MainImage.Width = (System.Convert.ToDouble(ratioWidth));
             MainImage.Height = (System.Convert.ToDouble(ratioHeight));
-            OverlayImageBorder.Width = widthShrink;
-            OverlayImageBorder.Height = frameImage;
+            OverlayImageBorder.Width = overlayWidth;
+            OverlayImageBorder.Height = overlayHeight;
 
             if (OverlayImage.Source != null)
             {
@@ -208,7 +208,7 @@ namespace ZalraFen.ProductEdit
                 // Fits the photo to the overlay on its tighter side. A wider photo takes the
                 // overlay height, and a taller one takes the overlay width, so the overlay is
                 // always covered.
-                if (startImageRatio * frameImage > widthShrink)
+                if (startImageRatio * overlayHeight > overlayWidth)
                 {
                     OverlayImage.Height = OverlayImageBorder.Height;
                     OverlayImage.Width = OverlayImageBorder.Height * startImageRatio;
@@ -304,16 +304,16 @@ namespace ZalraFen.ProductEdit
                 double framePrintWidth = imageWrappedWidth + imageWrappedDepth * 2;
                 framePrintHeight = imageWrappedHeight + imageWrappedDepth * 2;
 
-                TranslateTransform TranslateTest = OverlayImageBorder.GetTranslateTransform(OverlayImage);
-                ScaleTransform ScaleTest = OverlayImageBorder.GetScaleTransform(OverlayImage);
+                TranslateTransform translateTransform = OverlayImageBorder.GetTranslateTransform(OverlayImage);
+                ScaleTransform scaleTransform = OverlayImageBorder.GetScaleTransform(OverlayImage);
 
-                ScaleTest.ScaleX = zoom;
-                ScaleTest.ScaleY = zoom;
+                scaleTransform.ScaleX = zoom;
+                scaleTransform.ScaleY = zoom;
 
                 // Offsets are applied as negative magnitudes, so the photo can only move up and
                 // left whatever the sign stored in offsetX and offsetY.
-                TranslateTest.X = -Math.Abs(offsetX * OverlayImage.Width);
-                TranslateTest.Y = -Math.Abs(offsetY * OverlayImage.Height);
+                translateTransform.X = -Math.Abs(offsetX * OverlayImage.Width);
+                translateTransform.Y = -Math.Abs(offsetY * OverlayImage.Height);
 
                 // The render target is the face plus a depth strip on each side, at scale 1.
                 // PixelSize.FromSize rounds the fractional size, so the outer strips may lose or
@@ -321,35 +321,35 @@ namespace ZalraFen.ProductEdit
                 RenderTargetBitmap newBitmap = new RenderTargetBitmap(PixelSize.FromSize(new Size(framePrintWidth, framePrintHeight), 1));
                 using (DrawingContext context = newBitmap.CreateDrawingContext())
                 {
-                    Pen BlackPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
-                    context.DrawRectangle(BlackPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
-                    context.DrawRectangle(BlackPen, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                    Pen dashedPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
+                    context.DrawRectangle(dashedPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                    context.DrawRectangle(dashedPen, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
                     if (TopColour == null)
                     {
-                        context.DrawRectangle(BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawRectangle(dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
                     }
                     else
                     {
                         SolidColorBrush TopBrush = new SolidColorBrush(Color.FromRgb(TopColour.R, TopColour.G, TopColour.B), 1);
-                        context.DrawRectangle(TopBrush, BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawRectangle(TopBrush, dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
                     }
                     if (BottomColour == null)
                     {
-                        context.DrawRectangle(BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawRectangle(dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
                     }
                     else
                     {
                         SolidColorBrush BottomBrush = new SolidColorBrush(Color.FromRgb(BottomColour.R, BottomColour.G, BottomColour.B), 1);
-                        context.DrawRectangle(BottomBrush, BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawRectangle(BottomBrush, dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
                     }
                     // The four corner squares are filled with the theme's Level1Brush. This
-                    // assumes the resource exists, because mouldingColour is dereferenced without
+                    // assumes the resource exists, because cornerColour is dereferenced without
                     // a check.
-                    this.TryFindResource("Level1Brush", ActualThemeVariant, out object mouldingColour);
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(0, 0, imageWrappedDepth, imageWrappedDepth));
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(imageWrappedWidth + imageWrappedDepth, 0, imageWrappedDepth, imageWrappedDepth));
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(0, imageWrappedHeight + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
+                    this.TryFindResource("Level1Brush", ActualThemeVariant, out object cornerColour);
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(0, 0, imageWrappedDepth, imageWrappedDepth));
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(imageWrappedWidth + imageWrappedDepth, 0, imageWrappedDepth, imageWrappedDepth));
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(0, imageWrappedHeight + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
                 }
                 MainImage.Source = newBitmap;
             }
@@ -375,44 +375,44 @@ namespace ZalraFen.ProductEdit
                 double framePrintWidth = imageWrappedWidth;
                 framePrintHeight = imageWrappedHeight;
 
-                TranslateTransform TranslateTest = OverlayImageBorder.GetTranslateTransform(OverlayImage);
-                ScaleTransform ScaleTest = OverlayImageBorder.GetScaleTransform(OverlayImage);
+                TranslateTransform translateTransform = OverlayImageBorder.GetTranslateTransform(OverlayImage);
+                ScaleTransform scaleTransform = OverlayImageBorder.GetScaleTransform(OverlayImage);
 
-                ScaleTest.ScaleX = zoom;
-                ScaleTest.ScaleY = zoom;
+                scaleTransform.ScaleX = zoom;
+                scaleTransform.ScaleY = zoom;
 
-                TranslateTest.X = -Math.Abs(offsetX * OverlayImage.Width);
-                TranslateTest.Y = -Math.Abs(offsetY * OverlayImage.Height);
+                translateTransform.X = -Math.Abs(offsetX * OverlayImage.Width);
+                translateTransform.Y = -Math.Abs(offsetY * OverlayImage.Height);
 
                 RenderTargetBitmap newBitmap = new RenderTargetBitmap(PixelSize.FromSize(new Size(framePrintWidth, framePrintHeight), 1));
                 using (DrawingContext context = newBitmap.CreateDrawingContext())
                 {
-                    Pen BlackPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
-                    context.DrawRectangle(BlackPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight - imageWrappedDepth * 2));
-                    context.DrawRectangle(BlackPen, new Rect(imageWrappedWidth - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight - imageWrappedDepth * 2));
+                    Pen dashedPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
+                    context.DrawRectangle(dashedPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight - imageWrappedDepth * 2));
+                    context.DrawRectangle(dashedPen, new Rect(imageWrappedWidth - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight - imageWrappedDepth * 2));
                     if (TopColour == null)
                     {
-                        context.DrawRectangle(BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
+                        context.DrawRectangle(dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
                     }
                     else
                     {
                         SolidColorBrush TopBrush = new SolidColorBrush(Color.FromRgb(TopColour.R, TopColour.G, TopColour.B), 1);
-                        context.DrawRectangle(TopBrush, BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
+                        context.DrawRectangle(TopBrush, dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
                     }
                     if (BottomColour == null)
                     {
-                        context.DrawRectangle(BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight - imageWrappedDepth, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
+                        context.DrawRectangle(dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight - imageWrappedDepth, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
                     }
                     else
                     {
                         SolidColorBrush BottomBrush = new SolidColorBrush(Color.FromRgb(BottomColour.R, BottomColour.G, BottomColour.B), 1);
-                        context.DrawRectangle(BottomBrush, BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight - imageWrappedDepth, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
+                        context.DrawRectangle(BottomBrush, dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight - imageWrappedDepth, imageWrappedWidth - imageWrappedDepth * 2, imageWrappedDepth));
                     }
-                    this.TryFindResource("Level1Brush", ActualThemeVariant, out object mouldingColour);
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(0, 0, imageWrappedDepth, imageWrappedDepth));
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(imageWrappedWidth - imageWrappedDepth, 0, imageWrappedDepth, imageWrappedDepth));
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(imageWrappedWidth - imageWrappedDepth, imageWrappedHeight - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
-                    context.DrawRectangle(SolidColorBrush.Parse(mouldingColour.ToString()), null, new Rect(0, imageWrappedHeight - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
+                    this.TryFindResource("Level1Brush", ActualThemeVariant, out object cornerColour);
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(0, 0, imageWrappedDepth, imageWrappedDepth));
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(imageWrappedWidth - imageWrappedDepth, 0, imageWrappedDepth, imageWrappedDepth));
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(imageWrappedWidth - imageWrappedDepth, imageWrappedHeight - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
+                    context.DrawRectangle(SolidColorBrush.Parse(cornerColour.ToString()), null, new Rect(0, imageWrappedHeight - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth));
                 }
                 MainImage.Source = newBitmap;
             }
@@ -440,20 +440,20 @@ namespace ZalraFen.ProductEdit
                 // Computes the largest part of the zoomed source that has the same aspect ratio as
                 // the face. For example, a 3000 x 2000 source at zoom 1 with a square face crops
                 // to 2000 x 2000.
-                double startImageRatio1 = (double)imageWrappedWidth / (double)imageWrappedHeight;
-                if (startImageRatio1 * (OverlayImageSource.Size.Height / zoom) == (OverlayImageSource.Size.Width / zoom))
+                double faceRatio = (double)imageWrappedWidth / (double)imageWrappedHeight;
+                if (faceRatio * (OverlayImageSource.Size.Height / zoom) == (OverlayImageSource.Size.Width / zoom))
                 {
                     croppedWidth = (OverlayImageSource.Size.Width / zoom);
                     croppedHeight = (OverlayImageSource.Size.Height / zoom);
                 }
-                else if (startImageRatio1 * (OverlayImageSource.Size.Height / zoom) > (OverlayImageSource.Size.Width / zoom))
+                else if (faceRatio * (OverlayImageSource.Size.Height / zoom) > (OverlayImageSource.Size.Width / zoom))
                 {
                     croppedWidth = (OverlayImageSource.Size.Width / zoom);
-                    croppedHeight = (OverlayImageSource.Size.Width / zoom) / startImageRatio1;
+                    croppedHeight = (OverlayImageSource.Size.Width / zoom) / faceRatio;
                 }
                 else
                 {
-                    croppedWidth = (OverlayImageSource.Size.Height / zoom) * startImageRatio1;
+                    croppedWidth = (OverlayImageSource.Size.Height / zoom) * faceRatio;
                     croppedHeight = (OverlayImageSource.Size.Height / zoom);
                 }
                 double startOffsetX = (offsetX * OverlayImageSource.Size.Width / zoom);
@@ -461,27 +461,27 @@ namespace ZalraFen.ProductEdit
                 // The width of the source strip that maps onto one depth strip: the ratio of depth
                 // to face applied to the crop. For example, depth 20 on a face of 400 with a
                 // 2000-pixel crop gives 100 source pixels.
-                double framePrintframeImageWidth = ((double)imageWrappedDepth / (double)imageWrappedWidth) * croppedWidth;
-                TranslateTransform TranslateTest = OverlayImageBorder.GetTranslateTransform(OverlayImage);
-                ScaleTransform ScaleTest = OverlayImageBorder.GetScaleTransform(OverlayImage);
+                double sourceStripSize = ((double)imageWrappedDepth / (double)imageWrappedWidth) * croppedWidth;
+                TranslateTransform translateTransform = OverlayImageBorder.GetTranslateTransform(OverlayImage);
+                ScaleTransform scaleTransform = OverlayImageBorder.GetScaleTransform(OverlayImage);
 
-                ScaleTest.ScaleX = zoom;
-                ScaleTest.ScaleY = zoom;
+                scaleTransform.ScaleX = zoom;
+                scaleTransform.ScaleY = zoom;
 
-                TranslateTest.X = -Math.Abs(offsetX * OverlayImage.Width);
-                TranslateTest.Y = -Math.Abs(offsetY * OverlayImage.Height);
+                translateTransform.X = -Math.Abs(offsetX * OverlayImage.Width);
+                translateTransform.Y = -Math.Abs(offsetY * OverlayImage.Height);
                 RenderTargetBitmap newBitmap = new RenderTargetBitmap(PixelSize.FromSize(new Size(framePrintWidth, ratioPrintHeight), 1));
 
                 using (DrawingContext context = newBitmap.CreateDrawingContext())
                 {
                     if (MainColour != null)
                     {
-                        Pen BlackPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
-                        SolidColorBrush BlackBrush = new SolidColorBrush(Color.FromRgb(MainColour.R, MainColour.G, MainColour.B), 1);
-                        context.DrawRectangle(BlackBrush, BlackPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
-                        context.DrawRectangle(BlackBrush, BlackPen, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
-                        context.DrawRectangle(BlackBrush, BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
-                        context.DrawRectangle(BlackBrush, BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
+                        Pen dashedPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
+                        SolidColorBrush mainBrush = new SolidColorBrush(Color.FromRgb(MainColour.R, MainColour.G, MainColour.B), 1);
+                        context.DrawRectangle(mainBrush, dashedPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                        context.DrawRectangle(mainBrush, dashedPen, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                        context.DrawRectangle(mainBrush, dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawRectangle(mainBrush, dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
                     }
                     else
                     {
@@ -491,36 +491,36 @@ namespace ZalraFen.ProductEdit
                         // vertical flip for the top and bottom strips, and the third flips back so
                         // the outline rectangles land in place.
                         context.PushTransform(new Matrix(-1, 0, 0, 1, imageWrappedDepth, 0));
-                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX, startOffsetY, framePrintframeImageWidth, croppedHeight), new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX, startOffsetY, sourceStripSize, croppedHeight), new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
                         // In the mirrored space, the right strip's destination has negative X,
                         // which puts it past the face on the right after the flip.
-                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX + croppedWidth - framePrintframeImageWidth, startOffsetY, framePrintframeImageWidth, croppedHeight), new Rect(0 - imageWrappedWidth - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX + croppedWidth - sourceStripSize, startOffsetY, sourceStripSize, croppedHeight), new Rect(0 - imageWrappedWidth - imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
 
                         context.PushTransform(new Matrix(-1, 0, 0, -1, imageWrappedDepth, imageWrappedDepth));
-                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX, startOffsetY, croppedWidth, framePrintframeImageWidth), new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
-                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX, startOffsetY + croppedHeight - framePrintframeImageWidth, croppedWidth, framePrintframeImageWidth), new Rect(imageWrappedDepth, 0 - imageWrappedHeight - imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX, startOffsetY, croppedWidth, sourceStripSize), new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
+                        context.DrawImage(OverlayImageSource, new Rect(startOffsetX, startOffsetY + croppedHeight - sourceStripSize, croppedWidth, sourceStripSize), new Rect(imageWrappedDepth, 0 - imageWrappedHeight - imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
 
                         context.PushTransform(new Matrix(1, 0, 0, -1, 0, imageWrappedDepth));
-                        Pen BlackPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
-                        context.DrawRectangle(BlackPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
-                        context.DrawRectangle(BlackPen, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                        Pen dashedPen = new Pen(new SolidColorBrush(Colors.White, 1), 1, DashStyle.Dash, PenLineCap.Flat, PenLineJoin.Miter, 10);
+                        context.DrawRectangle(dashedPen, new Rect(0, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
+                        context.DrawRectangle(dashedPen, new Rect(imageWrappedWidth + imageWrappedDepth, imageWrappedDepth, imageWrappedDepth, imageWrappedHeight));
                         if (TopColour == null)
                         {
-                            context.DrawRectangle(BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
+                            context.DrawRectangle(dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
                         }
                         else
                         {
                             SolidColorBrush TopBrush = new SolidColorBrush(Color.FromRgb(TopColour.R, TopColour.G, TopColour.B), 1);
-                            context.DrawRectangle(TopBrush, BlackPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
+                            context.DrawRectangle(TopBrush, dashedPen, new Rect(imageWrappedDepth, 0, imageWrappedWidth, imageWrappedDepth));
                         }
                         if (BottomColour == null)
                         {
-                            context.DrawRectangle(BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
+                            context.DrawRectangle(dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
                         }
                         else
                         {
                             SolidColorBrush BottomBrush = new SolidColorBrush(Color.FromRgb(BottomColour.R, BottomColour.G, BottomColour.B), 1);
-                            context.DrawRectangle(BottomBrush, BlackPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
+                            context.DrawRectangle(BottomBrush, dashedPen, new Rect(imageWrappedDepth, imageWrappedHeight + imageWrappedDepth, imageWrappedWidth, imageWrappedDepth));
                         }
                     }
                 }
