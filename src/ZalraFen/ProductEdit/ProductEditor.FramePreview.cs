@@ -52,31 +52,31 @@ namespace ZalraFen.ProductEdit
             OverlayImageBorder.IsVisible = true;
             MainImageBorder.IsVisible = true;
 
-            double Width = 0;
-            double Height = 0;
-            double Gap = 0;
+            double width = 0;
+            double height = 0;
+            double gap = 0;
             double mouldingWidth = 0;
             int mouldingPosition = 0;
             int colourPosition = 0;
             int glassType = 0;
             bool sample = false;
-            double OffsetX = 0;
-            double OffsetY = 0;
-            double Zoom = 0;
+            double offsetX = 0;
+            double offsetY = 0;
+            double zoom = 0;
             if (currentLeftMenu == "LeftMenuFrames")
             {
-                Width = Convert.ToDouble(Variables.FrameList[CurrentIndex].Width);
-                Height = Convert.ToDouble(Variables.FrameList[CurrentIndex].Height);
-                Gap = Convert.ToDouble(Variables.FrameList[CurrentIndex].MatWidth);
+                width = Convert.ToDouble(Variables.FrameList[CurrentIndex].Width);
+                height = Convert.ToDouble(Variables.FrameList[CurrentIndex].Height);
+                gap = Convert.ToDouble(Variables.FrameList[CurrentIndex].MatWidth);
                 mouldingWidth = Variables.MouldingList[Variables.FrameList[CurrentIndex].MouldingIndex].mouldingWidth;
                 mouldingPosition = Variables.FrameList[CurrentIndex].MouldingIndex;
                 colourPosition = Variables.FrameList[CurrentIndex].MatColourIndex;
                 glassType = Variables.FrameList[CurrentIndex].GlassType;
                 bool floating = Variables.FrameList[CurrentIndex].Floating;
                 sample = Variables.FrameList[CurrentIndex].Sample;
-                OffsetX = Convert.ToDouble(Variables.FrameList[CurrentIndex].OffsetX);
-                OffsetY = Convert.ToDouble(Variables.FrameList[CurrentIndex].OffsetY);
-                Zoom = Convert.ToDouble(Variables.FrameList[CurrentIndex].Zoom);
+                offsetX = Convert.ToDouble(Variables.FrameList[CurrentIndex].OffsetX);
+                offsetY = Convert.ToDouble(Variables.FrameList[CurrentIndex].OffsetY);
+                zoom = Convert.ToDouble(Variables.FrameList[CurrentIndex].Zoom);
 
                 // With no file, or a missing one, the right-hand controls are disabled and the
                 // prompt overlay fills the grid in place of the picture.
@@ -162,12 +162,12 @@ namespace ZalraFen.ProductEdit
             // 4.
             if (currentLeftMenu == "LeftMenuCanvases" && Variables.CanvasList[CurrentIndex].WrapType == 4)
             {
-                Width = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Width);
-                Height = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Height);
-                Gap = FloatingCanvasGap;
-                Zoom = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Zoom);
-                OffsetX = Convert.ToDouble(Variables.CanvasList[CurrentIndex].OffsetX);
-                OffsetY = Convert.ToDouble(Variables.CanvasList[CurrentIndex].OffsetY);
+                width = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Width);
+                height = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Height);
+                gap = FloatingCanvasGap;
+                zoom = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Zoom);
+                offsetX = Convert.ToDouble(Variables.CanvasList[CurrentIndex].OffsetX);
+                offsetY = Convert.ToDouble(Variables.CanvasList[CurrentIndex].OffsetY);
 
                 // Floating canvases always take the black border branch of the drawing below,
                 // whatever colour index the canvas holds.
@@ -177,41 +177,41 @@ namespace ZalraFen.ProductEdit
                 mouldingWidth = Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth;
                 m = Variables.MouldingList[mPosition];
 
-                doPrice(Functions.framedCanvasPrice(Width, Height, m.mouldingCategory, Convert.ToBoolean(Variables.CanvasList[CurrentIndex].Sample)));
+                doPrice(Functions.framedCanvasPrice(width, height, m.mouldingCategory, Convert.ToBoolean(Variables.CanvasList[CurrentIndex].Sample)));
             }
             else if (currentLeftMenu == "LeftMenuGlassless")
             {
-                Width = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Width);
-                Height = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Height);
-                Gap = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Borderwidth);
+                width = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Width);
+                height = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Height);
+                gap = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Borderwidth);
                 mouldingWidth = Variables.MouldingList[Variables.GlasslessList[CurrentIndex].MouldingIndex].mouldingWidth;
                 mPosition = Variables.GlasslessList[CurrentIndex].MouldingIndex;
                 colourPosition = Variables.GlasslessList[CurrentIndex].BorderColourIndex;
-                Zoom = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Zoom);
-                OffsetX = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].OffsetX);
-                OffsetY = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].OffsetY);
+                zoom = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Zoom);
+                offsetX = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].OffsetX);
+                offsetY = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].OffsetY);
                 m = Variables.MouldingList[mPosition];
 
                 // Glassless prices use the outer size including the border on both sides. Framed
                 // prices pass the gap separately.
-                doPrice(Functions.glasslessPrice(Width + (Gap * 2), Height + (Gap * 2), m.mouldingCategory, Variables.GlasslessList[CurrentIndex].PrintType, Variables.GlasslessList[CurrentIndex].Sample));
+                doPrice(Functions.glasslessPrice(width + (gap * 2), height + (gap * 2), m.mouldingCategory, Variables.GlasslessList[CurrentIndex].PrintType, Variables.GlasslessList[CurrentIndex].Sample));
             }
             else
             {
-                doPrice(Functions.framePrice(Width, Height, Gap, colourPosition, m.mouldingCategory, glassType, sample));
+                doPrice(Functions.framePrice(width, height, gap, colourPosition, m.mouldingCategory, glassType, sample));
             }
 
             double mouldingWidthDouble = Convert.ToDouble(m.mouldingWidth);
 
             // we need to work out whether the max giving is the height or the width of the grid
-            int mouldingHeightPixels = 0;
+            int matWidthPixels = 0;
             int mouldingWidthPixels = 0;
             int widthPixels = 0;
             int heightPixels = 0;
-            double editGridRatio = ((Width + (Gap * 2) + (mouldingWidthDouble * 2)) / (Height + (Gap * 2) + (mouldingWidthDouble * 2)));
+            double editGridRatio = ((width + (gap * 2) + (mouldingWidthDouble * 2)) / (height + (gap * 2) + (mouldingWidthDouble * 2)));
 
-            double wholeFrameWidth = ((double)(Width + (Gap * 2) + (mouldingWidthDouble * 2)));
-            double wholeFrameHeight = ((double)(Height + (Gap * 2) + (mouldingWidthDouble * 2)));
+            double wholeFrameWidth = ((double)(width + (gap * 2) + (mouldingWidthDouble * 2)));
+            double wholeFrameHeight = ((double)(height + (gap * 2) + (mouldingWidthDouble * 2)));
             // The frame is fitted to whichever side of editGrid limits it. If the full frame,
             // drawn at the grid's height, still fits inside the grid's width, height is the
             // limiting side. Otherwise width is. Example: a 40 x 30 picture with a 5 gap and 2
@@ -219,35 +219,35 @@ namespace ZalraFen.ProductEdit
             // so height limits.
             if (editGridRatio * editGrid.Bounds.Height <= editGrid.Bounds.Width)
             {
-                double heightDividedByHeight = Height / wholeFrameHeight;
-                double gapWidthDividedByHeight = Gap / wholeFrameHeight;
+                double heightDividedByHeight = height / wholeFrameHeight;
+                double gapWidthDividedByHeight = gap / wholeFrameHeight;
                 double mouldingWidthDividedByHeight = mouldingWidthDouble / wholeFrameHeight;
 
                 // Pixel sizes are multiplied by quality, so the bitmap is rendered at a higher
                 // resolution than the on-screen size. The width is derived from the rounded height
                 // to keep the picture's aspect ratio.
                 heightPixels = MyRound(heightDividedByHeight * editGrid.Bounds.Height * quality);
-                widthPixels = MyRound(Width / Height * heightPixels);
-                // mouldingHeightPixels holds the gap (mat or border) thickness in pixels, not the
-                // moulding. mouldingWidthPixels holds the moulding thickness.
-                mouldingHeightPixels = MyRound(gapWidthDividedByHeight * editGrid.Bounds.Height * quality);
+                widthPixels = MyRound(width / height * heightPixels);
+                // matWidthPixels holds the gap (mat or border) thickness in pixels.
+                // mouldingWidthPixels holds the moulding thickness.
+                matWidthPixels = MyRound(gapWidthDividedByHeight * editGrid.Bounds.Height * quality);
                 mouldingWidthPixels = MyRound(mouldingWidthDividedByHeight * editGrid.Bounds.Height * quality);
             }
             else
             {
-                double widthDividedByWidth = Width / wholeFrameWidth;
-                double gapWidthDividedByWidth = Gap / wholeFrameWidth;
+                double widthDividedByWidth = width / wholeFrameWidth;
+                double gapWidthDividedByWidth = gap / wholeFrameWidth;
                 double mouldingWidthDividedByWidth = mouldingWidthDouble / wholeFrameWidth;
 
                 widthPixels = MyRound(widthDividedByWidth * editGrid.Bounds.Width * quality);
-                heightPixels = MyRound(Height / Width * widthPixels);
-                mouldingHeightPixels = MyRound(gapWidthDividedByWidth * editGrid.Bounds.Width * quality);
+                heightPixels = MyRound(height / width * widthPixels);
+                matWidthPixels = MyRound(gapWidthDividedByWidth * editGrid.Bounds.Width * quality);
                 mouldingWidthPixels = MyRound(mouldingWidthDividedByWidth * editGrid.Bounds.Width * quality);
             }
 
             // This repeats the fit test above, but in screen units without quality. The results
             // size the on-screen borders, while the pixel values above size the bitmap.
-            double pictureRatio = (double)(Width + (Gap * 2) + (mouldingWidthDouble * 2)) / (double)(Height + (Gap * 2) + (mouldingWidthDouble * 2));
+            double pictureRatio = (double)(width + (gap * 2) + (mouldingWidthDouble * 2)) / (double)(height + (gap * 2) + (mouldingWidthDouble * 2));
             double heightUsed = editGrid.Bounds.Height;
             double widthUsed = editGrid.Bounds.Height;
             if (pictureRatio * editGrid.Bounds.Height <= editGrid.Bounds.Width)
@@ -262,8 +262,8 @@ namespace ZalraFen.ProductEdit
             }
             // The overlay border covers only the picture area, which is its share of the whole
             // frame width. The height follows from the picture's own ratio.
-            double newImageWidth = widthUsed * ((double)(Width) / (double)(Width + (Gap * 2) + (mouldingWidthDouble * 2)));
-            double newImageHeight = (Height / Width) * newImageWidth;
+            double newImageWidth = widthUsed * ((double)(width) / (double)(width + (gap * 2) + (mouldingWidthDouble * 2)));
+            double newImageHeight = (height / width) * newImageWidth;
 
             MainImageBorder.Width = System.Convert.ToDouble(widthUsed);
             MainImageBorder.Height = System.Convert.ToDouble(heightUsed);
@@ -305,18 +305,18 @@ namespace ZalraFen.ProductEdit
             TranslateTransform tt = OverlayImageBorder.GetTranslateTransform(OverlayImage);
             ScaleTransform st = OverlayImageBorder.GetScaleTransform(OverlayImage);
 
-            st.ScaleX = Zoom;
-            st.ScaleY = Zoom;
+            st.ScaleX = zoom;
+            st.ScaleY = zoom;
 
             // Offsets are stored as fractions of the displayed image size. Math.Abs means the
             // image only ever shifts left and up, whatever the stored sign.
-            tt.X = -Math.Abs(OffsetX * OverlayImage.Width);
-            tt.Y = -Math.Abs(OffsetY * OverlayImage.Height);
+            tt.X = -Math.Abs(offsetX * OverlayImage.Width);
+            tt.Y = -Math.Abs(offsetY * OverlayImage.Height);
 
             // The canvas is the picture plus gap and moulding on both sides in each direction. The
             // four rectangles below cover only that surround and leave the picture area empty, so
             // the overlay image shows through.
-            RenderTargetBitmap rtb = new(new PixelSize(widthPixels + (mouldingHeightPixels * 2) + (mouldingWidthPixels * 2), heightPixels + (mouldingHeightPixels * 2) + (mouldingWidthPixels * 2)));
+            RenderTargetBitmap rtb = new(new PixelSize(widthPixels + (matWidthPixels * 2) + (mouldingWidthPixels * 2), heightPixels + (matWidthPixels * 2) + (mouldingWidthPixels * 2)));
 
             using (var ctx = rtb.CreateDrawingContext())
             {
@@ -352,37 +352,37 @@ namespace ZalraFen.ProductEdit
                 if (colourPosition == 1 || colourPosition == 4 || colourPosition == 5)
                 {
                     SolidColorBrush mainColourBrush = new SolidColorBrush(mainColour, 1);
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, mouldingWidthPixels + mouldingHeightPixels, heightPixels + (mouldingHeightPixels * 2) + (2 * mouldingWidthPixels)));
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(mouldingWidthPixels + mouldingHeightPixels + widthPixels, 0, mouldingWidthPixels + mouldingHeightPixels, heightPixels + (mouldingHeightPixels * 2) + (2 * mouldingWidthPixels)));
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, (2 * mouldingHeightPixels) + (2 * mouldingWidthPixels) + widthPixels, mouldingHeightPixels + mouldingWidthPixels));
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, mouldingWidthPixels + mouldingHeightPixels + heightPixels, (2 * mouldingHeightPixels) + (2 * mouldingWidthPixels) + widthPixels, mouldingHeightPixels + mouldingWidthPixels));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, mouldingWidthPixels + matWidthPixels, heightPixels + (matWidthPixels * 2) + (2 * mouldingWidthPixels)));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(mouldingWidthPixels + matWidthPixels + widthPixels, 0, mouldingWidthPixels + matWidthPixels, heightPixels + (matWidthPixels * 2) + (2 * mouldingWidthPixels)));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, (2 * matWidthPixels) + (2 * mouldingWidthPixels) + widthPixels, matWidthPixels + mouldingWidthPixels));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, mouldingWidthPixels + matWidthPixels + heightPixels, (2 * matWidthPixels) + (2 * mouldingWidthPixels) + widthPixels, matWidthPixels + mouldingWidthPixels));
                 }
                 else if (colourPosition == 2 || colourPosition == 3) // white mat with black blackspot or black mat with white blackspot
                 {
-                    // The blackspot band is 0.1 of the same units as Gap, scaled by pixels per
-                    // unit of Gap and rounded up so it is at least one pixel wide. With Gap = 5
-                    // and mouldingHeightPixels = 200 this gives ceil(0.02 * 200) = 4 pixels. A Gap
+                    // The blackspot band is 0.1 of the same units as gap, scaled by pixels per
+                    // unit of gap and rounded up so it is at least one pixel wide. With gap = 5
+                    // and matWidthPixels = 200 this gives ceil(0.02 * 200) = 4 pixels. A gap
                     // of zero divides by zero here.
-                    Int32 blackSpotHeight = (int)Math.Ceiling(0.1 / (double)Gap * (double)mouldingHeightPixels);
+                    Int32 blackSpotHeight = (int)Math.Ceiling(0.1 / (double)gap * (double)matWidthPixels);
 
                     SolidColorBrush mainColourBrush = new SolidColorBrush(mainColour, 1);
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, mouldingWidthPixels + mouldingHeightPixels, heightPixels + (mouldingHeightPixels * 2) + (2 * mouldingWidthPixels)));
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(mouldingWidthPixels + mouldingHeightPixels + widthPixels, 0, mouldingWidthPixels + mouldingHeightPixels, heightPixels + (mouldingHeightPixels * 2) + (2 * mouldingWidthPixels)));
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, (2 * mouldingHeightPixels) + (2 * mouldingWidthPixels) + widthPixels, mouldingHeightPixels + mouldingWidthPixels));
-                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, mouldingWidthPixels + mouldingHeightPixels + heightPixels, (2 * mouldingHeightPixels) + (2 * mouldingWidthPixels) + widthPixels, mouldingHeightPixels + mouldingWidthPixels));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, mouldingWidthPixels + matWidthPixels, heightPixels + (matWidthPixels * 2) + (2 * mouldingWidthPixels)));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(mouldingWidthPixels + matWidthPixels + widthPixels, 0, mouldingWidthPixels + matWidthPixels, heightPixels + (matWidthPixels * 2) + (2 * mouldingWidthPixels)));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, (2 * matWidthPixels) + (2 * mouldingWidthPixels) + widthPixels, matWidthPixels + mouldingWidthPixels));
+                    ctx.DrawRectangle(mainColourBrush, null, new Rect(0, mouldingWidthPixels + matWidthPixels + heightPixels, (2 * matWidthPixels) + (2 * mouldingWidthPixels) + widthPixels, matWidthPixels + mouldingWidthPixels));
 
                     SolidColorBrush mainColourBrushBlackSpot = new SolidColorBrush(colourToPass.Value, 1);
-                    Rect myRect = new Rect((mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels + widthPixels + blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels + heightPixels + blackSpotHeight));
+                    Rect myRect = new Rect((matWidthPixels + mouldingWidthPixels - blackSpotHeight), (matWidthPixels + mouldingWidthPixels - blackSpotHeight), (matWidthPixels + mouldingWidthPixels + widthPixels + blackSpotHeight), (matWidthPixels + mouldingWidthPixels + heightPixels + blackSpotHeight));
                     // Each blackspot strip starts blackSpotHeight pixels outside the picture edge,
                     // so it forms a thin frame just inside the mat opening.
-                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (blackSpotHeight), (heightPixels + blackSpotHeight)));
-                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((mouldingHeightPixels + mouldingWidthPixels + widthPixels - blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (blackSpotHeight), (heightPixels + blackSpotHeight)));
-                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (widthPixels + blackSpotHeight), (blackSpotHeight)));
-                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((mouldingHeightPixels + mouldingWidthPixels - blackSpotHeight), (mouldingHeightPixels + mouldingWidthPixels + heightPixels - blackSpotHeight), (widthPixels + blackSpotHeight), (blackSpotHeight)));
+                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((matWidthPixels + mouldingWidthPixels - blackSpotHeight), (matWidthPixels + mouldingWidthPixels - blackSpotHeight), (blackSpotHeight), (heightPixels + blackSpotHeight)));
+                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((matWidthPixels + mouldingWidthPixels + widthPixels - blackSpotHeight), (matWidthPixels + mouldingWidthPixels - blackSpotHeight), (blackSpotHeight), (heightPixels + blackSpotHeight)));
+                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((matWidthPixels + mouldingWidthPixels - blackSpotHeight), (matWidthPixels + mouldingWidthPixels - blackSpotHeight), (widthPixels + blackSpotHeight), (blackSpotHeight)));
+                    ctx.DrawRectangle(mainColourBrushBlackSpot, null, new Rect((matWidthPixels + mouldingWidthPixels - blackSpotHeight), (matWidthPixels + mouldingWidthPixels + heightPixels - blackSpotHeight), (widthPixels + blackSpotHeight), (blackSpotHeight)));
                 }
 
                 // The moulding is drawn last so it sits on top of the mat edges.
-                DrawMouldingNew(ctx, m, widthUsed, heightUsed, widthPixels, heightPixels, mouldingHeightPixels, mouldingWidthPixels);
+                DrawMouldingNew(ctx, m, widthUsed, heightUsed, widthPixels, heightPixels, matWidthPixels, mouldingWidthPixels);
             }
 
             MainImage.Source = rtb;
