@@ -43,16 +43,16 @@ public partial class ProductEditor
         getMouldingTypes(rightCanvasMouldingDrop, true);
         rightCanvas.IsVisible = true;
         var tempCanvasWidth = canvasWidth.ToString();
-        var temoCanvasHeight = canvasHeight.ToString();
+        var tempCanvasHeight = canvasHeight.ToString();
 
         if (Variables.InInches)
         {
             tempCanvasWidth = (canvasWidth / 2.54).ToString("0.##");
-            temoCanvasHeight = (canvasHeight / 2.54).ToString("0.##");
+            tempCanvasHeight = (canvasHeight / 2.54).ToString("0.##");
         }
 
         rightCanvasWidth.Text = tempCanvasWidth;
-        rightCanvasHeight.Text = temoCanvasHeight;
+        rightCanvasHeight.Text = tempCanvasHeight;
 
         // Only a stored depth of 4 selects the second bar-depth entry. Every other depth shows the
         // first.
@@ -194,7 +194,7 @@ public partial class ProductEditor
         var tempFrameWidth = Variables.FrameList[CurrentIndex].Width.ToString();
         var tempFrameHeight = Variables.FrameList[CurrentIndex].Height.ToString();
 
-        var tempMountWidth = Variables.FrameList[CurrentIndex].MatWidth.ToString();
+        var tempMatWidth = Variables.FrameList[CurrentIndex].MatWidth.ToString();
 
 
         if (Variables.InInches)
@@ -203,11 +203,11 @@ public partial class ProductEditor
             tempFrameHeight = (Variables.FrameList[CurrentIndex].Height / 2.54m).ToString("0.##");
 
 
-            tempMountWidth = (Variables.FrameList[CurrentIndex].MatWidth / 2.54m).ToString("0.##");
+            tempMatWidth = (Variables.FrameList[CurrentIndex].MatWidth / 2.54m).ToString("0.##");
 
         }
 
-        int selectedFrameIndex = 0;
+        int selectedMouldingIndex = 0;
         int selectedMatColourIndex = 0;
         int selectedGlassType = 0;
         bool isFloating = false;
@@ -215,7 +215,7 @@ public partial class ProductEditor
 
 
 
-        selectedFrameIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
+        selectedMouldingIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
         selectedMatColourIndex = Variables.FrameList[CurrentIndex].MatColourIndex;
         selectedGlassType = Variables.FrameList[CurrentIndex].GlassType;
         isFloating = Variables.FrameList[CurrentIndex].Floating;
@@ -226,7 +226,7 @@ public partial class ProductEditor
 
         foreach (frameStyleSelectorItem? item in rightFrameMouldingDrop.Items)
         {
-            if (item.Value == Variables.MouldingList[selectedFrameIndex].mouldingTypeId)
+            if (item.Value == Variables.MouldingList[selectedMouldingIndex].mouldingTypeId)
             {
                 selectedDropIndex = count;
                 break;
@@ -241,7 +241,7 @@ public partial class ProductEditor
         
         
         
-        rightFrameMatWidth.Text = tempMountWidth;
+        rightFrameMatWidth.Text = tempMatWidth;
 
 
         // Handlers are detached while these values are set from the stored product. Otherwise the
@@ -319,7 +319,7 @@ public partial class ProductEditor
         var matWidth = decimal.ToDouble(Variables.FrameList[CurrentIndex].MatWidth);
         var frameOuterWidth = Variables.MouldingList[Variables.FrameList[CurrentIndex].MouldingIndex].mouldingWidth;
 
-        var framIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
+        var mouldingIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
         var matColourIndex = Variables.FrameList[CurrentIndex].MatColourIndex;
         var glassType = Variables.FrameList[CurrentIndex].GlassType;
         var floating = Variables.FrameList[CurrentIndex].Floating;
@@ -349,7 +349,7 @@ public partial class ProductEditor
         var selectedDropIndex = 0;
         foreach (frameStyleSelectorItem? item in rightFrameMouldingDrop.Items)
         {
-            if (item.Value == Variables.MouldingList[framIndex].mouldingTypeId)
+            if (item.Value == Variables.MouldingList[mouldingIndex].mouldingTypeId)
             {
                 selectedDropIndex = count;
                 break;
@@ -424,7 +424,7 @@ public partial class ProductEditor
         var borderwidth = decimal.ToDouble(Variables.GlasslessList[CurrentIndex].Borderwidth);
         var frameOuterWidth = Variables.MouldingList[Variables.GlasslessList[CurrentIndex].MouldingIndex].mouldingWidth;
 
-        var framIndex = Variables.GlasslessList[CurrentIndex].MouldingIndex;
+        var mouldingIndex = Variables.GlasslessList[CurrentIndex].MouldingIndex;
         var bordercolourIndex = Variables.GlasslessList[CurrentIndex].BorderColourIndex;
         var printType = Variables.GlasslessList[CurrentIndex].PrintType;
         var wireType = Variables.GlasslessList[CurrentIndex].WireType;
@@ -452,7 +452,7 @@ public partial class ProductEditor
         var selectedDropIndex = 0;
         foreach (frameStyleSelectorItem? item in rightGlasslessMouldingDrop.Items)
         {
-            if (item.Value == Variables.MouldingList[framIndex].mouldingTypeId)
+            if (item.Value == Variables.MouldingList[mouldingIndex].mouldingTypeId)
             {
                 selectedDropIndex = count;
                 break;
@@ -573,7 +573,7 @@ public partial class ProductEditor
         var matWidth = decimal.ToDouble(Variables.MultiList[CurrentIndex].MatWidth);
         var frameOuterWidth = Variables.MouldingList[Variables.MultiList[CurrentIndex].MouldingIndex].mouldingWidth;
 
-        var framIndex = Variables.MultiList[CurrentIndex].MouldingIndex;
+        var mouldingIndex = Variables.MultiList[CurrentIndex].MouldingIndex;
         var matColourIndex = Variables.MultiList[CurrentIndex].MatColourIndex;
         var glassType = Variables.MultiList[CurrentIndex].GlassType;
         var floating = Variables.MultiList[CurrentIndex].Floating;
@@ -600,7 +600,7 @@ public partial class ProductEditor
         var selectedDropIndex = 0;
         foreach (frameStyleSelectorItem? item in rightMultiMouldingDrop.Items)
         {
-            if (item.Value == Variables.MouldingList[framIndex].mouldingTypeId)
+            if (item.Value == Variables.MouldingList[mouldingIndex].mouldingTypeId)
             {
                 selectedDropIndex = count;
                 break;
@@ -695,7 +695,7 @@ public partial class ProductEditor
         var matWidth = decimal.ToDouble(Variables.MultiList[CurrentIndex].MatWidth);
         var frameOuterWidth = Variables.MouldingList[Variables.MultiList[CurrentIndex].MouldingIndex].mouldingWidth;
 
-        var framIndex = Variables.MultiList[CurrentIndex].MouldingIndex;
+        var mouldingIndex = Variables.MultiList[CurrentIndex].MouldingIndex;
         var matColourIndex = Variables.MultiList[CurrentIndex].MatColourIndex;
         var glassType = Variables.MultiList[CurrentIndex].GlassType;
         var floating = Variables.MultiList[CurrentIndex].Floating;
@@ -718,7 +718,7 @@ public partial class ProductEditor
         var selectedDropIndex = 0;
         foreach (frameStyleSelectorItem? item in rightMultiMouldingDrop.Items)
         {
-            if (item.Value == Variables.MouldingList[framIndex].mouldingTypeId)
+            if (item.Value == Variables.MouldingList[mouldingIndex].mouldingTypeId)
             {
                 selectedDropIndex = count;
                 break;
