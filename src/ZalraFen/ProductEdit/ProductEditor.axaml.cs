@@ -114,10 +114,10 @@ public partial class ProductEditor : UserControl
             if (Variables.FrameList.Count > 0)
             {
                 MainGrid.RowDefinitions[1].Height = new GridLength(20, GridUnitType.Pixel);
-                foreach (var canvas in Variables.FrameList)
+                foreach (var frame in Variables.FrameList)
                 {
-                    var cWidth = canvas.Width;
-                    var cHeight = canvas.Height;
+                    var cWidth = frame.Width;
+                    var cHeight = frame.Height;
                     if (Variables.InInches)
                     {
                         unitText = "\"";
@@ -126,9 +126,9 @@ public partial class ProductEditor : UserControl
                     }
                     ProductTabs.Items.Add(new TabItem
                     {
-                        Id = canvas.Key,
-                        Width = canvas.Width,
-                        Height = canvas.Height,
+                        Id = frame.Key,
+                        Width = frame.Width,
+                        Height = frame.Height,
                         Text = $"{cHeight}x{cWidth}{unitText}",
                     });
                     ProductTabs.SelectedIndex = Variables.FrameList.Count - 1;
@@ -143,10 +143,10 @@ public partial class ProductEditor : UserControl
             if (Variables.GlasslessList.Count > 0)
             {
                 MainGrid.RowDefinitions[1].Height = new GridLength(20, GridUnitType.Pixel);
-                foreach (var canvas in Variables.GlasslessList)
+                foreach (var glassless in Variables.GlasslessList)
                 {
-                    var cWidth = canvas.Width;
-                    var cHeight = canvas.Height;
+                    var cWidth = glassless.Width;
+                    var cHeight = glassless.Height;
                     if (Variables.InInches)
                     {
                         unitText = "\"";
@@ -155,9 +155,9 @@ public partial class ProductEditor : UserControl
                     }
                     ProductTabs.Items.Add(new TabItem
                     {
-                        Id = canvas.Key,
-                        Width = canvas.Width,
-                        Height = canvas.Height,
+                        Id = glassless.Key,
+                        Width = glassless.Width,
+                        Height = glassless.Height,
                         Text = $"{cHeight}x{cWidth}{unitText}",
                     });
                     ProductTabs.SelectedIndex = Variables.GlasslessList.Count - 1;
@@ -172,10 +172,10 @@ public partial class ProductEditor : UserControl
             if (Variables.MultiList.Count > 0)
             {
                 MainGrid.RowDefinitions[1].Height = new GridLength(20, GridUnitType.Pixel);
-                foreach (var canvas in Variables.MultiList)
+                foreach (var multi in Variables.MultiList)
                 {
-                    var cWidth = canvas.Width;
-                    var cHeight = canvas.Height;
+                    var cWidth = multi.Width;
+                    var cHeight = multi.Height;
                     if (Variables.InInches)
                     {
                         unitText = "\"";
@@ -184,9 +184,9 @@ public partial class ProductEditor : UserControl
                     }
                     ProductTabs.Items.Add(new TabItem
                     {
-                        Id = canvas.Key,
-                        Width = canvas.Width,
-                        Height = canvas.Height,
+                        Id = multi.Key,
+                        Width = multi.Width,
+                        Height = multi.Height,
                         Text = $"{cHeight}x{cWidth}{unitText}",
                     });
                     ProductTabs.SelectedIndex = Variables.MultiList.Count - 1;
@@ -201,12 +201,12 @@ public partial class ProductEditor : UserControl
             if (Variables.MountList.Count > 0)
             {
                 MainGrid.RowDefinitions[1].Height = new GridLength(20, GridUnitType.Pixel);
-                foreach (var canvas in Variables.MountList)
+                foreach (var mount in Variables.MountList)
                 {
-                    var cWidth = canvas.Width;
-                    var cHeight = canvas.Height;
-                    var oWidth = canvas.OpeningWidth;
-                    var oHeight = canvas.OpeningHeight;
+                    var cWidth = mount.Width;
+                    var cHeight = mount.Height;
+                    var oWidth = mount.OpeningWidth;
+                    var oHeight = mount.OpeningHeight;
                     if (Variables.InInches)
                     {
                         unitText = "\"";
@@ -219,9 +219,9 @@ public partial class ProductEditor : UserControl
                     // "50x40cm (30x20cm)".
                     ProductTabs.Items.Add(new TabItem
                     {
-                        Id = canvas.Key,
-                        Width = canvas.Width,
-                        Height = canvas.Height,
+                        Id = mount.Key,
+                        Width = mount.Width,
+                        Height = mount.Height,
                         Text = $"{cHeight}x{cWidth}{unitText} ({oHeight}x{oWidth}{unitText})",
                     });
                     ProductTabs.SelectedIndex = Variables.MountList.Count - 1;
