@@ -78,9 +78,9 @@ namespace ZalraFen.ProductEdit
 
         private async void timer_Tick(object? sender, EventArgs e)
         {
-            var d = sender as DispatcherTimer;
+            var senderTimer = sender as DispatcherTimer;
             // Stopping makes each burst of wheel events produce only one save.
-            d.Stop();
+            senderTimer.Stop();
             zooming = false;
             var st = GetScaleTransform(Child);
             var tt = GetTranslateTransform(Child);
@@ -111,15 +111,15 @@ namespace ZalraFen.ProductEdit
             }
             else if (Variables.ProductEdit.currentLeftMenu == "LeftMenuMultis")
             {
-                foreach (PPMultiOpening m in Variables.MultiList[Variables.ProductEdit.CurrentIndex].Openings)
+                foreach (PPMultiOpening opening in Variables.MultiList[Variables.ProductEdit.CurrentIndex].Openings)
                 {
                     // Matches the opening by comparing its Key against the Tag bound on the
                     // opening's grid.
-                    if (m.Key.ToString() == this.Tag.ToString())
+                    if (opening.Key.ToString() == this.Tag.ToString())
                     {
-                        m.OffsetX = Math.Abs(tt.X / Child.Bounds.Width);
-                        m.OffsetY = Math.Abs(tt.Y / Child.Bounds.Height);
-                        m.Zoom = st.ScaleY;
+                        opening.OffsetX = Math.Abs(tt.X / Child.Bounds.Width);
+                        opening.OffsetY = Math.Abs(tt.Y / Child.Bounds.Height);
+                        opening.Zoom = st.ScaleY;
                         break;
                     }
                 }
@@ -193,11 +193,11 @@ namespace ZalraFen.ProductEdit
                 // The allowed negative range is the extra width from scaling plus maxTX. For
                 // example, a 600 child at scale 1.5 in a 600 border gives 300, so X is limited to
                 // -300.
-                double currentWidth = Child.Bounds.Width * st.ScaleX - Child.Bounds.Width;
-                currentWidth += maxTX;
-                if (Math.Abs(ntX) > currentWidth)
+                double panLimitX = Child.Bounds.Width * st.ScaleX - Child.Bounds.Width;
+                panLimitX += maxTX;
+                if (Math.Abs(ntX) > panLimitX)
                 {
-                    ntX = -currentWidth;
+                    ntX = -panLimitX;
                 }
 
                 double ntY = absoluteY - relative.Y * st.ScaleY;
@@ -212,11 +212,11 @@ namespace ZalraFen.ProductEdit
                     ntY = 0;
                 }
 
-                double currentHeight = Child.Bounds.Height * st.ScaleY - Child.Bounds.Height;
-                currentHeight += maxTY;
-                if (Math.Abs(ntY) > currentHeight)
+                double panLimitY = Child.Bounds.Height * st.ScaleY - Child.Bounds.Height;
+                panLimitY += maxTY;
+                if (Math.Abs(ntY) > panLimitY)
                 {
-                    ntY = -currentHeight;
+                    ntY = -panLimitY;
                 }
 
 
@@ -297,13 +297,13 @@ namespace ZalraFen.ProductEdit
             }
             else if (Variables.ProductEdit.currentLeftMenu == "LeftMenuMultis")
             {
-                foreach (PPMultiOpening m in Variables.MultiList[Variables.ProductEdit.CurrentIndex].Openings)
+                foreach (PPMultiOpening opening in Variables.MultiList[Variables.ProductEdit.CurrentIndex].Openings)
                 {
-                    if (m.Key.ToString() == this.Tag.ToString())
+                    if (opening.Key.ToString() == this.Tag.ToString())
                     {
-                        m.OffsetX = Math.Abs(tt.X / Child.Bounds.Width);
-                        m.OffsetY = Math.Abs(tt.Y / Child.Bounds.Height);
-                        m.Zoom = st.ScaleY;
+                        opening.OffsetX = Math.Abs(tt.X / Child.Bounds.Width);
+                        opening.OffsetY = Math.Abs(tt.Y / Child.Bounds.Height);
+                        opening.Zoom = st.ScaleY;
                         break;
                     }
                 }
@@ -318,12 +318,12 @@ namespace ZalraFen.ProductEdit
             if (mouseCaptured == true)
             {
                 var tt = GetTranslateTransform(Child);
-                // v is how far the pointer moved from the press point. Subtracting it makes the
+                // dragDelta is how far the pointer moved from the press point. Subtracting it makes the
                 // picture follow the pointer.
-                Vector v = start - e.GetPosition(this);
+                Vector dragDelta = start - e.GetPosition(this);
                 var st = GetScaleTransform(Child);
 
-                double ntX = origin.X - v.X;
+                double ntX = origin.X - dragDelta.X;
 
                 double maxTX = Child.Bounds.Width - this.Bounds.Width;
 
@@ -338,15 +338,15 @@ namespace ZalraFen.ProductEdit
                     ntX = 0;
                 }
 
-                double currentWidth = Child.Bounds.Width * st.ScaleX - Child.Bounds.Width;
-                currentWidth += maxTX;
-                if (Math.Abs(ntX) > currentWidth)
+                double panLimitX = Child.Bounds.Width * st.ScaleX - Child.Bounds.Width;
+                panLimitX += maxTX;
+                if (Math.Abs(ntX) > panLimitX)
                 {
-                    ntX = -currentWidth;
+                    ntX = -panLimitX;
                 }
 
 
-                double ntY = origin.Y - v.Y;
+                double ntY = origin.Y - dragDelta.Y;
                 double maxTY = Child.Bounds.Height - this.Bounds.Height;
 
                 if (ntY > maxTY)
@@ -358,11 +358,11 @@ namespace ZalraFen.ProductEdit
                     ntY = 0;
                 }
 
-                double currentHeight = Child.Bounds.Height * st.ScaleY - Child.Bounds.Height;
-                currentHeight += maxTY;
-                if (Math.Abs(ntY) > currentHeight)
+                double panLimitY = Child.Bounds.Height * st.ScaleY - Child.Bounds.Height;
+                panLimitY += maxTY;
+                if (Math.Abs(ntY) > panLimitY)
                 {
-                    ntY = -currentHeight;
+                    ntY = -panLimitY;
                 }
 
                 tt.X = ntX;
