@@ -40,7 +40,7 @@ namespace ZalraFen.ProductEdit
             var TopColour = Variables.CanvasList[CurrentIndex].TopColour;
             var BottomColour = Variables.CanvasList[CurrentIndex].BottomColour;
             var MainColour = Variables.CanvasList[CurrentIndex].MainColour;
-            doPrice(Functions.canvasPrice((double)width, (double)height, sample));
+            doPrice(Functions.canvasPrice(width, height, sample));
 
             if (MainColour == null)
             {
@@ -125,14 +125,14 @@ namespace ZalraFen.ProductEdit
             }
             int outputImageWrapType = Variables.CanvasList[CurrentIndex].WrapType;
 
-            double pixWidth = MyRound((double)width * (dpi / 2.54));
-            double pixHeight = MyRound((double)height * (dpi / 2.54));
+            double pixWidth = MyRound(width * (dpi / 2.54));
+            double pixHeight = MyRound(height * (dpi / 2.54));
             double pixDepth = MyRound(depth * (dpi / 2.54));
 
             // Fits the whole print, face plus a depth strip on each side, to the height of
             // editGrid. For example, a 40 x 30 canvas with depth 4 on a 600-high grid gives
             // (40+8)/(30+8)*600, which is about 758 wide.
-            double ratioWidth = ((double)width + (depth * 2)) / ((double)height + (depth * 2)) * editGrid.Bounds.Height;
+            double ratioWidth = (width + (depth * 2)) / (height + (depth * 2)) * editGrid.Bounds.Height;
             double ratioHeight = editGrid.Bounds.Height;
             // If the height-fit is wider than the grid, the fit switches to the width. ratioWidth
             // becomes the grid width and ratioHeight is scaled by the inverse aspect ratio, so the
@@ -143,7 +143,7 @@ namespace ZalraFen.ProductEdit
             }
             else if (ratioWidth > editGrid.Bounds.Width)
             {
-                double pixelRatio = (double)(height + (depth * 2)) / ((double)width + (depth * 2));
+                double pixelRatio = (height + (depth * 2)) / (width + (depth * 2));
                 ratioWidth = editGrid.Bounds.Width;
                 ratioHeight = pixelRatio * editGrid.Bounds.Width;
             }
@@ -163,12 +163,12 @@ namespace ZalraFen.ProductEdit
                 overlayWidth = overlayHeight = ImageWidth = ratioWidth;
                 if (Variables.CanvasList[CurrentIndex].TopColour != null && Variables.CanvasList[CurrentIndex].BottomColour != null)
                 {
-                    overlayHeight = ImageHeight = (double)height / ((double)width + (depth * 2)) * overlayWidth;
+                    overlayHeight = ImageHeight = height / (width + (depth * 2)) * overlayWidth;
                 }
                 else if (Variables.CanvasList[CurrentIndex].TopColour != null || Variables.CanvasList[CurrentIndex].BottomColour != null)
                 {
-                    overlayHeight = ImageHeight = (double)(height + depth) / ((double)width + (depth * 2)) * overlayWidth;
-                    heightShrink = (depth / ((double)height + depth)) * ImageHeight;
+                    overlayHeight = ImageHeight = (height + depth) / (width + (depth * 2)) * overlayWidth;
+                    heightShrink = (depth / (height + depth)) * ImageHeight;
                 }
                 else
                 {
@@ -178,27 +178,27 @@ namespace ZalraFen.ProductEdit
                 // the face inside the floating gap and moulding on each side. This reads
                 // MouldingList at MouldingIndex, so that index has to be valid even for wrap type
                 // 1.
-                ImageWidth = ratioWidth * ((double)width / (double)((double)width + FloatingCanvasGap * 2 + (Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth) * 2));
-                ImageHeight = ((double)height / (double)width) * ImageWidth;
+                ImageWidth = ratioWidth * (width / (width + FloatingCanvasGap * 2 + (Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth) * 2));
+                ImageHeight = (height / width) * ImageWidth;
             }
             else if (outputImageWrapType == 4)
             {
-                overlayWidth = overlayHeight = ImageWidth = ratioWidth * ((double)width / (double)((double)width + FloatingCanvasGap * 2 + (Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth) * 2));
-                overlayHeight = ImageHeight = ((double)height / (double)width) * ImageWidth;
+                overlayWidth = overlayHeight = ImageWidth = ratioWidth * (width / (width + FloatingCanvasGap * 2 + (Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth) * 2));
+                overlayHeight = ImageHeight = (height / width) * ImageWidth;
             }
             else
             {
                 // All other wrap types take the face as width/(width+2*depth) of the fitted width.
                 // For example, 40/(40+8) of 758 is about 632, and the height follows from the face
                 // aspect ratio.
-                overlayWidth = overlayHeight = ImageWidth = ratioWidth * ((double)width / (double)((double)width + depth * 2));
-                overlayHeight = ImageHeight = ((double)height / (double)width) * ImageWidth;
+                overlayWidth = overlayHeight = ImageWidth = ratioWidth * (width / (width + depth * 2));
+                overlayHeight = ImageHeight = (height / width) * ImageWidth;
             }
 
-            MainImageBorder.Width = (System.Convert.ToDouble(ratioWidth));
-            MainImageBorder.Height = (System.Convert.ToDouble(ratioHeight));
-            MainImage.Width = (System.Convert.ToDouble(ratioWidth));
-            MainImage.Height = (System.Convert.ToDouble(ratioHeight));
+            MainImageBorder.Width = ratioWidth;
+            MainImageBorder.Height = ratioHeight;
+            MainImage.Width = ratioWidth;
+            MainImage.Height = ratioHeight;
             OverlayImageBorder.Width = overlayWidth;
             OverlayImageBorder.Height = overlayHeight;
 
@@ -261,26 +261,26 @@ namespace ZalraFen.ProductEdit
             double widthStretch = width + depth * 2;
             double heightStretch = height + depth * 2;
 
-            double dpiRatio = ((double)width + (depth * 2)) / ((double)height + (depth * 2));
+            double dpiRatio = (width + (depth * 2)) / (height + (depth * 2));
             // The same height-or-width fit test as above, applied to the pixel sizes of the
             // wrapped render, which are scaled by quality and rounded.
             if (dpiRatio * editGrid.Bounds.Height > editGrid.Bounds.Width)
             {
 
-                double widthRatio = (double)width / widthStretch;
-                double depthRatio = (double)depth / widthStretch;
+                double widthRatio = width / widthStretch;
+                double depthRatio = depth / widthStretch;
 
                 imageWrappedWidth = MyRound(widthRatio * editGrid.Bounds.Width * quality);
                 imageWrappedDepth = MyRound(depthRatio * editGrid.Bounds.Width * quality);
-                imageWrappedHeight = MyRound(((double)height / (double)width) * (double)imageWrappedWidth);
+                imageWrappedHeight = MyRound((height / width) * imageWrappedWidth);
             }
             else
             {
-                double heightRatio = (double)height / heightStretch;
-                double depthRatio = (double)depth / heightStretch;
+                double heightRatio = height / heightStretch;
+                double depthRatio = depth / heightStretch;
                 imageWrappedHeight = MyRound(heightRatio * editGrid.Bounds.Height * quality);
                 imageWrappedDepth = MyRound(depthRatio * editGrid.Bounds.Height * quality);
-                imageWrappedWidth = MyRound(((double)width / (double)height) * imageWrappedHeight);
+                imageWrappedWidth = MyRound((width / height) * imageWrappedHeight);
             }
             // Wrap type 1 replaces the quality-scaled sizes with sizes taken from
             // OverlayImageBorder.Width. Both branches are identical, so the fit test has no effect
@@ -290,15 +290,15 @@ namespace ZalraFen.ProductEdit
                 double framePrintHeight = 0;
                 if (dpiRatio * editGrid.Bounds.Height > editGrid.Bounds.Width)
                 {
-                    imageWrappedWidth = (double)width / ((double)width + depth * 2) * OverlayImageBorder.Width;
+                    imageWrappedWidth = width / (width + depth * 2) * OverlayImageBorder.Width;
                     imageWrappedDepth = depth / width * imageWrappedWidth;
-                    imageWrappedHeight = (double)height / width * imageWrappedWidth;
+                    imageWrappedHeight = height / width * imageWrappedWidth;
                 }
                 else
                 {
-                    imageWrappedWidth = (double)width / ((double)width + depth * 2) * OverlayImageBorder.Width;
+                    imageWrappedWidth = width / (width + depth * 2) * OverlayImageBorder.Width;
                     imageWrappedDepth = depth / width * imageWrappedWidth;
-                    imageWrappedHeight = (double)height / width * imageWrappedWidth;
+                    imageWrappedHeight = height / width * imageWrappedWidth;
                 }
 
                 double framePrintWidth = imageWrappedWidth + imageWrappedDepth * 2;
@@ -360,13 +360,13 @@ namespace ZalraFen.ProductEdit
                 {
                     imageWrappedWidth = ratioWidth;
                     imageWrappedDepth = depth / width * imageWrappedWidth;
-                    imageWrappedHeight = (double)height / width * imageWrappedWidth;
+                    imageWrappedHeight = height / width * imageWrappedWidth;
                 }
                 else
                 {
                     imageWrappedHeight = ratioHeight;
                     imageWrappedDepth = depth / height * imageWrappedHeight;
-                    imageWrappedWidth = (double)width / height * imageWrappedHeight;
+                    imageWrappedWidth = width / height * imageWrappedHeight;
                 }
 
                 imageWrappedWidth = MainImageBorder.Width;
@@ -423,13 +423,13 @@ namespace ZalraFen.ProductEdit
                 {
                     imageWrappedWidth = ImageWidth;
                     imageWrappedDepth = depth / width * imageWrappedWidth;
-                    imageWrappedHeight = (double)height / width * imageWrappedWidth;
+                    imageWrappedHeight = height / width * imageWrappedWidth;
                 }
                 else
                 {
                     imageWrappedHeight = ImageHeight;
                     imageWrappedDepth = depth / height * imageWrappedHeight;
-                    imageWrappedWidth = (double)width / height * imageWrappedHeight;
+                    imageWrappedWidth = width / height * imageWrappedHeight;
                 }
 
                 double framePrintWidth = imageWrappedWidth + imageWrappedDepth * 2;
@@ -440,7 +440,7 @@ namespace ZalraFen.ProductEdit
                 // Computes the largest part of the zoomed source that has the same aspect ratio as
                 // the face. For example, a 3000 x 2000 source at zoom 1 with a square face crops
                 // to 2000 x 2000.
-                double faceRatio = (double)imageWrappedWidth / (double)imageWrappedHeight;
+                double faceRatio = imageWrappedWidth / imageWrappedHeight;
                 if (faceRatio * (OverlayImageSource.Size.Height / zoom) == (OverlayImageSource.Size.Width / zoom))
                 {
                     croppedWidth = (OverlayImageSource.Size.Width / zoom);
@@ -461,7 +461,7 @@ namespace ZalraFen.ProductEdit
                 // The width of the source strip that maps onto one depth strip: the ratio of depth
                 // to face applied to the crop. For example, depth 20 on a face of 400 with a
                 // 2000-pixel crop gives 100 source pixels.
-                double sourceStripSize = ((double)imageWrappedDepth / (double)imageWrappedWidth) * croppedWidth;
+                double sourceStripSize = (imageWrappedDepth / imageWrappedWidth) * croppedWidth;
                 TranslateTransform translateTransform = OverlayImageBorder.GetTranslateTransform(OverlayImage);
                 ScaleTransform scaleTransform = OverlayImageBorder.GetScaleTransform(OverlayImage);
 
