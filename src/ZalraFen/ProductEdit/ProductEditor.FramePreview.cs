@@ -74,9 +74,9 @@ namespace ZalraFen.ProductEdit
                 glassType = Variables.FrameList[CurrentIndex].GlassType;
                 bool floating = Variables.FrameList[CurrentIndex].Floating;
                 sample = Variables.FrameList[CurrentIndex].Sample;
-                offsetX = Convert.ToDouble(Variables.FrameList[CurrentIndex].OffsetX);
-                offsetY = Convert.ToDouble(Variables.FrameList[CurrentIndex].OffsetY);
-                zoom = Convert.ToDouble(Variables.FrameList[CurrentIndex].Zoom);
+                offsetX = Variables.FrameList[CurrentIndex].OffsetX;
+                offsetY = Variables.FrameList[CurrentIndex].OffsetY;
+                zoom = Variables.FrameList[CurrentIndex].Zoom;
 
                 // With no file, or a missing one, the right-hand controls are disabled and the
                 // prompt overlay fills the grid in place of the picture.
@@ -165,9 +165,9 @@ namespace ZalraFen.ProductEdit
                 width = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Width);
                 height = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Height);
                 gap = FloatingCanvasGap;
-                zoom = Convert.ToDouble(Variables.CanvasList[CurrentIndex].Zoom);
-                offsetX = Convert.ToDouble(Variables.CanvasList[CurrentIndex].OffsetX);
-                offsetY = Convert.ToDouble(Variables.CanvasList[CurrentIndex].OffsetY);
+                zoom = Variables.CanvasList[CurrentIndex].Zoom;
+                offsetX = Variables.CanvasList[CurrentIndex].OffsetX;
+                offsetY = Variables.CanvasList[CurrentIndex].OffsetY;
 
                 // Floating canvases always take the black border branch of the drawing below,
                 // whatever colour index the canvas holds.
@@ -177,7 +177,7 @@ namespace ZalraFen.ProductEdit
                 mouldingWidth = Variables.MouldingList[Variables.CanvasList[CurrentIndex].MouldingIndex].mouldingWidth;
                 m = Variables.MouldingList[mPosition];
 
-                doPrice(Functions.framedCanvasPrice(width, height, m.mouldingCategory, Convert.ToBoolean(Variables.CanvasList[CurrentIndex].Sample)));
+                doPrice(Functions.framedCanvasPrice(width, height, m.mouldingCategory, Variables.CanvasList[CurrentIndex].Sample));
             }
             else if (currentLeftMenu == "LeftMenuGlassless")
             {
@@ -187,9 +187,9 @@ namespace ZalraFen.ProductEdit
                 mouldingWidth = Variables.MouldingList[Variables.GlasslessList[CurrentIndex].MouldingIndex].mouldingWidth;
                 mPosition = Variables.GlasslessList[CurrentIndex].MouldingIndex;
                 colourPosition = Variables.GlasslessList[CurrentIndex].BorderColourIndex;
-                zoom = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].Zoom);
-                offsetX = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].OffsetX);
-                offsetY = Convert.ToDouble(Variables.GlasslessList[CurrentIndex].OffsetY);
+                zoom = Variables.GlasslessList[CurrentIndex].Zoom;
+                offsetX = Variables.GlasslessList[CurrentIndex].OffsetX;
+                offsetY = Variables.GlasslessList[CurrentIndex].OffsetY;
                 m = Variables.MouldingList[mPosition];
 
                 // Glassless prices use the outer size including the border on both sides. Framed
@@ -201,7 +201,7 @@ namespace ZalraFen.ProductEdit
                 doPrice(Functions.framePrice(width, height, gap, colourPosition, m.mouldingCategory, glassType, sample));
             }
 
-            double mouldingWidthDouble = Convert.ToDouble(m.mouldingWidth);
+            double mouldingWidthDouble = m.mouldingWidth;
 
             // we need to work out whether the max giving is the height or the width of the grid
             int matWidthPixels = 0;
@@ -210,8 +210,8 @@ namespace ZalraFen.ProductEdit
             int heightPixels = 0;
             double editGridRatio = ((width + (gap * 2) + (mouldingWidthDouble * 2)) / (height + (gap * 2) + (mouldingWidthDouble * 2)));
 
-            double wholeFrameWidth = ((double)(width + (gap * 2) + (mouldingWidthDouble * 2)));
-            double wholeFrameHeight = ((double)(height + (gap * 2) + (mouldingWidthDouble * 2)));
+            double wholeFrameWidth = ((width + (gap * 2) + (mouldingWidthDouble * 2)));
+            double wholeFrameHeight = ((height + (gap * 2) + (mouldingWidthDouble * 2)));
             // The frame is fitted to whichever side of editGrid limits it. If the full frame,
             // drawn at the grid's height, still fits inside the grid's width, height is the
             // limiting side. Otherwise width is. Example: a 40 x 30 picture with a 5 gap and 2
@@ -247,7 +247,7 @@ namespace ZalraFen.ProductEdit
 
             // This repeats the fit test above, but in screen units without quality. The results
             // size the on-screen borders, while the pixel values above size the bitmap.
-            double pictureRatio = (double)(width + (gap * 2) + (mouldingWidthDouble * 2)) / (double)(height + (gap * 2) + (mouldingWidthDouble * 2));
+            double pictureRatio = (width + (gap * 2) + (mouldingWidthDouble * 2)) / (height + (gap * 2) + (mouldingWidthDouble * 2));
             double heightUsed = editGrid.Bounds.Height;
             double widthUsed = editGrid.Bounds.Height;
             if (pictureRatio * editGrid.Bounds.Height <= editGrid.Bounds.Width)
@@ -262,13 +262,13 @@ namespace ZalraFen.ProductEdit
             }
             // The overlay border covers only the picture area, which is its share of the whole
             // frame width. The height follows from the picture's own ratio.
-            double newImageWidth = widthUsed * ((double)(width) / (double)(width + (gap * 2) + (mouldingWidthDouble * 2)));
+            double newImageWidth = widthUsed * ((width) / (width + (gap * 2) + (mouldingWidthDouble * 2)));
             double newImageHeight = (height / width) * newImageWidth;
 
-            MainImageBorder.Width = System.Convert.ToDouble(widthUsed);
-            MainImageBorder.Height = System.Convert.ToDouble(heightUsed);
-            MainImage.Width = System.Convert.ToDouble(widthUsed);
-            MainImage.Height = System.Convert.ToDouble(heightUsed);
+            MainImageBorder.Width = widthUsed;
+            MainImageBorder.Height = heightUsed;
+            MainImage.Width = widthUsed;
+            MainImage.Height = heightUsed;
             OverlayImageBorder.Width = newImageWidth;
             OverlayImageBorder.Height = newImageHeight;
 
@@ -363,7 +363,7 @@ namespace ZalraFen.ProductEdit
                     // unit of gap and rounded up so it is at least one pixel wide. With gap = 5
                     // and matWidthPixels = 200 this gives ceil(0.02 * 200) = 4 pixels. A gap
                     // of zero divides by zero here.
-                    Int32 blackSpotHeight = (int)Math.Ceiling(0.1 / (double)gap * (double)matWidthPixels);
+                    Int32 blackSpotHeight = (int)Math.Ceiling(0.1 / gap * matWidthPixels);
 
                     SolidColorBrush mainColourBrush = new SolidColorBrush(mainColour, 1);
                     ctx.DrawRectangle(mainColourBrush, null, new Rect(0, 0, mouldingWidthPixels + matWidthPixels, heightPixels + (matWidthPixels * 2) + (2 * mouldingWidthPixels)));
