@@ -209,20 +209,20 @@ public partial class ProductEditor : UserControl
                         displayWidth = editGrid.Bounds.Width;
                         displayHeight = editGrid.Bounds.Width / ra;
                     }
-                    var appImgW = displayWidth * (iWidth / (double)(dm1W * 2 + decimal.ToDouble(dWidth)));
+                    var appImgW = displayWidth * (iWidth / (dm1W * 2 + decimal.ToDouble(dWidth)));
                     var appImgH = (iH / iWidth) * appImgW;
                     var centreX = displayWidth / 2;
                     var centreY = displayHeight / 2;
                     // Offsets from the image centre to the opening centre, using frame fractions
                     // that include the moulding.
-                    var padX = centreX - displayWidth * (((dm1W + xPos) / (double)(dm1W * 2 + decimal.ToDouble(dWidth))));
-                    var padY = centreY - (displayHeight * ((dm1W + yPos) / (double)(dm1W * 2 + decimal.ToDouble(dHeight))));
+                    var padX = centreX - displayWidth * (((dm1W + xPos) / (dm1W * 2 + decimal.ToDouble(dWidth))));
+                    var padY = centreY - (displayHeight * ((dm1W + yPos) / (dm1W * 2 + decimal.ToDouble(dHeight))));
                     padY -= appImgH / 2;
                     padX -= appImgW / 2;
-                    MainImageBorder.Width = Convert.ToDouble(displayWidth);
-                    MainImageBorder.Height = Convert.ToDouble(displayHeight);
-                    MainImage.Width = Convert.ToDouble(displayWidth);
-                    MainImage.Height = Convert.ToDouble(displayHeight);
+                    MainImageBorder.Width = displayWidth;
+                    MainImageBorder.Height = displayHeight;
+                    MainImage.Width = displayWidth;
+                    MainImage.Height = displayHeight;
                     overlay.Width = appImgW;
                     overlay.Height = appImgH;
                     // Only an existing file replaces the overlay picture, so a missing file keeps
@@ -278,7 +278,7 @@ public partial class ProductEditor : UserControl
                 ctx.DrawRectangle(bg, null, baseRect);
                 if (mC == 2 || mC == 3)
                     ctx.DrawGeometry(bg2, null, geometryGroupMat);
-                DrawMouldingNew(ctx, selectedMoulding, (double)frameWi, (double)frameHi, pictureWidthPixels, pictureHeightPixels, 0, border);
+                DrawMouldingNew(ctx, selectedMoulding, frameWi, frameHi, pictureWidthPixels, pictureHeightPixels, 0, border);
                 
             }
             

@@ -794,7 +794,7 @@ public partial class ProductEditor
             // Avalonia multiplies these left to right. The source centre moves to the origin, the
             // image turns there, and then it moves to the centre of the new size. With 400x300 at
             // 90: shift by (-200,-150), rotate, shift by (150,200).
-            Matrix transform = Matrix.CreateTranslation(-(double)source.Size.Width / 2, -(double)source.Size.Height / 2) * rotation * center;
+            Matrix transform = Matrix.CreateTranslation(-source.Size.Width / 2, -source.Size.Height / 2) * rotation * center;
 
             using (context.PushTransform(transform))
             {
