@@ -140,16 +140,14 @@ namespace ZalraFen.ProductEdit
                 {
                     if (File.Exists(Variables.FrameList[CurrentIndex].Location))
                     {
-                        Bitmap bmp = new Bitmap(Variables.FrameList[CurrentIndex].Location);
-                        OverlayImage.Source = bmp;
+                        OverlayImage.Source = new Bitmap(Variables.FrameList[CurrentIndex].Location);
                     }
                 }
                 else if (currentLeftMenu == "LeftMenuGlassless")
                 {
                     if (File.Exists(Variables.GlasslessList[CurrentIndex].Location))
                     {
-                        Bitmap bmp = new Bitmap(Variables.GlasslessList[CurrentIndex].Location);
-                        OverlayImage.Source = bmp;
+                        OverlayImage.Source = new Bitmap(Variables.GlasslessList[CurrentIndex].Location);
                     }
                 }
             }
@@ -405,17 +403,17 @@ namespace ZalraFen.ProductEdit
                 // not observed here. The key is read here, with the snapshot, when the task is
                 // queued.
                 var key = Variables.FrameList[CurrentIndex].Key;
-                Task task = Task.Run(() => CacheImage(rtb2, "frame", key));
+                _ = Task.Run(() => CacheImage(rtb2, "frame", key));
             }
             else if (currentLeftMenu == "LeftMenuGlassless")
             {
                 var key = Variables.GlasslessList[CurrentIndex].Key;
-                Task task = Task.Run(() => CacheImage(rtb2, "glassless", key));
+                _ = Task.Run(() => CacheImage(rtb2, "glassless", key));
             }
             else if (currentLeftMenu == "LeftMenuCanvases")
             {
                 var key = Variables.CanvasList[CurrentIndex].Key;
-                Task task = Task.Run(() => CacheImage(rtb2, "canvas", key));
+                _ = Task.Run(() => CacheImage(rtb2, "canvas", key));
             }
 
             // The returned string carries no result. Callers only await completion.

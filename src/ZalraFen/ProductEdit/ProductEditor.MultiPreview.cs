@@ -229,8 +229,7 @@ public partial class ProductEditor : UserControl
                     // whatever image the overlay already shows.
                     if (File.Exists(iO.Location))
                     {
-                        var oBit = new Bitmap(iO.Location);
-                        ((Image)overlay.Child).Source = oBit;
+                        ((Image)overlay.Child).Source = new Bitmap(iO.Location);
                     }
 
                     if (((Image)overlay.Child).Source != null)
@@ -291,7 +290,7 @@ public partial class ProductEditor : UserControl
             rtB = new RenderTargetBitmap(new PixelSize((int)editGrid.Bounds.Width, (int)editGrid.Bounds.Height));
             rtB.Render(editGrid);
             var key = Variables.MultiList[CurrentIndex].Key;
-            Task task = Task.Run(() => CacheImage(rtB, "multi", key));
+            _ = Task.Run(() => CacheImage(rtB, "multi", key));
             // The buttons are rebuilt on the UI thread after the preview is finished, without
             // awaiting, so this method returns before that work is done.
             _ = Task.Run(() =>
