@@ -287,7 +287,6 @@ namespace ZalraFen.ProductEdit
             // here.
             if (outputImageWrapType == 1)
             {
-                double framePrintHeight = 0;
                 if (dpiRatio * editGrid.Bounds.Height > editGrid.Bounds.Width)
                 {
                     imageWrappedWidth = width / (width + depth * 2) * OverlayImageBorder.Width;
@@ -302,7 +301,7 @@ namespace ZalraFen.ProductEdit
                 }
 
                 double framePrintWidth = imageWrappedWidth + imageWrappedDepth * 2;
-                framePrintHeight = imageWrappedHeight + imageWrappedDepth * 2;
+                double framePrintHeight = imageWrappedHeight + imageWrappedDepth * 2;
 
                 TranslateTransform translateTransform = OverlayImageBorder.GetTranslateTransform(OverlayImage);
                 ScaleTransform scaleTransform = OverlayImageBorder.GetScaleTransform(OverlayImage);
@@ -355,7 +354,6 @@ namespace ZalraFen.ProductEdit
             }
             else if (outputImageWrapType == 11)
             {
-                double framePrintHeight = 0;
                 if (dpiRatio * editGrid.Bounds.Height > editGrid.Bounds.Width)
                 {
                     imageWrappedWidth = ratioWidth;
@@ -373,7 +371,7 @@ namespace ZalraFen.ProductEdit
                 imageWrappedHeight = MainImageBorder.Height;
 
                 double framePrintWidth = imageWrappedWidth;
-                framePrintHeight = imageWrappedHeight;
+                double framePrintHeight = imageWrappedHeight;
 
                 TranslateTransform translateTransform = OverlayImageBorder.GetTranslateTransform(OverlayImage);
                 ScaleTransform scaleTransform = OverlayImageBorder.GetScaleTransform(OverlayImage);
@@ -418,7 +416,6 @@ namespace ZalraFen.ProductEdit
             }
             else if ((outputImageWrapType == 2 || outputImageWrapType == 3) && OverlayImage.Source != null)
             {
-                double ratioPrintHeight = 0;
                 if (dpiRatio * editGrid.Bounds.Height > editGrid.Bounds.Width)
                 {
                     imageWrappedWidth = ImageWidth;
@@ -433,7 +430,7 @@ namespace ZalraFen.ProductEdit
                 }
 
                 double framePrintWidth = imageWrappedWidth + imageWrappedDepth * 2;
-                ratioPrintHeight = imageWrappedHeight + imageWrappedDepth * 2;
+                double ratioPrintHeight = imageWrappedHeight + imageWrappedDepth * 2;
                 IImage OverlayImageSource = OverlayImage.Source;
                 double croppedWidth = 0;
                 double croppedHeight = 0;

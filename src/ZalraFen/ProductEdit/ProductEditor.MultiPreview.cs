@@ -192,12 +192,9 @@ public partial class ProductEditor : UserControl
                     var leftOffset = (editGrid.Bounds.Width - MainImageBorder.Width) / 2;
                     Canvas.SetTop(overlay, topOffset + border + yFrame);
                     Canvas.SetLeft(overlay, leftOffset + border + xFrame);
-                    double xPos = 0;
-                    double yPos = 0;
-                    double iWidth = 0;
-                    xPos = decimal.ToDouble(iO.XPos);
-                    yPos = decimal.ToDouble(iO.YPos);
-                    iWidth = decimal.ToDouble(iO.Width);
+                    double xPos = decimal.ToDouble(iO.XPos);
+                    double yPos = decimal.ToDouble(iO.YPos);
+                    double iWidth = decimal.ToDouble(iO.Width);
                     var iH = decimal.ToDouble(iO.Height);
                     // This repeats the frame-aspect fit in display units without quality, sizing
                     // the on-screen image that overlays are placed against.

@@ -207,19 +207,11 @@ public partial class ProductEditor
 
         }
 
-        int selectedMouldingIndex = 0;
-        int selectedMatColourIndex = 0;
-        int selectedGlassType = 0;
-        bool isFloating = false;
-        bool hasSample = false;
-
-
-
-        selectedMouldingIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
-        selectedMatColourIndex = Variables.FrameList[CurrentIndex].MatColourIndex;
-        selectedGlassType = Variables.FrameList[CurrentIndex].GlassType;
-        isFloating = Variables.FrameList[CurrentIndex].Floating;
-        hasSample = Variables.FrameList[CurrentIndex].Sample;
+        int selectedMouldingIndex = Variables.FrameList[CurrentIndex].MouldingIndex;
+        int selectedMatColourIndex = Variables.FrameList[CurrentIndex].MatColourIndex;
+        int selectedGlassType = Variables.FrameList[CurrentIndex].GlassType;
+        bool isFloating = Variables.FrameList[CurrentIndex].Floating;
+        bool hasSample = Variables.FrameList[CurrentIndex].Sample;
 
         var count = 0;
         var selectedDropIndex = 0;

@@ -155,13 +155,11 @@ namespace ZalraFen.ProductEdit
                     return;
 
                 var relative = e.GetPosition(Child);
-                double absoluteX;
-                double absoluteY;
 
                 // Gives the screen position under the pointer before scaling, so it can be kept
                 // under the pointer after scaling.
-                absoluteX = relative.X * st.ScaleX + tt.X;
-                absoluteY = relative.Y * st.ScaleY + tt.Y;
+                double absoluteX = relative.X * st.ScaleX + tt.X;
+                double absoluteY = relative.Y * st.ScaleY + tt.Y;
 
                 st.ScaleX += zoomScale;
                 st.ScaleY += zoomScale;
