@@ -231,19 +231,19 @@ public partial class ProductEditor : UserControl
 
                     if (((Image)overlay.Child).Source != null)
                     {
-                        var ra1 = ((Image)overlay.Child).Source.Size.Width / ((Image)overlay.Child).Source.Size.Height;
+                        var imageRatio = ((Image)overlay.Child).Source.Size.Width / ((Image)overlay.Child).Source.Size.Height;
                         // Fill the opening: if the picture is relatively wider than the opening,
                         // match heights and let the width overflow, otherwise match widths.
                         // Example: a 3:2 picture in a 100x100 opening becomes 150x100.
-                        if (ra1 * appImgH > appImgW)
+                        if (imageRatio * appImgH > appImgW)
                         {
                             ((Image)overlay.Child).Height = overlay.Height;
-                            ((Image)overlay.Child).Width = overlay.Height * ra1;
+                            ((Image)overlay.Child).Width = overlay.Height * imageRatio;
                         }
                         else
                         {
                             ((Image)overlay.Child).Width = overlay.Width;
-                            ((Image)overlay.Child).Height = overlay.Width / ra1;
+                            ((Image)overlay.Child).Height = overlay.Width / imageRatio;
                         }
                     }
                     topOffset = (editGrid.Bounds.Height - MainImageBorder.Height) / 2;
