@@ -131,10 +131,13 @@ public class AddTests
     [AvaloniaTheory]
     [InlineData("canvas")]
     [InlineData("mount")]
-    public void ACustomSizeThatIsEmptyOrNotANumberAddsNothing(string type)
+    [InlineData("heading")]
+    public void AnEmptyOrNonNumberCustomSizeOrASelectedHeadingAddsNothing(string type)
     {
         var (window, adder) = SignedIn();
-        if (type == "canvas")
+        if (type == "heading")
+            adder.CanvasListBox.SelectedIndex = 2;
+        else if (type == "canvas")
         {
             adder.CanvasListBox.SelectedIndex = 1;
             adder.BottomSliderMainWidth.Value = 12;

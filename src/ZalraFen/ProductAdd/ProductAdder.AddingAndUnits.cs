@@ -15,7 +15,7 @@ public partial class ProductAdder : UserControl
 
     void AddProduct()
     {
-        if (SelectedItem == null)
+        if (SelectedItem == null || SelectedItem is CanvasHeader)
             return;
 
         var leftMenuItem = "";
